@@ -1,0 +1,9 @@
+namespace TellaVio.Client.Libs
+{
+    public class LicenseExceededMessage
+    {
+        public LicenseExceededMessage()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace TellaVio.Client.Libs
+{
+    public class TokenRenewErrorMessage
+    {
+        public TokenRenewErrorMessage()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace TellaVio.Handheld.Libs.Constants
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class AppConstants
+    {
+    }
+}

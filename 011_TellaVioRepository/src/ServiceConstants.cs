@@ -1,0 +1,23 @@
+namespace TellaVio.Repository
+{
+    public class ServiceConstants
+    {
+        /// <summary>
+        /// Key strings are matched as written. COMMAND_TRIM_CONFIG's value keeps the _CONFIG suffix
+        /// that the other keys drop.
+        /// </summary>
+        public const string EVENT_TRIM_CONFIG = "EVENT_TRIM";
+        public const string ALARM_TRIM_CONFIG = "ALARM_TRIM";
+        public const string SENSORREADING_TRIM_CONFIG = "SENSORREADING_TRIM";
+        public const string COMMAND_TRIM_CONFIG = "COMMAND_TRIM_CONFIG";
+        public const string SENSORSTATS_TRIM_CONFIG = "SENSORSTATS_TRIM";
+        public const string VALLEVIK_REPORTING_INTERVAL_CONFIG = "SENSORSTATS_TRIM";
+        public const int VALLEVIK_REPORTING_INTERVAL_DEFAULT = 60;
+        public const int EVENT_TRIM_DEFAULT = 30;
+        public const int ALARM_TRIM_DEFAULT = 180;
+        public const int SENSORREADING_TRIM_DEFAULT = 30;
+        public const int SENSORSTATS_TRIM_DEFAULT = 300;
+        public const int COMMANDS_TRIM_DEFAULT = 365;
+
+    }
+}

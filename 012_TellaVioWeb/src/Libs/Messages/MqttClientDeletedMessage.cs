@@ -1,0 +1,11 @@
+namespace TellaVio.Web.Libs.Messages;
+
+public class MqttClientDeletedMessage
+{
+    public MqttClientDeletedMessage(long mqttClientID)
+    {
+        MqttClientID = mqttClientID;
+    }
+
+    public long MqttClientID { get; }
+}

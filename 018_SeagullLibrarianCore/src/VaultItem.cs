@@ -1,0 +1,3 @@
+namespace Seagull.Librarian.Core
+{
+}

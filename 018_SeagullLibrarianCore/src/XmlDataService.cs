@@ -1,0 +1,94 @@
+using System;
+using System.Xml.Serialization;
+using System.CodeDom.Compiler;
+
+namespace Seagull.Librarian.Core
+{
+   /// <remarks/>
+   [GeneratedCodeAttribute("xsd", "2.0.50727.42")]
+   [SerializableAttribute()]
+   [XmlTypeAttribute(AnonymousType=true)]
+   public enum DataServiceMaintenanceTasksTaskFrequencyType {
+      
+      /// <remarks/>
+      Daily,
+      
+      /// <remarks/>
+      Weekly,
+      
+      /// <remarks/>
+      Monthly,
+   }
+   
+   /// <remarks/>
+   [GeneratedCodeAttribute("xsd", "2.0.50727.42")]
+   [SerializableAttribute()]
+   [XmlTypeAttribute(AnonymousType=true)]
+   public enum DataServiceMaintenanceTasksTaskActionCategory {
+      
+      /// <remarks/>
+      BarTenderMessages,
+      
+      /// <remarks/>
+      BarTenderLabelImages,
+      
+      /// <remarks/>
+      BarTenderLabelData,
+      
+      /// <remarks/>
+      BarTenderPrintJobs,
+      
+      /// <remarks/>
+      BarTenderLabelFormatBlob,
+      
+      /// <remarks/>
+      BarTenderLabelFormat,
+      
+      /// <remarks/>
+      ApplicationMessages,
+      
+      /// <remarks/>
+      PrintLinkEvents,
+      
+      /// <remarks/>
+      All,
+   }
+   
+   /// <remarks/>
+   [GeneratedCodeAttribute("xsd", "2.0.50727.42")]
+   [SerializableAttribute()]
+   [XmlTypeAttribute(AnonymousType=true)]
+   public enum DataServiceMaintenanceTasksTaskActionType {
+      
+      /// <remarks/>
+      Backup,
+      
+      /// <remarks/>
+      Delete,
+      
+      /// <remarks/>
+      BackupAndDelete,
+   }
+
+   /// <remarks/>
+   [GeneratedCodeAttribute("xsd", "2.0.50727.42")]
+   [SerializableAttribute()]
+   [XmlTypeAttribute(AnonymousType=true)]
+   public enum MessageTypeLevel {
+      
+      /// <remarks/>
+      Off,
+      
+      /// <remarks/>
+      Error,
+      
+      /// <remarks/>
+      Warning,
+      
+      /// <remarks/>
+      Info,
+      
+      /// <remarks/>
+      Verbose,
+   }
+}
