@@ -2,6 +2,7 @@ using System;
 using System.Reactive;
 using System.Reactive.Linq;
 using Plugin.BluetoothLE;
+using Melsarel;
 using GatewayConfigShared.Entities;
 using GatewayConfigShared.Lib;
 

@@ -87,10 +87,10 @@ namespace GatewayConfigShared.Workers
         private void handleSsidQueryStartWriteVerifyComplete(CharacteristicGattResult result)
         {
             WiFiScanPayload response = WiFiScanPayload.Parser.ParseFrom(MessageHelper.decode(security_key_holder, result.Data));
-            // Only a scan-start reply with connected status begins polling. A failure flagged as
+            // Only a scan-start reply with success status begins polling. A failure flagged as
             // retryable drops the connection and reports "Please retry", and any other reply
             // abandons the transaction.
-            if (response.Msg == WiFiScanMsgType.TypeRespScanStart && response.Status == WifiStatus.WifiConnected)
+            if (response.Msg == WiFiScanMsgType.TypeRespScanStart && response.Status == WifiStatus.WifiSuccess)
             {
                 // spin off polling thread
                 ThreadPool.QueueUserWorkItem(new WaitCallback(doSsidPoll), null);
@@ -145,7 +145,7 @@ namespace GatewayConfigShared.Workers
                 WiFiScanPayload response = WiFiScanPayload.Parser.ParseFrom(MessageHelper.decode(security_key_holder, result.Data));
                 // Replies that are not a finished scan status are ignored, and the next tick polls
                 // again.
-                if (response.Msg == WiFiScanMsgType.TypeRespScanStatus && response.Status == WifiStatus.WifiConnected && response.RespScanStatus.ScanFinished)
+                if (response.Msg == WiFiScanMsgType.TypeRespScanStatus && response.Status == WifiStatus.WifiSuccess && response.RespScanStatus.ScanFinished)
                 {
                     // Leaving SSID_POLLING stops the poll loop at its next tick.
                     operationState = OperationState.SSID_TIDYUP;
@@ -197,7 +197,7 @@ namespace GatewayConfigShared.Workers
         {
             // Read and interpret response
             WiFiScanPayload response = WiFiScanPayload.Parser.ParseFrom(MessageHelper.decode(security_key_holder, result.Data));
-            if (response.Msg == WiFiScanMsgType.TypeRespScanResult && response.Status == WifiStatus.WifiConnected)
+            if (response.Msg == WiFiScanMsgType.TypeRespScanResult && response.Status == WifiStatus.WifiSuccess)
             {
                 for (int i = 0; i < response.RespScanResult.Entries.Count; i++)
                 {
@@ -212,6 +212,8 @@ namespace GatewayConfigShared.Workers
                 }
                 // Advances by the entries actually returned, not by the number requested.
                 resultIndex += response.RespScanResult.Entries.Count;
+                // No entries means the gateway has no more, whatever count it reported: finish.
+                if (response.RespScanResult.Entries.Count == 0) nSsidsSeen = resultIndex;
                 handleTidyup();
             }
             else

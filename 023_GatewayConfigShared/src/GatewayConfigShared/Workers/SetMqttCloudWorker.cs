@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Reactive.Linq;
 using Cloud;
 using Plugin.BluetoothLE;
 using GatewayConfigShared.Lib;
