@@ -161,14 +161,13 @@ namespace TellaVio.Entities.Libs
         public const string Acceleration_Upper_G = "Acceleration Upper (g)";
 
         /// <summary>
-        /// Returns a new list on each call. Acceleration_Upper_G is added twice, so the list has
-        /// seven entries for six thresholds.
+        /// Returns a new list on each call, one entry per threshold.
         /// </summary>
         public static List<string> GetList()
         {
             var list = new List<string>();
             list.AddRange(new string[] { Temperature_Upper_DegC, Temperature_Lower_DegC, Acceleration_Upper_G, 
-                Battery_Upper_Volts, Battery_Lower_Volts, Light_Level_Upper_Lux, Acceleration_Upper_G });
+                Battery_Upper_Volts, Battery_Lower_Volts, Light_Level_Upper_Lux });
             return list;
         }
     }

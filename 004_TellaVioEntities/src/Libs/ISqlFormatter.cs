@@ -17,7 +17,7 @@ namespace TellaVio.Entities.Libs
         /// </summary>
         string GetInsert(string sql, string keyColumn = "id");
         string GetLimitX(string sql, int limit);
-        string GetCurrentTime(bool utcTime);
+        string GetCurrentTime(bool addUTCOffset = false);
         string GetColumnAtUtcTime(string fromColumn);
         string GetAddedSeconds(string addFrom, int seconds);
         string GetAddedSecondsFromNow(int seconds, bool utcTime);
@@ -25,7 +25,7 @@ namespace TellaVio.Entities.Libs
         string GetAddedMinutesFromNow(int minutes, bool utcTime);
         string GetAddedMinutesFromMinuteField(string addFrom, string dateTimeField);
         string GetAddedHours(string addFrom, int hours);
-        string GetAddedHoursFromNow(int hours, bool utcTime);
+        string GetAddedHoursFromNow(int hours, bool utcTime = false);
         string GetAddedHoursFromNow(string column, bool utcTime);
         /// <summary>
         /// Wraps the query so only the requested page of rows is returned, sized by pageSize.

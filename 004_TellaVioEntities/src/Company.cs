@@ -1,0 +1,7 @@
+namespace TellaVio.Entities
+{
+    public class Company : BusEntity
+    {
+        public string Name { get; set; }
+    }
+}
