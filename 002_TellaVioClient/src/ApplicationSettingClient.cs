@@ -25,7 +25,7 @@ namespace TellaVio.Client
         /// </summary>
         public async Task AdvanceAssetNameSerial(int newSerial)
         {
-            await DoPost(ServiceName, "AdvanceAssetSerialTo", null, new QueryParam("newSerial", newSerial));
+            await DoPost(ServiceName, "AdvanceAssetSerialTo", null, new QueryParam("serialNumber", newSerial));
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace TellaVio.Client
         /// </summary>
         public async Task UpdateLicense(string newLicense)
         {
-            await DoPut(ServiceName, "License", null, new QueryParam("license", newLicense));
+            await DoPut(ServiceName, "License", null, new QueryParam("licenseKey", newLicense));
         }
 
         public async Task UpdateValleVikPositionReportingMode(string mode)

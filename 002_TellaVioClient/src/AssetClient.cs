@@ -29,7 +29,7 @@ namespace TellaVio.Client
         public async Task BatchMove(long[] assetIds, long locationId)
         {
             var queryParams = assetIds.Select(p => new QueryParam("assetIds", p));
-            await DoPut(ServicesName, "Move", queryParams, new QueryParam("locationId", locationId));
+            await DoPut(ServicesName, "Move", null, queryParams.Concat(new[] { new QueryParam("locationId", locationId) }).ToArray());
         }
 
         public async Task ClearAllRtlsInformation()

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using TellaVio.Client.Libs;
 using TellaVio.Entities;
-using TellaVio.Repository.Interfaces;
+using TellaVio.Client.Interface;
 
 namespace TellaVio.Client
 {
@@ -48,7 +48,7 @@ namespace TellaVio.Client
         /// </summary>
         public async Task Insert(string tablename, long recordId, string changeEvent, string madeBy)
         {
-            await DoPost(ServiceName, "", new QueryParam("tableName", tablename), new QueryParam("recordId", recordId), new QueryParam("changeEvent", changeEvent), new QueryParam("madeBy", madeBy));
+            await DoPost(ServiceName, "", null, new QueryParam("tableName", tablename), new QueryParam("recordId", recordId), new QueryParam("changeEvent", changeEvent), new QueryParam("madeBy", madeBy));
         }
 
     }

@@ -1,4 +1,3 @@
-using TellaVio.Client.Client;
 using TellaVio.Client.Interface;
 using TellaVio.Client.Libs;
 using TellaVio.Entities;

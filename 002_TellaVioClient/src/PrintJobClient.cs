@@ -1,4 +1,3 @@
-using TellaVio.Client.Client;
 using TellaVio.Client.Interface;
 using TellaVio.Client.Libs;
 using TellaVio.Entities;
@@ -44,11 +43,11 @@ namespace TellaVio.Client
         }
 
         /// <summary>
-        /// The printJob argument is not sent; the request carries no body and no query parameters.
+        /// The printJob goes in the POST body, as the list does in Prints.
         /// </summary>
         public async Task<string> Print(PrintJob printJob)
         {
-            return await DoGet(ServiceName, "Print", new QueryParam[] { });
+            return await DoPost(ServiceName, "Print", printJob, new QueryParam[] { });
         }
 
         public async Task Prints(List<PrintJob> printJobs)
