@@ -721,7 +721,7 @@ namespace TellaVio.Devices
 			{
 				sensor_reading.MinimumTemperatureDegC = ((sensor_reading.LocationConfidence == "Fixed") ? 0.0 : calc_temp(buf.Substring(28, 8)));
 			}
-			int max_light_level = calc_light_level(buf.Substring(36, 8));
+			string max_light_level = calc_light_level(buf.Substring(36, 8));
 			sensor_reading.MaximumAccelerationG = calc_acceleration(buf.Substring(44, 4));
 			sensor_reading.BatteryVolts = calc_battery(buf.Substring(48, 4));
 			// The four bytes are taken in stream order and passed to BitConverter.ToSingle. That

@@ -318,10 +318,6 @@ namespace TellaVio.Devices
                         // driver still counts as connected unless GetConfigFromLine cleared
                         // _connected on a model mismatch.
                         _attachedOK.WaitOne(GET_FIRMWARE_INFO_TIMEOUT_MS, false);
-                        // This assignment runs after the wait, so it sets _connected back to true
-                        // even when GetConfigFromLine cleared it on a model mismatch in the
-                        // meantime. Only the _failure_reason text set there records the mismatch.
-                        _connected = true;
                     }
                     else
                     {
@@ -599,7 +595,7 @@ namespace TellaVio.Devices
 
             string      relativeMessage = parts[1];
             string      tagId           = relativeMessage.Substring(8, 6);
-            int         checksum        = Convert.ToInt32(relativeMessage.Substring( FRP_CHECKSUM_0, 2));
+            int         checksum        = Convert.ToInt32(relativeMessage.Substring( FRP_CHECKSUM_0, 2), 16);
             // The four hex digits at offset 20 are little-endian. "3412" decodes as 0x1234 = 4660.
             int         toc             = Convert.ToInt32(swap_bytes(relativeMessage.Substring(20, 4)), 16);
             int         version         = Convert.ToInt32(relativeMessage.Substring(AP_PACKET_LEN_A16, 2), 16);
