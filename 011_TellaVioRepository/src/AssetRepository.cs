@@ -1,5 +1,4 @@
 using TellaVio.Entities;
-using TellaVio.Entities.Enums;
 using TellaVio.Entities.Exceptions;
 using TellaVio.Entities.Libs;
 using TellaVio.Repository.Interfaces;

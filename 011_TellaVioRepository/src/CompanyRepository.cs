@@ -15,7 +15,7 @@ namespace TellaVio.Repository
     /// Company rows are the tenants. This repository is not company-scoped, so every query sees all
     /// companies.
     /// </summary>
-    public class CompanyRepository : Repository
+    public class CompanyRepository : Repository, ICompanyRepository
     {
         private readonly IApplicationSettingRepository appSettingRepository;
         private readonly ILogger<CompanyRepository> logger;

@@ -22,7 +22,7 @@ namespace TellaVio.Repository
 
         public override string[] SearchColumns => new string[] { "vtagid", "name", "locationname" };
 
-        public override string TableName => "FixedValleVik";
+        public override string TableName => "fixedvtag";
 
         /// <summary>
         /// Queries in this class read from the view v_fixedvtag, while updates target fixedvtag.

@@ -48,7 +48,7 @@ public class MapAreaRepository : RepositoryBase<MapArea>, IMapAreaRepository
         {
             var sql = $"select * from maparea where companyId={companyId} and floorlevel={floorLevel}";
 
-            var result = await conn.QueryFirstOrDefaultAsync<MapArea?>(sql, this.logger, null);
+            var result = await conn.QueryFirstOrDefaultAsync<MapArea?>(sql, this.logger);
             return result;
         }
 
@@ -64,7 +64,7 @@ public class MapAreaRepository : RepositoryBase<MapArea>, IMapAreaRepository
         {
             var sql = $"select max(floorlevel) from maparea where companyId={companyId}";
 
-            var result = await conn.ExecuteScalarAsync<int?>(sql, this.logger, null);
+            var result = await conn.ExecuteScalarAsync<int?>(sql, this.logger);
             return result == null ? 1 : result.Value + 1;
         }
 

@@ -51,8 +51,8 @@ namespace TellaVio.Repository
         {
             using (var conn = GetConnection())
             {
-                var sql = $"select * from mqttclient where {"username".GetLowerCase()}=@username";
-                sql = sql.GetLimitX(1);
+                var sql = $"select * from mqttclient where {sqlFormatter.GetLowerCase("username")}=@username";
+                sql = sqlFormatter.GetLimitX(sql, 1);
                 return await DbConnectionExtension.QueryFirstOrDefaultAsync<MqttClient>(conn, sql, logger, new { username = username?.ToLower() });
             }
         }
@@ -61,8 +61,8 @@ namespace TellaVio.Repository
         {
             using (var conn = GetConnection())
             {
-                var sql = $"select * from mqttclient where {"username".GetLowerCase()}=@username AND password=@password";
-                sql = sql.GetLimitX(1);
+                var sql = $"select * from mqttclient where {sqlFormatter.GetLowerCase("username")}=@username AND password=@password";
+                sql = sqlFormatter.GetLimitX(sql, 1);
                 return await DbConnectionExtension.QueryFirstOrDefaultAsync<MqttClient>(conn, sql, logger, new { username = username?.ToLower(), password = password });
             }
         }

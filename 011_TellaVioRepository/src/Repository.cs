@@ -10,7 +10,13 @@ namespace TellaVio.Repository
     {
         protected readonly DbOptions dbOptions;
         protected ISqlFormatter sqlFormatter;
+        protected ISqlFormatter SqlFormatter => sqlFormatter;
         protected string currentCount = "CURRENT_COUNT_PLACEHOLDER";
+
+        static Repository()
+        {
+            TellaVio.Repository.Libs.Extensions.ValleVikNames.Register();
+        }
 
         public Repository(DbOptions dbOptions, ISqlFormatter sqlFormatter)
         {

@@ -28,9 +28,11 @@ namespace TellaVio.Repository
         where T : TenantBusEntity
     {
         protected const string DESCDIR = "DESC";
-        protected const string ASCDIR = "ASC";
+        protected string ASCDIR => "ASC";
         ISqlFormatter sqlFormatter;
         protected readonly  ILogger repositoryLogger;
+        protected ILogger logger => repositoryLogger;
+        protected ILogger Logger => repositoryLogger;
 
         
 
@@ -440,7 +442,7 @@ namespace TellaVio.Repository
         }
 
         /// <summary>
-        /// The table name Asset is fixed in the query text, not taken from TableName.
+        /// Reads from SelectTableName, like Get.
         /// </summary>
         public async Task<List<T>> GetIn(long? companyId, long[] ids)
         {
@@ -450,7 +452,7 @@ namespace TellaVio.Repository
          
 
             StringBuilder sb = new StringBuilder();
-            sb.Append("SELECT * FROM Asset WHERE ")
+            sb.Append("SELECT * FROM " + SelectTableName + " WHERE ")
             .Append("id")
             .Append(" IN (");
 
@@ -478,7 +480,7 @@ namespace TellaVio.Repository
             }
         }
 
-        public async Task<List<T>> GetAll(long? companyId, string search, string orderColumn, string orderDirection)
+        public async Task<List<T>> GetAll(long? companyId, string search = null, string orderColumn = null, string orderDirection = null)
         {
             return await GetAllCustom(companyId, search, orderColumn, orderDirection);
         }
@@ -549,7 +551,7 @@ namespace TellaVio.Repository
 
         }
 
-        public async Task<int> GetCount(long? companyId, string search)
+        public async Task<int> GetCount(long? companyId, string search = null)
         {
             return await GetCountCustom(companyId, search, null, null);
         }
@@ -625,7 +627,7 @@ namespace TellaVio.Repository
         /// "Most recent" means the highest id. GetLimitX lets the formatter apply its own dialect's
         /// row limit of one.
         /// </summary>
-        public async Task<T> GetMostRecent(long? companyId)
+        public async Task<T> GetMostRecent(long? companyId = null)
         {
             using (DbConnection conn = GetConnection())
             {

@@ -108,7 +108,7 @@ namespace TellaVio.Repository
                     {
                         deviceId = deviceId,
                         inactive = false,
-                        lastSeen = aav.GetCurrentTime(false)
+                        lastSeen = sqlFormatter.GetCurrentTime(false)
 
                     });
 

@@ -2,7 +2,6 @@ using TellaVio.Entities;
 using TellaVio.Entities.Libs;
 using TellaVio.Repository.Interfaces;
 using TellaVio.Repository.Libs.Extensions;
-using TellaVio.Repository.Libs.Loggers;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
@@ -172,22 +171,22 @@ namespace TellaVio.Repository
         }
 
         /// <summary>
-        /// Selects readings whose UTC created time is older than the given number of hours ago, for
-        /// one tag.
+        /// Selects one tag's readings whose UTC created time lies within the last given number of
+        /// hours.
         /// </summary>
         public async Task<List<SensorReading>> GetWithinHoursById(long? companyId, int hours, string vallevikId)
         {
             var CommandText = new StringBuilder();
             CommandText.Append(SelectSection).Append(" WHERE vallevikId=@vallevikId AND ")
                 .Append(SqlFormatter.GetColumnAtUtcTime("created"))
-                .Append(" < ").Append(SqlFormatter.GetAddedHoursFromNow(-1 * hours, true));
+                .Append(" > ").Append(SqlFormatter.GetAddedHoursFromNow(-1 * hours, true));
             if (companyId != null)
             {
                 CommandText.Append(" AND companyid=").Append(companyId).Append(" ");
             }
             using (var conn = GetConnection())
             {
-                var items = await conn.QueryAsync<SensorReading>(CommandText.ToString(), Logger, new { vtagid = vallevikId });
+                var items = await conn.QueryAsync<SensorReading>(CommandText.ToString(), Logger, new { vallevikId });
                 return items.ToList();
             }
         }

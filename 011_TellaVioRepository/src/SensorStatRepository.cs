@@ -1,7 +1,6 @@
 using TellaVio.Entities;
 using TellaVio.Repository.Interfaces;
 using TellaVio.Repository.Libs.Extensions;
-using TellaVio.Repository.Libs.Loggers;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;

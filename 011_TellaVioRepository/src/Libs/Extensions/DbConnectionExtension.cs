@@ -19,6 +19,7 @@ namespace TellaVio.Repository.Libs.Extensions
         public static Task<int> ExecuteAsync(this IDbConnection cnn, string sql, ILogger logger, object param = null, IDbTransaction transaction = null, int? commandTimeout = null,
              CommandType? commandType = null)
         {
+            param = ValleVikNames.Parameters(sql, param);
             WriteLog(logger, sql, param);
 
             // Passes a CommandDefinition, unlike the other wrappers, which use Dapper's positional
@@ -29,6 +30,7 @@ namespace TellaVio.Repository.Libs.Extensions
         public static async Task<IEnumerable<T>> QueryAsync<T>(this IDbConnection cnn, string sql, ILogger logger, object param = null, IDbTransaction transaction = null, int? commandTimeout = null,
              CommandType? commandType = null)
         {
+            param = ValleVikNames.Parameters(sql, param);
             WriteLog(logger, sql, param);
 
             return  await cnn.QueryAsync<T>(sql, param, transaction, commandTimeout, commandType);
@@ -37,6 +39,7 @@ namespace TellaVio.Repository.Libs.Extensions
         public static async Task<IEnumerable<dynamic>> QueryAsync(this IDbConnection cnn, string sql, ILogger logger, object param = null, IDbTransaction transaction = null, int? commandTimeout = null,
     CommandType? commandType = null)
         {
+            param = ValleVikNames.Parameters(sql, param);
             WriteLog(logger, sql, param);
 
             return await cnn.QueryAsync(sql, param, transaction, commandTimeout, commandType);
@@ -46,6 +49,7 @@ namespace TellaVio.Repository.Libs.Extensions
         public static async Task<T> QuerySingleOrDefaultAsync<T>(this IDbConnection cnn, string sql, ILogger logger, object param = null, IDbTransaction transaction = null, int? commandTimeout = null,
             CommandType? commandType = null)
         {
+            param = ValleVikNames.Parameters(sql, param);
             WriteLog(logger, sql, param);
 
             return await cnn.QuerySingleOrDefaultAsync<T>(sql, param, transaction, commandTimeout, commandType);
@@ -54,6 +58,7 @@ namespace TellaVio.Repository.Libs.Extensions
         public static async Task<T> QuerySingleAsync<T>(this IDbConnection cnn, string sql, ILogger logger, object param = null, IDbTransaction transaction = null, int? commandTimeout = null,
 CommandType? commandType = null)
         {
+            param = ValleVikNames.Parameters(sql, param);
             WriteLog(logger, sql, param);
 
             return await cnn.QuerySingleAsync<T>(sql, param, transaction, commandTimeout, commandType);
@@ -62,6 +67,7 @@ CommandType? commandType = null)
         public static async Task<T> QueryFirstOrDefaultAsync<T>(this IDbConnection cnn, string sql, ILogger logger, object param = null, IDbTransaction transaction = null, int? commandTimeout = null,
             CommandType? commandType = null)
         {
+            param = ValleVikNames.Parameters(sql, param);
             WriteLog(logger, sql, param);
 
             return await cnn.QueryFirstOrDefaultAsync<T>(sql, param, transaction, commandTimeout, commandType);
@@ -70,6 +76,7 @@ CommandType? commandType = null)
         public static async Task<T> ExecuteScalarAsync<T>(this IDbConnection cnn, string sql, ILogger logger, object param = null, IDbTransaction transaction = null, int? commandTimeout = null,
             CommandType? commandType = null)
         {
+            param = ValleVikNames.Parameters(sql, param);
             WriteLog(logger, sql, param);
 
             return await cnn.ExecuteScalarAsync<T>(sql, param, transaction, commandTimeout, commandType);

@@ -1,0 +1,18 @@
+using TellaVio.Entities;
+using TellaVio.Entities.Libs;
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Threading.Tasks;
+
+namespace TellaVio.Repository.Interfaces
+{
+    /// <summary>
+    /// The calls of AntennaRepository, declared from its public methods.
+    /// </summary>
+    public interface IAntennaRepository : IRepository<Antenna>
+    {
+        Task DeleteByReader(long readerId);
+        Task<List<Antenna>> GetByReader(long readerId);
+    }
+}

@@ -1,0 +1,17 @@
+using TellaVio.Entities;
+using TellaVio.Entities.Libs;
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Threading.Tasks;
+
+namespace TellaVio.Repository.Interfaces
+{
+    /// <summary>
+    /// The calls of MaintenanceHistoryRepository, declared from its public methods.
+    /// </summary>
+    public interface IMaintenanceHistoryRepository : IRepository<MaintenanceHistory>
+    {
+        Task<List<MaintenanceHistory>> GetByAsset(long? companyId, long assetId);
+    }
+}
