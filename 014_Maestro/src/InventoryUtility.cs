@@ -1,6 +1,7 @@
 using System;
 
 using Maestro.Properties;
+using Seagull.Framework.Utility;
 
 namespace Maestro
 {
@@ -67,7 +68,7 @@ namespace Maestro
         {
             for (int i = map.GetLowerBound(0); i <= map.GetUpperBound(0); i++)
             {
-                if (Utility.EqualInvariantCultureIgnoreCase(map[i, 1], text))
+                if (StringUtility.EqualInvariantCultureIgnoreCase(map[i, 1], text))
                     return map[i, 0];
             }
 
@@ -78,7 +79,7 @@ namespace Maestro
         {
             for (int i = map.GetLowerBound(0); i <= map.GetUpperBound(0); i++)
             {
-                if (Utility.EqualInvariantCultureIgnoreCase(map[i, 0], text))
+                if (StringUtility.EqualInvariantCultureIgnoreCase(map[i, 0], text))
                     return map[i, 1];
             }
 
@@ -93,10 +94,10 @@ namespace Maestro
         {
             for (int i = map.GetLowerBound(0); i <= map.GetUpperBound(0); i++)
             {
-                if (Utility.EqualInvariantCultureIgnoreCase(map[i, 0], text))
+                if (StringUtility.EqualInvariantCultureIgnoreCase(map[i, 0], text))
                     return true;
 
-                if (Utility.EqualInvariantCultureIgnoreCase(map[i, 1], text))
+                if (StringUtility.EqualInvariantCultureIgnoreCase(map[i, 1], text))
                     return true;
             }
 

@@ -199,7 +199,7 @@ namespace Maestro
             if (ComputerUtility.IsClustered())
                 return false;
 
-            if (Utility.EqualInvariantCultureIgnoreCase(computerName, _hostName))
+            if (StringUtility.EqualInvariantCultureIgnoreCase(computerName, _hostName))
                 return true;
 
             return false;
@@ -272,7 +272,7 @@ namespace Maestro
                 foreach (string printer in PrinterSettings.InstalledPrinters)
                 {
                     if (PrinterUtility.IsPrinterLocal(printer) == false &&
-                        Utility.EqualInvariantCultureIgnoreCase(printer, printerName))
+                        StringUtility.EqualInvariantCultureIgnoreCase(printer, printerName))
                         return true;
                 }
             }

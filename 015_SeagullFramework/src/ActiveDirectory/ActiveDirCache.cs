@@ -4,7 +4,6 @@ using System.DirectoryServices.AccountManagement;
 using System.Management;
 using System.Security.Principal;
 using System.Collections.Concurrent;
-using Seagull.Framework.IO;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;

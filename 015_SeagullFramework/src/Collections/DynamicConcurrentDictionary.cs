@@ -73,7 +73,7 @@ namespace Seagull.Framework.Collections
   
         public void Serialize(XmlWriter writer)
         {
-            Serializer.WriteObject<object>(writer, this);
+            Serializer.WriteObject(writer, this);
         }
 
         public override IEnumerable<string> GetDynamicMemberNames()
@@ -317,14 +317,14 @@ namespace Seagull.Framework.Collections
                     {
                         // System.String type handling
                         writer.WriteAttributeString("Type", typeof(string).FullName);
-                        Serializer.WriteObject<object>(writer, new SerializableString(item.Value as string), "Value");
+                        Serializer.WriteObject(writer, new SerializableString(item.Value as string), "Value");
                     }
                     else
                     {
                         if (type != null)
                             writer.WriteAttributeString("Type", type.FullName);
 
-                        Serializer.WriteObject<object>(writer, item.Value, "Value");
+                        Serializer.WriteObject(writer, item.Value, "Value");
                     }
 
                     writer.WriteEndElement();

@@ -15,6 +15,18 @@ namespace Seagull.Framework.JavaScriptEngine
         public const int ErrorType_TargetInvocationError = 3;
         public const int ErrorType_ScriptError = 4;
         public const int ErrorType_GeneralJavaScriptError = 5;
+
+        /// <summary>
+        /// The names JavaScriptEngine throws with, on the codes above.
+        /// </summary>
+        public static class ErrorCode
+        {
+            public const int ScriptMissingReturnValue = ErrorType_ResultIsJavaScriptUndefinedValue;
+            public const int ScriptInvalidReturnValue = ErrorType_ResultIsNotSupportedVariableDataType;
+            public const int HostCodeExecutionFailed = ErrorType_TargetInvocationError;
+            public const int ScriptExecutionFailed = ErrorType_ScriptError;
+            public const int ScriptEvaluationFailed = ErrorType_GeneralJavaScriptError;
+        }
         #endregion
 
         #region 属性

@@ -6,6 +6,8 @@ using System.Threading;
 namespace Seagull.Framework.Threading
 {
     #region SyncroSet Class
+    // A second, older copy of SyncroSet; Threading/SyncroSet.cs is the fuller one and the one built.
+#if SYNCROSET_THREADLIB_COPY
 
         /// <summary>
         /// Parallel lists: _bShutdown[i] marks whether _waitHandles[i] is a shutdown handle, so
@@ -103,6 +105,7 @@ namespace Seagull.Framework.Threading
             }
         }
 
+#endif
     #endregion SyncroSet Class
 
     #region TemplateThread Class

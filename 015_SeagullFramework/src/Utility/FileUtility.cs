@@ -1,5 +1,4 @@
 using Seagull.Framework.Extensions;
-using Seagull.Framework.IO;
 using Seagull.Framework.Logging;
 using Seagull.Framework.Properties;
 using Seagull.Framework.Win32;
@@ -241,22 +240,22 @@ namespace Seagull.Framework.Utility
             // Works on the extension alone because UsefileAttributes is set, so the file need not
             // exist.
             Shell32.SHFILEINFO shinfo = new Shell32.SHFILEINFO();
-            uint flags = (uint)(Shell32.SHGFI.Icon | Shell32.SHGFI.UsefileAttributes);
+            uint flags = Shell32.SHGFI_ICON | Shell32.SHGFI_USEFILEATTRIBUTES;
 
             if (linkOverlay == true)
             {
-                flags += (uint)Shell32.SHGFI.LinkOverlay;
+                flags += Shell32.SHGFI_LINKOVERLAY;
             }
 
             if (largeIcon == true)
             {
                 // LargeIcon is zero, so adding it leaves flags unchanged; adding works because
                 // each flag is a separate bit.
-                flags += (uint)Shell32.SHGFI.LargeIcon; /* not really required (0x000000000) */
+                flags += Shell32.SHGFI_LARGEICON; /* not really required (0x000000000) */
             }
             else
             {
-                flags += (uint)Shell32.SHGFI.SmallIcon;
+                flags += Shell32.SHGFI_SMALLICON;
             }
 
             string ext = Path.GetExtension(fileName);

@@ -1,5 +1,4 @@
 using System;
-using Seagull.Framework.UserInterface;
 
 
 namespace Seagull.Framework.Utility

@@ -53,8 +53,8 @@ namespace Seagull.Framework.Utility
                 if (string.IsNullOrEmpty(_btName))
                 {
                     string exePath = Application.ExecutablePath;
-                    string configDir = IO.Path.GetDirectoryName(exePath);
-                    string oemPath = IO.Path.Combine(configDir, "oem.ini");
+                    string configDir = System.IO.Path.GetDirectoryName(exePath);
+                    string oemPath = System.IO.Path.Combine(configDir, "oem.ini");
                     IniFile rwini = new IniFile(oemPath);                    
                     _btName = rwini.ReadValue("OEM Information", "BtName");
                     if (String.IsNullOrEmpty(_btName))

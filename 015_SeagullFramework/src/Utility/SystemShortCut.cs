@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
 using System.Text;
 using System.Security;
 using System.Collections.Generic;
@@ -15,7 +16,7 @@ namespace Seagull.Framework.Utility
     {
         #region Consts
 
-        const uint STGM_READ = 0;
+        const int STGM_READ = 0;
         const int MAX_PATH = 260;
 
         #endregion

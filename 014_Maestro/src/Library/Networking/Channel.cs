@@ -9,7 +9,6 @@ using System.Security.Principal;
 using Microsoft.Win32;
 
 using Seagull.Framework;
-using Seagull.Framework.Security;
 using Seagull.Framework.Utility;
 
 namespace Maestro.Library.Networking
@@ -134,10 +133,10 @@ namespace Maestro.Library.Networking
         /// </summary>
         public static bool IsLocal(string server)
         {
-            if (Utility.EqualInvariantCultureIgnoreCase(server, "localhost"))
+            if (StringUtility.EqualInvariantCultureIgnoreCase(server, "localhost"))
                 return true;
 
-            if (Utility.EqualInvariantCultureIgnoreCase(server, _hostName))
+            if (StringUtility.EqualInvariantCultureIgnoreCase(server, _hostName))
                 return true;
 
             return false;
