@@ -45,6 +45,7 @@ namespace TellaVio.Client.Tests
                 var (status, reply) = Respond(request);
                 context.Response.StatusCode = status;
                 var bytes = System.Text.Encoding.UTF8.GetBytes(reply);
+                context.Response.ContentLength64 = bytes.Length;
                 await context.Response.OutputStream.WriteAsync(bytes);
                 context.Response.Close();
             }
