@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -82,7 +83,7 @@ namespace TellaVio.Installer.Libs
             tempVersionNumber = tempVersionNumber.Replace(".", "");
             if (decimalPosition != -1)
                 tempVersionNumber = tempVersionNumber.Substring(0, decimalPosition) + "." + tempVersionNumber.Substring(decimalPosition);
-            return Convert.ToDouble(tempVersionNumber);
+            return Convert.ToDouble(tempVersionNumber, CultureInfo.InvariantCulture);
         }
         private void DoInstallation(double versionNumber)
         {
@@ -150,15 +151,14 @@ namespace TellaVio.Installer.Libs
             }
         }
         /// <summary>
-        /// Runs each block of a script separated by a blank line (CRLF CRLF) as its own command
-        /// inside the shared transaction. Files saved with LF-only line endings run as a single
-        /// command.
+        /// Runs each block of a script separated by a blank line (CRLF CRLF or LF LF) as its own
+        /// command inside the shared transaction.
         /// </summary>
         public void RunTransaction(string filename, string schemaData, IDbConnection connection, IDbTransaction transaction)
         {
             if (schemaData.Length > 0)
             {
-                string[] scripts = schemaData.Split(new string[] {"\r\n\r\n"}, StringSplitOptions.RemoveEmptyEntries);
+                string[] scripts = schemaData.Split(new string[] {"\r\n\r\n", "\n\n"}, StringSplitOptions.RemoveEmptyEntries);
                 try
                 {
                     
@@ -214,8 +214,8 @@ namespace TellaVio.Installer.Libs
                         string filename = filenames[j];
                         // The version is the text before the first dash of the file name, e.g.
                         // "3.2-addAssets.sql" gives 3.2.
-                        string versionNum = (filenames[j].Substring(filenames[j].LastIndexOf("\\") + 1).Split('-')[0]);
-                        double versionDouble = Convert.ToDouble(versionNum);
+                        string versionNum = (Path.GetFileName(filenames[j]).Split('-')[0]);
+                        double versionDouble = Convert.ToDouble(versionNum, CultureInfo.InvariantCulture);
 
                         if (versionDouble > versionNumber)
                         {

@@ -5,7 +5,7 @@ namespace TellaVio.Installer.Models
         /// <summary>
         /// Returns the chosen path, or an empty string when the dialog is cancelled or closed.
         /// </summary>
-        public string OpenFileDialog(string defaultExtension = "", string filter = "", string defaultPath = "")
+        public string OpenFileDialog(string defaultPath, string defaultExtension = "", string filter = "")
         {
             Microsoft.Win32.OpenFileDialog d = new Microsoft.Win32.OpenFileDialog();
             d.Filter = filter;

@@ -81,9 +81,9 @@ namespace TellaVio.Installer.Libs.DatabaseInstallers
                         // Lowercased and double-quoted so the stored name matches the lookup in
                         // DatabaseExists; embedded quotes are doubled, e.g. a"b becomes "a""b".
                         string quotedName = "\"" + databaseName.ToLower().Replace("\"", "\"\"") + "\"";
-                        // Collation names like English_United States.1252 are Windows locale names
-                        // and exist only on servers that provide that locale.
-                        string q = $"CREATE DATABASE {quotedName} WITH OWNER = postgres ENCODING = 'UTF8' TABLESPACE = pg_default LC_COLLATE = 'English_United States.1252' LC_CTYPE = 'English_United States.1252' CONNECTION LIMIT = -1;";
+                        // Copies template0 with the server's own default locale, so UTF8 can be
+                        // chosen whatever encoding template1 has, on Windows and Linux servers alike.
+                        string q = $"CREATE DATABASE {quotedName} WITH OWNER = postgres TEMPLATE = template0 ENCODING = 'UTF8' TABLESPACE = pg_default CONNECTION LIMIT = -1;";
                         await conn.ExecuteAsync(q);
 
                     }

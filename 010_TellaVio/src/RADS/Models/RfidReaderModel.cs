@@ -1,7 +1,6 @@
 namespace TellaVio.RADS.Models
 {
     using TellaVio.Client.Interface;
-    using TellaVio.Devices.Exceptions;
     using TellaVio.Devices.Interfaces;
     using TellaVio.Devices.Libs;
     using TellaVio.Entities;
@@ -61,6 +60,7 @@ namespace TellaVio.RADS.Models
 
             // disconnect from the existing reader if exists
             _reader = reader;
+            _model.SetSavedReaderName(reader.Name);
             // The old device leaves auto mode and disconnects before the new one is created.
             if (_iReader != null)
             {

@@ -63,7 +63,7 @@ namespace TellaVio.RADS.ViewModels
 
                 foreach (var asset in checkOutAssets)
                 {
-                    asset.CheckedOutTo = "Checked Out";
+                    asset.CheckinStatus = "Checked Out";
                     asset.CheckedOutTo = user.Username;
                     asset.LastObservedTime = DateTime.Now;
 

@@ -52,6 +52,8 @@ namespace TellaVio.RADS.ViewModels
             this.readerRepo = readerRepo;
             this.userRepo = userRepo;
             this.resourceModel = resourceModel;
+            // SmartCardModel publishes each card it reads; a card signs its user in as a scan does.
+            Hub.Default.Subscribe<SmartCardReadMessage>(async message => await SmartCardRead(message.Message));
         }
 
         private string _username = string.Empty;
