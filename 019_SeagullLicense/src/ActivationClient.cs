@@ -110,7 +110,7 @@ namespace Seagull.License
                 }
                 catch (Exception ex)
                 {
-                    _log.Error("ActivatePKC: ", ex.Message);
+                    _log.Error("ActivatePKC: {0}", ex.Message);
                     continue;
                 }                
             }
@@ -183,7 +183,7 @@ namespace Seagull.License
                 }
                 catch (Exception ex)
                 {
-                    _log.Error("DeactivatePKC: ", ex.Message);
+                    _log.Error("DeactivatePKC: {0}", ex.Message);
                 }
             }
 
@@ -254,7 +254,7 @@ namespace Seagull.License
                 }
                 catch (Exception ex)
                 {
-                    _log.Error("GetActivatedPKCInfo: ", ex.Message);
+                    _log.Error("GetActivatedPKCInfo: {0}", ex.Message);
                     continue;
                 }                
             }
@@ -330,7 +330,7 @@ namespace Seagull.License
                 }
                 catch(Exception ex)
                 {
-                    _log.Error("MovePKC: ", ex.Message);
+                    _log.Error("MovePKC: {0}", ex.Message);
                     continue;
                 }
             }

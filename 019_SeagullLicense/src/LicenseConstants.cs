@@ -59,5 +59,44 @@ namespace Seagull.License
         UserAndGroupPermissions = 1004,
     }
     #endregion FeatureId
-   
+
+    /// <summary>
+    /// The licence's own enums, as ILicense and PKCLicenseInfo name them.
+    /// </summary>
+    public static class LicenseConstants
+    {
+        public enum ActivationState
+        {
+            NotActivated,
+            Activated
+        }
+
+        /// <summary>Numbered like BtEdition; PKCLicenseInfo.Edition holds one of these as a number.</summary>
+        public enum Edition
+        {
+            Unknown = 0,
+            Free = 1,
+            Starter = 2,
+            Professional = 3,
+            Automation = 4,
+            Enterprise = 5
+        }
+
+        public enum LanguageTier
+        {
+            International
+        }
+
+        public enum LicensedRegion
+        {
+            Unknown,
+            All
+        }
+
+        public enum KeyState
+        {
+            Invalid,
+            Valid
+        }
+    }
 }

@@ -5,6 +5,7 @@ namespace Seagull.License
     using System.Linq;
     using System.Text;
     using System.Windows.Forms;
+    using BtLicense;
     using Edition;
     using Security;
     using Seagull.Framework.AppManager;
@@ -295,10 +296,8 @@ namespace Seagull.License
                 case SecurityFeature.Logging:
                 case SecurityFeature.DigitalSignatures:
                 case SecurityFeature.Encryption:
-                    // This compares the raw numeric edition value with the literal 200, not with a
-                    // named BtEditionLevel member. Renumbering that enum changes which editions
-                    // pass, so keep it in step with the same literal in GetApplicationVisibility.
-                    return (Int32)EditionLevel >= 200; // must be either starter, pro, auto or enterprise
+                    // Starter is the lowest edition that passes; Free does not.
+                    return (Int32)EditionLevel >= (Int32)BtEditionLevel.StarterEdition; // must be either starter, pro, auto or enterprise
                 // Any SecurityFeature not listed above is refused rather than allowed.
                 default: // has to be a Feature defined, but we missed it.
                     return false;
@@ -701,9 +700,8 @@ namespace Seagull.License
         // method doc same as above
         private static ApplicationVisiblity GetApplicationVisibility(string appName, BtEditionLevel levelToTest)
         {
-            // This uses the same literal threshold as the security check. Any edition whose
-            // numeric value is below 200 hides every program, including those the switch below
-            // would mark Visible for all editions.
+            // Any edition whose numeric value is below 200 (Free) hides every program, including
+            // those the switch below would mark Visible for all editions.
             if ((int)levelToTest < 200)
             {
                 return ApplicationVisiblity.Hidden;

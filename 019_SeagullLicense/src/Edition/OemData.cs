@@ -129,7 +129,7 @@ namespace Seagull.License.Edition
         public void Initialize()
         {
             PCTLicensedEdition = BtEditionLevel.UnknownEdition ;
-            ApplicationName = AppManager.ApplicationName.CurrentApplicationFriendlyName;
+            ApplicationName = Framework.AppManager.ApplicationName.CurrentApplicationFriendlyName;
 
             if (!IsValid)
             {
@@ -153,7 +153,7 @@ namespace Seagull.License.Edition
                     Name = node.GetAttributeValue<string>("Name", "en-US");
                     // The friendly name changes only when the root element carries a Name
                     // attribute.
-                    ApplicationName = string.Format(Resources.OEMAppName, AppManager.ApplicationName.CurrentApplicationFriendlyName, Name);
+                    ApplicationName = string.Format(Resources.OEMAppName, Framework.AppManager.ApplicationName.CurrentApplicationFriendlyName, Name);
                 }
 
                 node = xmlDoc.SelectSingleNode("/OEM/About");

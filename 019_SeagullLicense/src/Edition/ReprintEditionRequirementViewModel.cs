@@ -100,11 +100,11 @@ namespace Seagull.License.Edition
                 case ButtonType.Continue:
                 case ButtonType.Yes:
                 case ButtonType.RunAivationWizard:
-                    TryClose(true);
+                    TryCloseAsync(true);
                     break;
 
                 default:
-                    TryClose(false);
+                    TryCloseAsync(false);
                     break;
             }
         }
