@@ -12,6 +12,8 @@ namespace TellaVio.Entities
         public string GrantType { get; set; }
         public string Secret { get; set; }
         public bool AllowRefreshTokens { get; set; }
+        /// <summary>Space-separated scopes the client may ask for (read by the web token server; no column yet, so null).</summary>
+        public string Scopes { get; set; }
 
         private const string SecretChars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
 

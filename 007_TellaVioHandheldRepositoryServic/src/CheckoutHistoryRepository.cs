@@ -1,7 +1,5 @@
 using TellaVio.Client.Interface;
 using TellaVio.Entities;
-using TellaVio.Entities.Client.Interface;
-using TellaVio.Entities.Interface;
 using TellaVio.Entities.Libs;
 using TellaVio.HandheldRepository.Libs;
 using System;

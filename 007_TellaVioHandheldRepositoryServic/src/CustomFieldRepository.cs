@@ -46,7 +46,7 @@ namespace TellaVio.HandheldRepository.Services
 
                 foreach (var poco in pocos)
                 {
-                    await iSqlLite.GetConnection("Update").InsertAsync(poco);
+                    await HandheldSchema.Insert(iSqlLite.GetConnection("Update"), "customfield", poco);
 
                     // A null CustomFieldValues throws here, after the field row is already
                     // inserted.

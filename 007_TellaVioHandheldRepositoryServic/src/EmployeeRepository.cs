@@ -1,7 +1,6 @@
 using TellaVio.Client.Interface;
 using TellaVio.Entities;
 using System.Threading.Tasks;
-using TellaVio.Entities.Interface;
 using TellaVio.Entities.Libs;
 using System.Linq;
 using TellaVio.HandheldRepository.Libs;

@@ -1,6 +1,5 @@
 using TellaVio.Client.Interface;
 using TellaVio.Entities;
-using TellaVio.Entities.Interface;
 using TellaVio.Entities.Libs;
 using TellaVio.HandheldRepository.Libs;
 using System;
@@ -23,7 +22,7 @@ namespace TellaVio.HandheldRepository.Services
 		}
 
         public override string[] SearchColumns => new[] { "vtagid", "name", "locationname" };
-        public override string TableName => "FixedValleVik";
+        public override string TableName => "FixedVTag";
         public override string SelectTableName => "fixedvtag";
         public override string DefaultOrderColumn => "vtagid";
         public override string DefaultOrderDirection => "desc";

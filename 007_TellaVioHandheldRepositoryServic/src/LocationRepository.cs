@@ -1,7 +1,5 @@
 using TellaVio.Client.Interface;
 using TellaVio.Entities;
-using TellaVio.Entities.Client.Interface;
-using TellaVio.Entities.Interface;
 using TellaVio.Entities.Libs;
 using TellaVio.HandheldRepository.Libs;
 using System;
@@ -48,7 +46,7 @@ namespace TellaVio.HandheldRepository.Services
                 {
                     // Example: 30 days at noon today gives a cutoff of noon 30 days ago; zero uses
                     // the current moment.
-                    var compareDate = DateTime.Now.AddDays(-1 * daysSinceInventory.Value);
+                    var compareDate = DateTimeOffset.Now.AddDays(-1 * daysSinceInventory.Value);
                     // The AND is only added when the site clause already exists, so the combined
                     // condition stays valid.
                     if (baseQuery.Length > 0)

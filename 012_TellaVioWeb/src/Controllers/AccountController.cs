@@ -46,6 +46,7 @@ public class AccountController : Controller
         {
             RedirectUri = "",
         };
+        await HttpContext.SignOutAsync("ServerCookie", properties);
 
         return View("Logout");
     }
@@ -130,9 +131,9 @@ public class AccountController : Controller
         //make sure they haven't tried too many times
         if (model.VerificationCode != sysuser.VerificationCode)
         {
-            sysuser.VerificationAttempts = sysuser.VerificationAttempts + 1;
+            sysuser.VerificationAttempts = (sysuser.VerificationAttempts ?? 0) + 1;
             sysuser.Password = null;
-            await sysuserRepository.Update(sysuser.CompanyID.Value, sysuser, "AuthController");
+            await sysuserRepository.Update(sysuser.CompanyID, sysuser, "AuthController");
 
             if (sysuser.VerificationAttempts < 10)
             {

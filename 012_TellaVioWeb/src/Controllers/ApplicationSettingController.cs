@@ -143,7 +143,7 @@ namespace TellaVio.Web.Controllers
         [Authorize (Policy = "Edit", AuthenticationSchemes = "Token")]
         public async Task AdvanceAssetSerialTo([FromQuery] int serialNumber)
         {
-            await myRepo.AdvanceAssetNameSerial(serialNumber);
+            await myRepo.AdvanceAssetNameSerial(this.GetCompanyID().Value, serialNumber);
             await dataCache.UpdateApplicationSetting();
             var appSetting = await GetMostRecent(null);
 
@@ -181,9 +181,9 @@ namespace TellaVio.Web.Controllers
         {
             madeBy = this.GetUserName() ?? madeBy;
             t.LastModifiedBy = madeBy;
+            var result = await base.Insert(t, madeBy);
             await dataCache.UpdateApplicationSetting();
             Hub.Default.Publish(new ApplicationSettingUpdatedMessage(t));
-            var result = await base.Insert(t, madeBy);
             return result;
         }
 

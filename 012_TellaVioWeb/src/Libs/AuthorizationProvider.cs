@@ -315,11 +315,11 @@ namespace TellaVio.Web.Libs
             TellaVio.Entities.ClientApp client = null;
             if (validatePassword)
             {
-                client = await this.clientAppRepository.GetByClientID(clientId);
+                client = await this.clientAppRepository.GetByClientIDSecret(clientId, secret);
             }
             else
             {
-                client = await this.clientAppRepository.GetByClientIDSecret(clientId, secret);
+                client = await this.clientAppRepository.GetByClientID(clientId);
             }
 
             if (client != null)

@@ -40,6 +40,6 @@ public class BatchObservation
 
     public override string ToString()
     {
-        return $"{this.Timestamp.Ticks}:{this.ReaderID}:{this.RSSI}:{this.NearestFixed}";
+        return $"{this.Timestamp.Ticks}:{this.ReaderID}:{this.Antenna}:{this.RSSI}:{this.NearestFixed}";
     }
 }

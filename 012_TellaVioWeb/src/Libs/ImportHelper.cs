@@ -1,6 +1,5 @@
 using TellaVio.Entities;
 using Newtonsoft.Json;
-using ServiceStack.Redis.Messaging;
 using System.Text;
 using OfficeOpenXml;
 using TellaVio.HandheldRepository.Libs;

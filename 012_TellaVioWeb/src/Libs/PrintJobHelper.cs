@@ -135,10 +135,10 @@ namespace TellaVio.Web.Libs
 
 
                         this.AddPrintField(printFields, "asset.listvalue1", "listvalue1", asset.ListValue1);
-                        this.AddPrintField(printFields, "asset.listvalue2", "listvalue2", asset.ListValue1);
-                        this.AddPrintField(printFields, "asset.listvalue3", "listvalue3", asset.ListValue1);
-                        this.AddPrintField(printFields, "asset.listvalue4", "listvalue4", asset.ListValue1);
-                        this.AddPrintField(printFields, "asset.listvalue5", "listvalue5", asset.ListValue1);
+                        this.AddPrintField(printFields, "asset.listvalue2", "listvalue2", asset.ListValue2);
+                        this.AddPrintField(printFields, "asset.listvalue3", "listvalue3", asset.ListValue3);
+                        this.AddPrintField(printFields, "asset.listvalue4", "listvalue4", asset.ListValue4);
+                        this.AddPrintField(printFields, "asset.listvalue5", "listvalue5", asset.ListValue5);
 
                         // Publishing hands the field set off. Nothing here waits for printing or
                         // marks the job completed on success.

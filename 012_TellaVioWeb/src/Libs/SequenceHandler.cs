@@ -1,6 +1,3 @@
-using TellaVio.Entities.Libs.Platform;
-using TellaVio.Entities.Libs.Protos;
-using TellaVio.Entities.Libs.Utility;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -14,8 +14,7 @@ namespace TellaVio.Web.Libs.Extensions
             var company = httpContextAccessor?.HttpContext?.User?.FindFirst("cmpid")?.Value;
             long? id = null;
             long companyid;
-            long.TryParse(company ?? "-1", out companyid);
-            if (companyid != -1)
+            if (long.TryParse(company ?? "-1", out companyid) && companyid != -1)
             {
                 id = companyid;
             }
@@ -57,7 +56,7 @@ namespace TellaVio.Web.Libs.Extensions
         /// </summary>
         public static string GetUserName(this Controller controller)
         {
-            var id = controller.HttpContext?.User?.FindFirst("name")?.Value;
+            var id = (controller.HttpContext?.User?.FindFirst("name") ?? controller.HttpContext?.User?.FindFirst(System.Security.Claims.ClaimTypes.Name))?.Value;
 
             return id;
         }

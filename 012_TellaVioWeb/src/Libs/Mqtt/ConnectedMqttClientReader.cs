@@ -1,8 +1,6 @@
-using TellaVio.Web.Managers;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Protocol;
 using MQTTnet.Server;
 using Serilog;

@@ -11,10 +11,12 @@ namespace TellaVio.Web.Libs.Mqtt;
 
 public class MqttManager : IDisposable
 {
-    private IMqttServer mqttServer;
+    private MqttServer mqttServer;
+    private readonly MqttGatewayHandler mqttGatewayHandler;
 
-    public MqttManager()
+    public MqttManager(MqttGatewayHandler mqttGatewayHandler)
     {
+        this.mqttGatewayHandler = mqttGatewayHandler;
     }
 
     public void Dispose()
@@ -24,14 +26,16 @@ public class MqttManager : IDisposable
     public async Task Start()
     {
         var options = new MqttServerOptionsBuilder()
+            .WithDefaultEndpoint()
             .WithConnectionBacklog(100)
             .WithDefaultEndpointPort(1884)
             ;
 
-        var factory = new MqttFactory();
-        mqttServer = factory.CreateMqttServer();
+        var factory = new MqttServerFactory();
+        mqttServer = factory.CreateMqttServer(options.Build());
+        mqttGatewayHandler.Attach(mqttServer);
 
-        await mqttServer.StartAsync(options.Build());
+        await mqttServer.StartAsync();
     }
 
     public async Task Stop()

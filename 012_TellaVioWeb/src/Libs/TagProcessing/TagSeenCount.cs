@@ -53,7 +53,9 @@ namespace TellaVio.Web.Libs.TagProcessing
             {
                 LastValue = splitString[0],
                 Count = Count,
-                LastSaveTime = LastSaveTime
+                LastSaveTime = LastSaveTime,
+                LastSeen = LastSeen,
+                TagID = tagId
             };
 
             return stats;

@@ -238,7 +238,7 @@ namespace TellaVio.Web.Libs.Workers
                                 else if (updateLocationHistory && alertingAction != null)
                                 {
                                     logger.LogInformation("BatchREadHandler.. running alerting action. TagID={0}. Reader={1}. Location={2}", tagRead.TagID, reader.Name, location?.Name);
-                                    await alertingActionHandler.RunAlertingAction(alertingAction, tagRead, null, "Asset Moved");
+                                    await alertingActionHandler.RunAlertingAction(alertingAction, tagRead, reader, "Asset Moved");
                                 }
                                 alertingAction = null;
                             }

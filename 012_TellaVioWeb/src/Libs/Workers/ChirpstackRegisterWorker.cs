@@ -120,24 +120,24 @@ namespace TellaVio.Web.Libs.Workers
 					// Per-asset try so one failing tag does not stop the rest of the batch.
 					try
 					{
-						// devEui is read but not used; the device fields below all take appKey.
-						var devEui = asset.ValleVikGpsAppKey?.ToLower();
-						var appKey = asset.ValleVikGpsDeviceID?.ToLower();
+						// The device is named by its EUI; an asset without its own app key gets VTAGGPSAPPKEY.
+						var devEui = asset.ValleVikGpsDeviceID?.ToLower();
+						var appKey = asset.ValleVikGpsAppKey?.ToLower();
 
 						// Assets with no value here are skipped and stay unregistered, so they are
 						// retried every pass.
-						if (string.IsNullOrWhiteSpace(appKey)) continue;
+						if (string.IsNullOrWhiteSpace(devEui)) continue;
 
 						var device = new ChirpstackClient.Device()
 						{
 							applicationID = chirpstackStatus.ApplicationID,
-							description = appKey,
-							devEUI = appKey,
+							description = devEui,
+							devEUI = devEui,
 							deviceProfileID = chirpstackStatus.DeviceProfileID,
-							name = appKey
+							name = devEui
 						};
 
-						await chirpstackClient.RegisterDevice(device, VTAGGPSAPPKEY);
+						await chirpstackClient.RegisterDevice(device, string.IsNullOrWhiteSpace(appKey) ? VTAGGPSAPPKEY : appKey);
 						// Marked registered only after RegisterDevice returns; a failure leaves
 						// the flag false and the asset is retried next pass.
 						asset.DeviceRegistered = true;

@@ -432,6 +432,16 @@ namespace TellaVio.Web.Libs.Workers
                         return totalMinutes > OLDCOMMANDTHRESHOLD_MINUTES;
                     }
                 }
+
+                /// <summary>
+                /// The JSON the gateway is sent: this send's CommandID (its reply carries it back),
+                /// the gateway's id and the command for the ValleVik.
+                /// </summary>
+                public async System.Threading.Tasks.Task<string> GetMqttPayload(IDataCache dataCache)
+                {
+                    var reader = await dataCache.GetReader(QueuedCommand.ReaderID.Value);
+                    return Newtonsoft.Json.JsonConvert.SerializeObject(new { CommandID, Gateway = reader?.PhysicalID, QueuedCommand.ValleVikID, QueuedCommand.CommandType, QueuedCommand.CommandText });
+                }
                 
                 
 

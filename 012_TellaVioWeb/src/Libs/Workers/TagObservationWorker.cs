@@ -40,7 +40,7 @@ public class TagObservationWorker {
    IEmployeeRepository employeeRepository,
    ILocationRepository locationRepository,
    IReaderRepository readerRepository,
-   Libs.AlertingActionHandler alertingActionHandler,
+   AlertingActionHandler alertingActionHandler,
    Microsoft.Extensions.Logging.ILogger<TagObservationWorker> logger
         ) {
         this.dataCache = dataCache;

@@ -19,11 +19,11 @@ public class CslTagObservation
 
         var list = Tags.Select(p =>
         {
-            var val = 1;
-            var success = int.TryParse(p.AntennaPort, out val);
+            var success = int.TryParse(p.AntennaPort, out var val);
+            if (!success) val = 1;
 
-            var rssi = -50;
-            success = int.TryParse(p.Rssi, out rssi);
+            success = int.TryParse(p.Rssi, out var rssi);
+            if (!success) rssi = -50;
 
             return new TagObservation
             {
