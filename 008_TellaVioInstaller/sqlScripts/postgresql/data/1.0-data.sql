@@ -1,7 +1,8 @@
 -- The rows a fresh install needs: one company, the settings row with its Version (the
 -- installer compares it with the script versions), a system administrator (no company,
 -- full rights; change the password after the first sign-in) and the client applications
--- of ClientAppSettings. The services' client secrets are made at install time.
+-- of ClientAppSettings. The services' client secrets are made at install time; a service signs in
+-- with client credentials and works for the default company.
 INSERT INTO company (name) VALUES ('Default Company');
 
 INSERT INTO applicationsetting (version, type, company, lastrfidserialnumber, temperatureformat, dateformat, emailmethod,
@@ -14,10 +15,10 @@ VALUES ('1.0', 'postgresql', 'Default Company', 1, 'C', 'MM/dd/yyyy', 'SMTP',
 INSERT INTO sysuser (firstname, lastname, username, password, usertype, lastmodifiedby)
 VALUES ('System', 'Administrator', 'admin', 'admin', 'Create, Edit, Delete', 'installer');
 
-INSERT INTO clientapp (clientid, granttype, secret, allowrefreshtokens) VALUES
-  ('tellavio.web', 'Authorization Code', '<WEB_CLIENT_SECRET>', true),
-  ('TellaVioMobile', 'Resource Owner Credentials', '<MOBILE_CLIENT_SECRET>', true),
-  ('AlarmMonitoringService', 'Client Credentials', md5(random()::text) || md5(random()::text), false),
-  ('TellaVioHandheldSync', 'Client Credentials', md5(random()::text) || md5(random()::text), false),
-  ('TellaVioRADS', 'Client Credentials', md5(random()::text) || md5(random()::text), false),
-  ('TellaVioAlarmNotifier', 'Client Credentials', md5(random()::text) || md5(random()::text), false);
+INSERT INTO clientapp (clientid, granttype, secret, allowrefreshtokens, companyid) VALUES
+  ('tellavio.web', 'Authorization Code', '<WEB_CLIENT_SECRET>', true, NULL),
+  ('TellaVioMobile', 'Resource Owner Credentials', '<MOBILE_CLIENT_SECRET>', true, NULL),
+  ('AlarmMonitoringService', 'Client Credentials', md5(random()::text) || md5(random()::text), false, (SELECT id FROM company WHERE name = 'Default Company')),
+  ('TellaVioHandheldSync', 'Client Credentials', md5(random()::text) || md5(random()::text), false, (SELECT id FROM company WHERE name = 'Default Company')),
+  ('TellaVioRADS', 'Client Credentials', md5(random()::text) || md5(random()::text), false, (SELECT id FROM company WHERE name = 'Default Company')),
+  ('TellaVioAlarmNotifier', 'Client Credentials', md5(random()::text) || md5(random()::text), false, (SELECT id FROM company WHERE name = 'Default Company'));
