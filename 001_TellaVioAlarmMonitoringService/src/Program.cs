@@ -9,6 +9,7 @@ using TellaVio.Client.Interface;
 using TellaVio.Client.Libs;
 using TellaVio.Entities;
 using TellaVio.Entities.Libs;
+using TellaVio.Web.Libs;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using TellaVio.Client.Orion.CachedData;
 using TellaVio.Devices.Interfaces;
 using TellaVio.Entities;
 using Microsoft.Extensions.Logging;
@@ -32,7 +31,7 @@ namespace TellaVio.AlarmMonitoringService
 			catch (Exception ex)
 			{
 				// Rewraps any failure as a plain Exception tagged with this bridge's name.
-				throw new Exception(string.Format("Exception in ResetTagCommandBridge.UpdateCommandData-", ex.Message));
+				throw new Exception(string.Format("Exception in ResetTagCommandBridge.UpdateCommandData-{0}", ex.Message));
 			}
 		}
 	}

@@ -1,7 +1,6 @@
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using TellaVio.Client.Interface;
-using TellaVio.Client.Orion.CachedData;
 using TellaVio.Devices.Interfaces;
 using TellaVio.Entities;
 using Microsoft.Extensions.Logging;

@@ -462,7 +462,7 @@ namespace TellaVio.AlarmMonitoringService.Libs.Handlers
 
       QueuedCommand qc = cip.QueuedCommand;
       logger.LogDebug($@"______________________________RunCommand: Started for on Gateway {gatewayCommands.GatewayID} with data {qc.CommandType}.{qc.CommandText}");
-      // -1 means no handle; the NotImplementedException and other exception paths leave it at -1.
+      // -1 means no handle; the NotSupportedException and other exception paths leave it at -1.
       int commandHandle = -1;
 
       try
@@ -470,7 +470,7 @@ namespace TellaVio.AlarmMonitoringService.Libs.Handlers
         commandHandle = commandBridge.SendCommand(cip.QueuedCommand, iGateway);
         logger.LogDebug($@"______________________________RunCommand: Called SendCommand on Gateway {gatewayCommands.GatewayID} with data {qc.CommandType}.{qc.CommandText}. Got back cmdHandle={commandHandle} ");
       }
-      catch (NotImplementedException nie)
+      catch (NotSupportedException nie)
       {
         qc.Status = "Failed";
         qc.Reason = "This command is not supported by the reader.";

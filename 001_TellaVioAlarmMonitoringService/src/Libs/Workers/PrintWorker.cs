@@ -1,6 +1,7 @@
 using TellaVio.AlarmMonitoringService.Libs.Extensions;
 using TellaVio.Client.Interface;
 using TellaVio.Entities;
+using TellaVio.Web.Libs.Printing;
 using Microsoft.Extensions.Logging;
 using Seagull.BarTender.Print;
 using System;
@@ -138,10 +139,10 @@ namespace TellaVio.AlarmMonitoringService.Libs.Workers
 								AddPrintField(printFields, "asset.date4", "date4", cache.CustomFields, asset.Date4);
 								AddPrintField(printFields, "asset.date5", "date5", cache.CustomFields, asset.Date5);
 								AddPrintField(printFields, "asset.listvalue1", "listvalue1", cache.CustomFields, asset.ListValue1);
-								AddPrintField(printFields, "asset.listvalue2", "listvalue2", cache.CustomFields, asset.ListValue1);
-								AddPrintField(printFields, "asset.listvalue3", "listvalue3", cache.CustomFields, asset.ListValue1);
-								AddPrintField(printFields, "asset.listvalue4", "listvalue4", cache.CustomFields, asset.ListValue1);
-								AddPrintField(printFields, "asset.listvalue5", "listvalue5", cache.CustomFields, asset.ListValue1);
+								AddPrintField(printFields, "asset.listvalue2", "listvalue2", cache.CustomFields, asset.ListValue2);
+								AddPrintField(printFields, "asset.listvalue3", "listvalue3", cache.CustomFields, asset.ListValue3);
+								AddPrintField(printFields, "asset.listvalue4", "listvalue4", cache.CustomFields, asset.ListValue4);
+								AddPrintField(printFields, "asset.listvalue5", "listvalue5", cache.CustomFields, asset.ListValue5);
 
 								PrintOut(printFields, template);
 
@@ -218,7 +219,7 @@ namespace TellaVio.AlarmMonitoringService.Libs.Workers
 					catch (Exception e)
 					{
 						// Log the error and mark the job as done as it will not be done in the future - because of exception
-						logger.LogError("Got error in printing {0}. Error message:", printSummary, e.FullMessage());
+						logger.LogError("Got error in printing {0}. Error message:{1}", printSummary, e.FullMessage());
 
 						// Any exception closes the job for good; it is not added to toProcess and
 						// is not retried.
