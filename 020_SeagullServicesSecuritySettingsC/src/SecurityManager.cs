@@ -86,12 +86,9 @@ namespace Seagull.Services.SecuritySettings.Client
             return Channel.GetFormatEncryptionKeys();
         }
 
-        /// <summary>
-        /// The service call always passes true, whatever value is given for force.
-        /// </summary>
         public void RefreshDynamicPermissions(bool force = true)
         {
-            Channel.RefreshDynamicPermissions(true);
+            Channel.RefreshDynamicPermissions(force);
         }
 
         public void RefreshEditionInformation()

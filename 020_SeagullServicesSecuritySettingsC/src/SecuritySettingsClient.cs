@@ -55,9 +55,12 @@ namespace Seagull.Services.SecuritySettings.Client
         /// </summary>
         private DateTime _lastChannelUse = DateTime.Now;
 
+        // This client's own endpoint; the static above holds only the configured one.
+        private readonly string _endPoint;
+
         private SecuritySettingsClient(string endpointControl)
         {
-            _endPointControlName = endpointControl;
+            _endPoint = endpointControl;
         }
 
         /// <summary>
@@ -243,7 +246,7 @@ namespace Seagull.Services.SecuritySettings.Client
                 }
                 if (_controlProxy == null)
                 {
-                    _controlProxy = new SecuritySettingsServiceProxy(_endPointControlName);
+                    _controlProxy = new SecuritySettingsServiceProxy(_endPoint);
                 }
                 // Every access, not only every successful call, counts as use for the recycle
                 // timer.

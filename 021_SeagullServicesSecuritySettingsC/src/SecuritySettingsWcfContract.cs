@@ -1,8 +1,6 @@
 #region Seagull BarTender Libraries
 
 using Seagull.Framework;
-using Seagull.Framework.Settings;
-using Seagull.Framework.Transports;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ServiceModel;
@@ -243,7 +241,14 @@ namespace Seagull.Services.SecuritySettings.Contracts {
         /// <summary>
         /// The highest namespace used so far; a new application would take 16.
         /// </summary>
-        DataBuilder = 15
+        DataBuilder = 15,
+
+        // Second names the Librarian parts use for applications above; each stands for the same
+        // application, so no namespace is shared between two applications.
+        LibrarianFileStates = Librarian_FileStates,
+        SeagullVault_Seagull = Librarian_FileStates,
+        Vault = Librarian,
+        BitStream = BarTender
     };
 
     #endregion SecurityApplication class
@@ -532,6 +537,36 @@ namespace Seagull.Services.SecuritySettings.Contracts {
         /// permissions in this enum.
         /// </summary>
         Librarian_OpenPublishedFiles = (((int)SecurityApplication.Librarian) << 16) ^ 0x05,
+
+        // Second names the Librarian parts use for the Librarian permissions above.
+        None = NoPermission,
+        Admin = Librarian_Administer,
+        VaultAdministrate = Librarian_Administer,
+        VaultAdministrator = Librarian_Administer,
+        VaultRun = Librarian_Run,
+        VaultUser = Librarian_Run,
+        VaultRead = Librarian_Run,
+        VaultCreateView = Librarian_Run,
+        BitStreamIntegration = Librarian_Run,
+        FileEditComment = Librarian_EditComments,
+        FileRevise = Librarian_EditFiles,
+        VaultChange = Librarian_EditFiles,
+        VaultFileEdit = Librarian_EditFiles,
+        VaultFileEditDraft = Librarian_EditFiles,
+        VaultFileUndeleteDraft = Librarian_EditFiles,
+        Modify = Librarian_EditFiles,
+        Write = Librarian_EditFiles,
+        Workflow_ModifyFiles = Librarian_EditFiles,
+        LibrarianFileOpenLocal = Librarian_EditFiles,
+        FileEditLocation = Librarian_FullFileControl,
+        File_Remove = Librarian_FullFileControl,
+        FileManageSecurity = Librarian_FullFileControl,
+        FileAccess = Librarian_FullFileControl,
+        FileSkipCheckIfFileExists = Librarian_FullFileControl,
+        VaultPublish = Librarian_FullFileControl,
+        LibrarianFileOpenPublished = Librarian_OpenPublishedFiles,
+        Workflow_OpenPublished = Librarian_OpenPublishedFiles,
+        VaultFileOpenLatest = Librarian_OpenPublishedFiles,
         // End of Librarian Permissions ============================================
 
         // Start of PrintStation Permissions ========================================
