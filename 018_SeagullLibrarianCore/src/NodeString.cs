@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Seagull.Framework.Logging;
-using Seagull.Framework.Resources;
 using Seagull.Librarian.Core.Properties;
 using Seagull.Librarian.Core.DataAccess;
 

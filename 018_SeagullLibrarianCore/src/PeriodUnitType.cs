@@ -2,7 +2,6 @@ using System;
 using System.CodeDom.Compiler;
 
 using Seagull.Framework.Logging;
-using Seagull.Framework.Resources;
 using Seagull.Librarian.Core.DataAccess;
 
 namespace Seagull.Librarian.Core

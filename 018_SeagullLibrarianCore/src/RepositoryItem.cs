@@ -22,7 +22,7 @@ namespace Seagull.Librarian.Core
         /// <summary>
         /// Create an item in the repository.
         /// </summary>
-        public static RepositoryItem GetItem(VaultConnection cn, string path, bool create)
+        public static RepositoryItem GetItem(VaultConnection cn, string path, bool create = false)
         {
             // Resolves the path to a node and then loads the item there; with create false a
             // missing node gives null instead of creating folders or the item.
@@ -40,7 +40,7 @@ namespace Seagull.Librarian.Core
         /// <summary>
         /// Create an item in the repository.
         /// </summary>
-        public static RepositoryItem GetItem(VaultConnection cn, int itemID, bool create)
+        public static RepositoryItem GetItem(VaultConnection cn, int itemID, bool create = false)
         {
             // Int32.MinValue after Find is the not-found marker throughout this class, so an
             // unknown itemID returns null before any node lookup.
@@ -67,7 +67,7 @@ namespace Seagull.Librarian.Core
         /// missing item is created and saved with the current time as its creation ticks. Without
         /// create, a missing item yields null.
         /// </summary>
-        public static RepositoryItem GetItem(RepositoryNode location, bool create)
+        public static RepositoryItem GetItem(RepositoryNode location, bool create = false)
         {
             RepositoryItem item = null;
 
@@ -540,7 +540,7 @@ namespace Seagull.Librarian.Core
             return item;
         }
 
-        public void RecordTransaction(TransactionType type, VaultItem transactionProperties, int? revisionID)
+        public void RecordTransaction(TransactionType type, VaultItem transactionProperties, int? revisionID = null)
         {
             RepositoryTransaction trans = RepositoryTransaction.CreateTransaction(this, type, Entity.StateID, Entity.NodeID, transactionProperties, revisionID);
             if (trans == null)

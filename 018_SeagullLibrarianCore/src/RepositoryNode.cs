@@ -4,11 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Data.SqlClient;
 using Seagull.BtSystem.Support;
-using Seagull.Framework.Constants;
 using Seagull.Framework.Utility;
 using Seagull.Librarian.Core.DataAccess;
 using Seagull.Librarian.Core.Properties;
-using Seagull.Librarian.Core.ValueStructures;
 
 namespace Seagull.Librarian.Core
 {
@@ -1002,7 +1000,7 @@ namespace Seagull.Librarian.Core
     /// <summary>
     /// Undeletes the database record.
     /// </summary>
-    public void Undelete(VaultItem transactionProperties)
+    public void Undelete(VaultItem transactionProperties = null)
     {
       // Check the database record.
       if (_entity.IsDeleted)

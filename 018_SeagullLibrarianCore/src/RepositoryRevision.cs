@@ -246,7 +246,7 @@ namespace Seagull.Librarian.Core
 			if (item != null)
 			{
 				// Any path option other than an explicit revision resolves to the head revision.
-				int revisionNumber = (path.OptionType == PathTail.OptionRevn) ? path.Revision : HeadRevision;
+				int revisionNumber = (path.OptionType == VString.VStringOptionType.Revision) ? path.Revision : HeadRevision;
 				revn = GetRevision(item, revisionNumber);
 			}
 

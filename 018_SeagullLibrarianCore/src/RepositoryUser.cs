@@ -1,6 +1,5 @@
 using System.Security.Principal;
 using Seagull.Librarian.Core.DataAccess;
-using Seagull.Framework.Resources;
 using Seagull.Librarian.Core.Properties;
 
 namespace Seagull.Librarian.Core

@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Data;
 using Seagull.Framework.Utility;
-using Seagull.Framework.Resources;
 using Seagull.Librarian.Core.Properties;
 using Seagull.Librarian.Core.DataAccess;
 using Seagull.Framework.Logging;

@@ -10,6 +10,7 @@ using System.Security;
 using System.Security.AccessControl;
 using System.Linq;
 using Seagull.Services.SecuritySettings.Client;
+using SecurityContext = Seagull.Services.SecuritySettings.Client.SecurityContext;
 using Seagull.Services.SecuritySettings.Contracts;
 using Seagull.Librarian.Core.Filter;
 namespace Seagull.Librarian.Core

@@ -15,7 +15,13 @@ namespace Seagull.Librarian.Core
       CheckOut,
       CheckIn,
       Revert,
-      AddComment
+      AddComment,
+      /// <summary>The first revision of an item: recorded as Add.</summary>
+      AddChild = Add,
+      /// <summary>A later revision of an item: recorded as CheckIn.</summary>
+      AddRevision = CheckIn,
+      /// <summary>The lock is cleared without a new revision: recorded as Revert.</summary>
+      CancelCheckOut = Revert
    }
 
    [Flags]
@@ -29,7 +35,16 @@ namespace Seagull.Librarian.Core
       HideUnpublished = 0x40,
       DefaultUniversal = HideDeleted,
       DefaultEditCentric = HideDeleted | HideUnopenable,
-      DefaultPrintCentric = HideDeleted | HideUnpublished
+      DefaultPrintCentric = HideDeleted | HideUnpublished,
+      // The names the Librarian dialogs use for the flags above.
+      DirectoriesOnly = HideFiles,
+      FilesOnly = HideFolders,
+      NotDeleted = HideDeleted,
+      NotOpenable = HideUnopenable,
+      // Kinds of entries a listing includes; all are included unless hidden, so they add no bit.
+      Directory = 0,
+      File = 0,
+      Item = 0
    }
 
    public interface IWorkflow

@@ -89,6 +89,19 @@ namespace Seagull.Librarian.Core
 			StateInUse,
 			StateNotAllowed,
 			PermissionDenied,
+			IsDirectory,
+			DirectoryExists,
+			DirectoryIsARoot,
+			FileIsCheckedIn,
+			// The names the Librarian dialogs use for the codes above.
+			FileOrDirectoryNotFound = PathNotFound,
+			DataBaseAccessError = DbCantConnect,
+			DirectoryNameExists = DirectoryAlreadyExists,
+			FileExists = FileAlreadyExists,
+			FileExistsDeleted = FileAlreadyExistsDeleted,
+			FileLocked = LockedByAnotherUser,
+			NoPermission = PermissionDenied,
+			OldRevision = FileModified,
 		};
 
 		#endregion

@@ -8,15 +8,7 @@ namespace Seagull.Librarian.Core
     using System.IO;
     using System.Text.RegularExpressions;
     using System.Threading;
-    using Seagull.BarTender.Librarian.LibraryServices;
-    using Seagull.Framework.Globalization;
-    using Seagull.Librarian.Core.Globalization;
-    using Seagull.Librarian.Services.Contracts;
-    using Seagull.Framework.Diagnostics;
-    using Seagull.Framework.Queries;
-    using Seagull.Librarian.ObjectModel;
     using Seagull.Services.SecuritySettings.Client;
-    using DataAccess = Seagull.Librarian.Core.DataAccess;
 
     /// <summary>
     /// This class generates events whenever a transaction to a monitored folder occurs  

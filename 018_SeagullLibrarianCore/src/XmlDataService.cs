@@ -91,4 +91,46 @@ namespace Seagull.Librarian.Core
       /// <remarks/>
       Verbose,
    }
+   /// <summary>
+   /// The service configuration file (Config.xml), root element DataService. Only the database
+   /// connection string is read here: either plain in Value or encrypted in EncryptedData.
+   /// </summary>
+   [XmlRootAttribute("DataService")]
+   public class XmlDataService {
+      
+      /// <remarks/>
+      public XmlDataServiceDatabase Database { get; set; }
+   }
+
+   /// <remarks/>
+   public class XmlDataServiceDatabase {
+      
+      /// <remarks/>
+      public XmlDataServiceConnectionString ConnectionString { get; set; }
+   }
+
+   /// <remarks/>
+   public class XmlDataServiceConnectionString {
+      
+      /// <remarks/>
+      public XmlDataServiceEncryptedData EncryptedData { get; set; }
+
+      /// <remarks/>
+      [XmlTextAttribute()]
+      public string Value { get; set; }
+   }
+
+   /// <remarks/>
+   public class XmlDataServiceEncryptedData {
+      
+      /// <remarks/>
+      public XmlDataServiceCipherData CipherData { get; set; }
+   }
+
+   /// <remarks/>
+   public class XmlDataServiceCipherData {
+      
+      /// <remarks/>
+      public string CipherValue { get; set; }
+   }
 }

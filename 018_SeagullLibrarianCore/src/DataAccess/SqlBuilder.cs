@@ -1,3 +1,6 @@
+using System;
+using System.Data;
+using System.Data.Common;
 using System.Reflection;
 using System.Collections.Generic;
 using Seagull.Librarian.Core.Properties;
@@ -30,6 +33,42 @@ namespace Seagull.Librarian.Core.DataAccess
         /// clause of the SQL statement.
         /// </summary>
         protected IEnumerable<PropertyInfo> _whereFields;
+
+        /// <summary>
+        /// The values of the statement last built, in the order of their names @p0, @p1, ...,
+        /// each with the entity field it is compared with or written to.
+        /// </summary>
+        protected List<KeyValuePair<PropertyInfo, object>> _parameters = new List<KeyValuePair<PropertyInfo, object>>();
+
+        /// <summary>
+        /// Registers a value of the statement being built and returns its parameter name.
+        /// </summary>
+        protected string AddParameter(PropertyInfo field, object value)
+        {
+            _parameters.Add(new KeyValuePair<PropertyInfo, object>(field, value));
+            return "@p" + (_parameters.Count - 1);
+        }
+
+        /// <summary>
+        /// Puts the values of the statement last built on the command, typed after their fields.
+        /// </summary>
+        public void AddParameters(DbCommand command)
+        {
+            for (int i = 0; i < _parameters.Count; i++)
+            {
+                DbParameter parameter = command.CreateParameter();
+                parameter.ParameterName = "@p" + i;
+                Type type = _parameters[i].Key.PropertyType;
+                type = Nullable.GetUnderlyingType(type) ?? type;
+                if (type == typeof(byte[])) parameter.DbType = DbType.Binary;
+                else if (type == typeof(string)) parameter.DbType = DbType.String;
+                else if (type == typeof(long)) parameter.DbType = DbType.Int64;
+                else if (type == typeof(int)) parameter.DbType = DbType.Int32;
+                else if (type == typeof(bool)) parameter.DbType = DbType.Boolean;
+                parameter.Value = _parameters[i].Value ?? DBNull.Value;
+                command.Parameters.Add(parameter);
+            }
+        }
 
         /// <summary>
         /// Returns the SQL statement that selects the rows in the database

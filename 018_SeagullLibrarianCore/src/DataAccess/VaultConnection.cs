@@ -144,6 +144,7 @@ namespace Seagull.Librarian.Core.DataAccess
             cm.CommandText = entity.ID == int.MinValue
                              ? b.GetInsertQuery()
                              : b.GetUpdateQuery();
+            b.AddParameters(cm);
 
             object result = cm.ExecuteScalar();
             // Only a decimal scalar is taken as a new identity. Any other result leaves the
@@ -387,6 +388,7 @@ namespace Seagull.Librarian.Core.DataAccess
             DbCommand cm = this.CreateCommand();
             SqlBuilder b = VaultProvider.CreateSqlBuilder(entity);
             cm.CommandText = b.GetDeleteQuery();
+            b.AddParameters(cm);
             entity.SelectedForWhere.Clear();
 
             int deleted = cm.ExecuteNonQuery();
@@ -409,6 +411,7 @@ namespace Seagull.Librarian.Core.DataAccess
 
             SqlBuilder b = VaultProvider.CreateSqlBuilder(info);
             cm.CommandText = b.GetDeleteOrphansQuery(foreignKey);
+            b.AddParameters(cm);
             cm.ExecuteNonQuery();
         }
         #endregion
@@ -543,6 +546,7 @@ namespace Seagull.Librarian.Core.DataAccess
             b.FieldValues = fieldValues;
             b.WhereFields = fieldValues.Keys;
             cm.CommandText = b.GetSelectQuery();
+            b.AddParameters(cm);
             DataTable table = new DataTable();
             DbDataAdapter da = VaultProvider.CreateDataAdapter();
             da.SelectCommand = cm;
@@ -597,7 +601,7 @@ namespace Seagull.Librarian.Core.DataAccess
             {
             }
 
-            return !procedureExists;
+            return procedureExists;
         }
 
         #endregion

@@ -1,8 +1,6 @@
 using System.Data.Common;
 using System.Diagnostics;
 
-using BtSystem.Support;
-
 using Seagull.Librarian.Core.Properties;
 
 namespace Seagull.Librarian.Core.DataAccess
@@ -89,6 +87,8 @@ namespace Seagull.Librarian.Core.DataAccess
 
         private string GetConnectionString()
         {
+            // In a DEBUG build the application's DebugConnectionString setting comes first.
+            GetDebugConnectionString();
             // Read the connection string from the service configuration.
             if ( string.IsNullOrEmpty( _connStr ) )
             {
