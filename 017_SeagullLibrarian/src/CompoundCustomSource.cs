@@ -60,7 +60,7 @@ namespace Seagull.Librarian {
       comInfo.cbSize = Marshal.SizeOf(comInfo);
 
       // Get the edit componnet's handle, not the combo's
-      if ((!CompoundCustomSource.GetComboBoxInfo(comboBox.Handle, ref comInfo)) ||
+      if ((!TryGetComboBoxInfo(comboBox.Handle, ref comInfo)) ||
           (comInfo.hwndEdit == IntPtr.Zero) ||
           (!CreateAutoComplete(new HandleRef(comboBox, comInfo.hwndEdit), (int)comboBox.AutoCompleteMode))
          )
@@ -147,7 +147,9 @@ namespace Seagull.Librarian {
     }
 
     private void InternalInit() {
-      _iacSourceObjectMgr = Activator.CreateInstance(Type.GetTypeFromCLSID(CLSID_ACLMulti)) as IObjMgr;
+      // Where the shell's COM objects cannot be made (no Windows shell), the manager stays null.
+      try { _iacSourceObjectMgr = Activator.CreateInstance(Type.GetTypeFromCLSID(CLSID_ACLMulti)) as IObjMgr; }
+      catch (Exception) { _iacSourceObjectMgr = null; }
       _iac2AutoCompleteObject = null;
     }
 
@@ -168,6 +170,18 @@ namespace Seagull.Librarian {
 
     [DllImport("user32.dll")]
     public static extern bool GetComboBoxInfo(IntPtr hWnd, ref COMBOBOXINFO pcbi);
+
+    /// <summary>
+    /// GetComboBoxInfo, false where user32 does not exist (not Windows).
+    /// </summary>
+    private static bool TryGetComboBoxInfo(IntPtr hWnd, ref COMBOBOXINFO pcbi) {
+      try {
+        return GetComboBoxInfo(hWnd, ref pcbi);
+      }
+      catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException) {
+        return false;
+      }
+    }
 
 
   }

@@ -466,11 +466,11 @@ namespace Seagull.Librarian
                     dlg.Filter = _filter;
                 if (!string.IsNullOrEmpty(_defaultExt))
                     dlg.DefaultExt = _defaultExt;
-                // Only paths whose type is Alternate are passed on. Paths of any other type, such
+                // Only file system paths are passed on. Paths of any other type, such
                 // as vault paths, are left out so the Windows dialog opens at its own default.
-                if (!string.IsNullOrEmpty(_fileName) && RepositoryClientSupport.GetPathType(_fileName) == Seagull.Framework.IO.PathType.Alternate)
+                if (!string.IsNullOrEmpty(_fileName) && RepositoryClientSupport.GetPathType(_fileName) == RepositoryClientSupport.PathType.File)
                     dlg.FileName = _fileName;
-                if (!string.IsNullOrEmpty(_initialDirectory) && RepositoryClientSupport.GetPathType(_initialDirectory) == Seagull.Framework.IO.PathType.Alternate)
+                if (!string.IsNullOrEmpty(_initialDirectory) && RepositoryClientSupport.GetPathType(_initialDirectory) == RepositoryClientSupport.PathType.File)
                     dlg.InitialDirectory = _initialDirectory;
                 if (_saveMode)
                 {

@@ -11,14 +11,13 @@ using System.ComponentModel;
 
 using Seagull.Framework.Utility;
 using Seagull.Framework.Controls;
-using Seagull.Framework.Utility.VirtualShellObjects;
 using Vault = Seagull.Librarian.Core.Vault;
 using VaultItem = Seagull.Librarian.Core.VaultItem;
 using VaultOverwritePrompt = Seagull.Librarian.VaultOverwritePrompt;
 using Identity = Seagull.Librarian.Core.Identity;
 using Utility = Seagull.Librarian.Core.Utility;
 using Constants = Seagull.Librarian.Core.Constants;
-using Support = Seagull.Librarian.Core.Support;
+using Support = Seagull.Librarian.Support;
 using Seagull.Librarian.Core;
 using Seagull.Services.SecuritySettings.Contracts;
 using Seagull.Services.SecuritySettings.Client;
@@ -40,7 +39,8 @@ namespace Seagull.Librarian
 		public enum DialogType
 		{
 			Open,
-			Save
+			Save,
+			OpenComposition
 		}
 
 		/// <summary>
@@ -132,7 +132,7 @@ namespace Seagull.Librarian
 			{
 				if (_imageConverter == null)
 				{
-					_imageConverter = new IconConverter();
+					_imageConverter = new IconImageConverter();
 				}
 				return _imageConverter;
 			}
@@ -1500,7 +1500,7 @@ namespace Seagull.Librarian
 			itemPath = String.Empty;
 			VaultItem vitem = new VaultItem();
             vitem.Path = string.Empty;
-		    vitem[VaultItem.Property.SHA1] = null;
+		    vitem[VaultItem.Property.SHA] = null;
             vitem.Name = string.Empty;
 
 			try
@@ -2925,11 +2925,11 @@ namespace Seagull.Librarian
 			{
 				if (this.shortcutFolderViewControl1.VaultTree.SelectedNode.IsCustom())
 				{
-					this.shortcutFolderViewControl1.ExecuteCommandonVault(cmd);
+					this.shortcutFolderViewControl1.ExecuteCommandonVault((LogicNP.FolderViewControl.ShellCommands)cmd);
 				}
 				else
 				{
-					this.shortcutFolderViewControl1.VaultTree.SelectedNode.ExecuteShellCommand(cmd);
+					this.shortcutFolderViewControl1.VaultTree.SelectedNode.ExecuteShellCommand((LogicNP.FolderViewControl.ShellCommands)cmd);
 				}
 			}
 		}

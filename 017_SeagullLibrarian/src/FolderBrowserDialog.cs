@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
-using BtSystem.EnvironmentAndSource;
 using Microsoft.Win32;
 using LogicNP.FolderViewControl;
 using Seagull.Services.SecuritySettings.Client;
@@ -226,7 +225,7 @@ namespace Seagull.Librarian
 					}
 					catch (System.Exception exp)
 					{
-						Seagull.BtSystem.Support.Support.HandleException(exp, Resources.browseForFolder_Title);
+						Support.HandleException(exp, Resources.browseForFolder_Title);
 						// On a vault load failure the previous node is reselected and the update
 						// and wait cursor are ended before returning.
 						vaultTree.FolderView.SelectedNode = _currentSelected;
@@ -593,7 +592,7 @@ namespace Seagull.Librarian
 						}
 						catch (System.Exception exp)
 						{
-							Seagull.BtSystem.Support.Support.HandleException(exp, Resources.browseForFolder_Title);
+							Support.HandleException(exp, Resources.browseForFolder_Title);
 						}
 					}
 				}
@@ -1158,7 +1157,7 @@ namespace Seagull.Librarian
 			}
 			catch (UnauthorizedAccessException exp)
 			{
-				Seagull.BtSystem.Support.Support.HandleException(exp, Resources.browseForFolder_Title);
+				Support.HandleException(exp, Resources.browseForFolder_Title);
 			}
 			return false;
 		}

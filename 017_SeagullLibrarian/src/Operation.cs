@@ -2,7 +2,6 @@ using System;
 using global::Seagull.Librarian.Core;
 using Seagull.Librarian.Core;
 using SecurityPermission = Seagull.Services.SecuritySettings.Contracts.SecurityPermission;
-using Loc = Seagull.Librarian.Resources.Resource_zhCN;
 using System.Windows.Forms;
 using Seagull.Services.SecuritySettings.Contracts;
 using System.Security.Principal;

@@ -12,7 +12,7 @@ using Seagull.Framework.Utility;
 using Seagull.IO;
 using Seagull.Librarian.Core;
 using Seagull.Librarian.Properties;
-using Support = BtSystem.Support.Support;
+using Support = Seagull.Librarian.Support;
 
 namespace Seagull.Librarian
 {
@@ -427,7 +427,7 @@ namespace Seagull.Librarian
         /// </summary>
         public void Update(string path, string fileSystemPath)
         {
-            Vault.Undelete(path);
+            Vault.Undelete(path, null);
 
             if (!string.IsNullOrEmpty(fileSystemPath))
             {

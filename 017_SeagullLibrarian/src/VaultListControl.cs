@@ -15,7 +15,6 @@ using LogicNP.FileViewControl;
 using Seagull.Librarian.Properties;
 using Seagull.Services.SecuritySettings.Client;
 using Seagull.Services.SecuritySettings.Contracts;
-using Seagull.Support;
 #endregion
 
 
@@ -441,7 +440,7 @@ namespace Seagull.Librarian
             }
             catch (Exception e)
             {
-                Support.Support.HandleException(e);
+                Support.HandleException(e);
             }
         }
 

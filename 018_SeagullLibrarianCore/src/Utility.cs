@@ -25,6 +25,19 @@ namespace Seagull.Librarian.Core
 			return GetUserNameEx(EXTENDED_NAME_FORMAT.NameUserPrincipal) ?? string.Empty;
 		}
 
+		/// <summary>
+		/// A size for display: bytes below 1 KB, else KB, MB, GB or TB with up to two decimals.
+		/// </summary>
+		public static string ToHumanReadableBytes(long bytes)
+		{
+			string[] units = { Properties.Resources.LibBytes, "KB", "MB", "GB", "TB" };
+			double size = bytes;
+			int unit = 0;
+			for (; size >= 1024 && unit < units.Length - 1; unit++)
+				size /= 1024;
+			return (unit == 0 ? bytes.ToString() : size.ToString("0.##")) + " " + units[unit];
+		}
+
 		public static string GetDisplayName()
 		{
 			return GetUserNameEx(EXTENDED_NAME_FORMAT.NameDisplay) ?? GetUserName();

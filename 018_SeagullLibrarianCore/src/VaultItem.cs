@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Seagull.Librarian.Core
 {
@@ -95,5 +96,24 @@ namespace Seagull.Librarian.Core
       public int TransactionID { get { return GetValue<int>(Property.TransactionID); } set { this[Property.TransactionID] = value; } }
       public string TransactionPath { get { return GetValue<string>(Property.TransactionPath); } set { this[Property.TransactionPath] = value; } }
       public string ConnectionString { get { return GetValue<string>(Property.ConnectionString); } set { this[Property.ConnectionString] = value; } }
+
+      /// <summary>
+      /// True when both bags hold the same keys with equal values (byte arrays by content).
+      /// </summary>
+      public bool PropertiesAreEqual(VaultItem other)
+      {
+         if (other == null || Count != other.Count)
+            return false;
+         foreach (KeyValuePair<Property, object> pair in this)
+         {
+            object value;
+            if (!other.TryGetValue(pair.Key, out value))
+               return false;
+            bool equal = pair.Value is byte[] bytes && value is byte[] otherBytes ? bytes.SequenceEqual(otherBytes) : Equals(pair.Value, value);
+            if (!equal)
+               return false;
+         }
+         return true;
+      }
    }
 }

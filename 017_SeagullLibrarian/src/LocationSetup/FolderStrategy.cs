@@ -36,7 +36,7 @@ namespace Seagull.Librarian.LocationSetup
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FolderBrowser browser = new FolderBrowser();
+            FolderBrowserDialog browser = new FolderBrowserDialog();
             try
             {
                 string startPath = currentLocation;
@@ -50,7 +50,7 @@ namespace Seagull.Librarian.LocationSetup
                     if (startPath == null)
                         break;
                 }
-                browser.StartingFolder = startPath;
+                browser.RootFolder = startPath;
             }
             catch
             {

@@ -11,7 +11,6 @@ using System.Security.Principal;
 using Seagull.Framework;
 using Seagull.Framework.XML;
 using Seagull.Framework.Logging;
-using Seagull.Framework.GuiUtility;
 
 namespace Seagull.Librarian.LocationSetup
 {
