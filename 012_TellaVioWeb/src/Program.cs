@@ -66,6 +66,7 @@ namespace TellaVio.Web
             services.AddSingleton<IApplicationSettingRepository, ApplicationSettingRepository>();
             services.AddSingleton<IAssetRepository, AssetRepository>();
             services.AddSingleton<IAuditRepository, AuditRepository>();
+            services.AddSingleton<ICheckoutHistoryRepository, CheckoutHistoryRepository>();
             services.AddSingleton<IClientAppRepository, ClientAppRepository>();
             services.AddSingleton<ICustomFieldRepository, CustomFieldRepository>();
             services.AddSingleton<IEmployeeLocationHistoryRepository, EmployeeLocationHistoryRepository>();
@@ -76,6 +77,7 @@ namespace TellaVio.Web
             services.AddSingleton<IGpsLocationHistoryRepository, GpsLocationHistoryRepository>();
             services.AddSingleton<ILocationHistoryRepository, LocationHistoryRepository>();
             services.AddSingleton<ILocationRepository, LocationRepository>();
+            services.AddSingleton<IMaintenanceHistoryRepository, MaintenanceHistoryRepository>();
             services.AddSingleton<IMapAreaRepository, MapAreaRepository>();
             services.AddSingleton<IMqttClientRepository, MqttClientRepository>();
             services.AddSingleton<IPluginRepository, PluginRepository>();
