@@ -246,6 +246,17 @@ namespace TellaVio.Client
         }
 
         /// <summary>
+        /// Forgets the access token this program's clients share, so the next request signs in
+        /// afresh (the handheld calls it when the app goes to sleep).
+        /// </summary>
+        public Task Logout()
+        {
+            authToken.token = null;
+            authToken.tokenExpires = DateTime.MinValue;
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
         /// Gets a new access token unless another client already replaced failedToken. Publishes
         /// NewAccessTokenMessage, and GotTokenMessage when a new refresh token comes back; a
         /// refusal publishes TokenRenewErrorMessage (or LicenseExceededMessage for a 403) and throws.

@@ -419,7 +419,7 @@ namespace TellaVio.Handheld
                                 // The database is closed before its contents are replaced with the
                                 // unzipped server file, then reopened.
                                 var syncedData = await syncClient.GetSyncedData();
-                                var unzippedData = ZipHelper.Unzip(syncedData);
+                                var unzippedData = SyncService.Unzip(syncedData);
                                 await assetRepository.CloseDatabase();
                                 sqlClient.ResetDatabase(unzippedData);
 
@@ -765,6 +765,9 @@ namespace TellaVio.Handheld
             var selectedPage = navigationPage.CurrentPage;
 
             if (selectedPage == null) return;
+
+            // Remembered so that the next tab change deactivates it.
+            currentPage = selectedPage;
 
             var tabbedPageChild = selectedPage as ITabbedPageChild;
             

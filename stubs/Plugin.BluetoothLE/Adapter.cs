@@ -38,6 +38,9 @@ namespace Plugin.BluetoothLE
 
         public TimeSpan AdvertisingInterval { get; set; } = TimeSpan.FromMilliseconds(500);
 
+        /// <summary>The in-process "radio" is always on.</summary>
+        public AdapterStatus Status { get; set; } = AdapterStatus.PoweredOn;
+
         public void PutInRange(IPeripheral peripheral) { lock (inRange) inRange.Add(peripheral); }
         public void TakeOutOfRange(IPeripheral peripheral) { lock (inRange) inRange.Remove(peripheral); }
 

@@ -4,8 +4,12 @@ using System;
 
 namespace Plugin.BluetoothLE
 {
+    public enum AdapterStatus { Unknown, Resetting, Unsupported, Unauthorized, PoweredOff, PoweredOn }
+
     public interface IAdapter
     {
+        /// <summary>The radio's state (005 App reads it at start).</summary>
+        AdapterStatus Status { get; }
         /// <summary>Advertisements of the devices in range, again and again until unsubscribed.</summary>
         IObservable<IScanResult> Scan();
     }

@@ -88,7 +88,7 @@ namespace TellaVio.Handheld.Scanners
                 }
                 catch (Exception)
                 {
-                    Hub.Default.Publish<ScannerDisconnectedMessage>(null);
+                    Hub.Default.Publish(new ScannerDisconnectedMessage());
                 }
             });
 

@@ -1,9 +1,6 @@
 using TellaVio.Client.Interface;
 using TellaVio.Entities;
 using TellaVio.Handheld.Libs.Messages;
-using TellaVio.Handheld.Libs.Validation;
-using TellaVio.Handheld.Libs.ViewModels;
-using TellaVio.Handheld.ViewModels.Popups;
 using TellaVio.Handheld.Services;
 using Plugin.BluetoothLE;
 using PubSub;

@@ -3,7 +3,6 @@ using TellaVio.Entities;
 using TellaVio.Handheld.Libs;
 using TellaVio.Handheld.Libs.Messages;
 using TellaVio.Handheld.Services;
-using TellaVio.Handheld.ViewModels.Popups;
 using Plugin.BluetoothLE;
 using PubSub;
 using System.Collections.Generic;

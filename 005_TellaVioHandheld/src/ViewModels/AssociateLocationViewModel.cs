@@ -7,7 +7,6 @@ using Plugin.BluetoothLE;
 using PubSub;
 using System.Threading.Tasks;
 using System;
-using TellaVio.Handheld.Libs.ViewModels;
 
 namespace TellaVio.Handheld.ViewModels
 {

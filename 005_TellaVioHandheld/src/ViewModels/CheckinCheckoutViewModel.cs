@@ -3,13 +3,11 @@ using TellaVio.Entities;
 using TellaVio.Handheld.Libs;
 using TellaVio.Handheld.Libs.Messages;
 using TellaVio.Handheld.Services;
-using TellaVio.Handheld.ViewModels.Popups;
 using Plugin.BluetoothLE;
 using PubSub;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System;
-using TellaVio.Handheld.Libs.ViewModels;
 
 namespace TellaVio.Handheld.ViewModels
 {

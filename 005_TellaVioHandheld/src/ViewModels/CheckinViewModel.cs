@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using TellaVio.Entities;
 using System.Threading.Tasks;
-using TellaVio.Handheld.Libs.ViewModels;
 using Plugin.BluetoothLE;
 using TellaVio.Client.Interface;
 using TellaVio.Handheld.Libs;

@@ -83,7 +83,7 @@ namespace TellaVio.Handheld.Views
         async void DataGrid_GridTapped(object sender, GridTappedEventArgs e)
         {
             
-            var asset = (e as GridTappedEventsArgs).RowData as TellaVio.Entities.Asset;
+            var asset = (e as GridTappedEventArgs).RowData as TellaVio.Entities.Asset;
             
             // A tap that carries no Asset row data, such as a tap on the header, does nothing.
             if (asset == null) return;

@@ -1,6 +1,5 @@
 using TellaVio.Handheld.Libs.Extensions;
 using TellaVio.Handheld.Libs.Messages;
-using TellaVio.Handheld.Libs.Sounds;
 using TellaVio.Handheld.Scanners;
 using TellaVio.Handheld.ViewModels;
 using System;

@@ -1,11 +1,8 @@
-using TellaVio.Entities.Utils;
 using TellaVio.Handheld.Libs;
-using TellaVio.Handheld.Libs.Managers;
 using TellaVio.Handheld.Libs.Messages;
 using TellaVio.Handheld.Scanners;
 using TellaVio.Handheld.ViewModels;
 using Ninject;
-using Plugin.Connectivity.Abstractions;
 using PubSub;
 using Syncfusion.SfDataGrid.XForms;
 using System;
@@ -231,14 +228,14 @@ namespace TellaVio.Handheld.Views
 				vm.Asset = asset.Asset;
 				vm.AllowLocationChange = false;
 				dataGrid.SelectionController.ClearSelection();
-				await Navigation.PushAsync(new EditAssetPage(vm));
+				await Navigation.PushAsync(new EditAssetPage(vm, false));
 			}
 			else if (action == ACTIONASSOCIATERFID)
 			{
 				var associateAssetVm = App.Container.Get<AssociateAssetViewModel>();
 				associateAssetVm.Asset = asset.Asset;
 				dataGrid.SelectionController.ClearSelection();
-				await Navigation.PushAsync(new AssociateAssetPage(associateAssetVm));
+				await Navigation.PushAsync(new AssociateAssetPage(associateAssetVm, false));
 			}
 			else if (action == ACTIONMARKASMISSING)
 			{

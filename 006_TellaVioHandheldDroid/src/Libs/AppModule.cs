@@ -3,7 +3,9 @@ using TellaVio.Client;
 using TellaVio.Client.Interface;
 using TellaVio.Client.Libs;
 using TellaVio.Handheld.Droid.Libs;
+#if __ANDROID__
 using TellaVio.Handheld.Droid.Libs.Scanners;
+#endif
 using TellaVio.Handheld.Droid.Libs.Services;
 using TellaVio.Handheld.Libs;
 using TellaVio.Handheld.Scanners;
@@ -157,10 +159,13 @@ namespace TellaVio.Handheld.Droid.Libs
             });
 
             // Scanners are resolved by name; the name must match these strings exactly.
-            Bind<IScanner>().To<NativeScanner>().InSingletonScope().Named("Native Barcode");
             Bind<IScanner>().To<CS108>().InSingletonScope().Named("CS108");
+#if __ANDROID__
+            // These scanners and platform services need Mono.Android; a host without it binds its own.
+            Bind<IScanner>().To<NativeScanner>().InSingletonScope().Named("Native Barcode");
             Bind<IScanner>().To<MC330R>().InSingletonScope().Named("MC330R");
             Bind<IScanner>().To<NordicScanner>().InSingletonScope().Named("Nordic");
+#endif
 
             Bind<Context>().ToMethod(ctx =>
             {
@@ -169,9 +174,11 @@ namespace TellaVio.Handheld.Droid.Libs
 
             Bind<GatewayMonitor>().ToSelf().InSingletonScope();
             Bind<AssetScanHelper>().ToSelf().InSingletonScope();
+#if __ANDROID__
             Bind<IAppVersionAndBuild>().To<AppVersionAndBuild_Android>().InSingletonScope();
             Bind<ILocationServicesManager>().To<LocationServicesManager_Android>().InSingletonScope();
             Bind<ISystemSound>().To<SystemSound_Android>().InSingletonScope();
+#endif
             Bind<DataCache>().ToSelf().InSingletonScope();
             Bind<ISQLite>().To<SQLiteClient>().InSingletonScope();
             Bind<ISqlFormatter>().To<SqlLiteFormatter>().InSingletonScope();
@@ -179,8 +186,10 @@ namespace TellaVio.Handheld.Droid.Libs
             // Transient, so each consumer gets its own progress instance.
             Bind<IProgress>().To<IProgress_Xamarin>().InTransientScope();
             Bind<LoginHelper>().ToSelf().InSingletonScope();
+#if __ANDROID__
             Bind<IBrowser>().To<ChromeCustomTabsBrowser>().InSingletonScope();
             Bind<IMyHttpClientHandler>().To<MyHttpClientHandler_Android>().InSingletonScope();
+#endif
         }
     }
 }
