@@ -18,5 +18,7 @@ namespace TellaVio.Entities
         public double? BatteryLevel { get; set; }
         public long? ReaderID { get; set; }
         public long? LocationID { get; set; }
+        /// <summary>From the fixedvtag view; the handheld lists and searches fixed tags by it.</summary>
+        public string LocationName { get; set; }
     }
 }

@@ -32,6 +32,7 @@ namespace AspNet.Security.OpenIdConnect.Server
         public Type ProviderType { get; set; }
         public OpenIdConnectServerProvider Provider { get; set; }
         public PathString TokenEndpointPath { get; set; } = "/connect/token";
+        public PathString AuthorizationEndpointPath { get; set; } = "/connect/authorize";
         /// <summary>The bearer-token scheme whose protectors issue and later accept the tokens.</summary>
         public string AccessTokenScheme { get; set; } = BearerTokenDefaults.AuthenticationScheme;
         public bool AllowInsecureHttp { get; set; }
@@ -155,8 +156,8 @@ namespace AspNet.Security.OpenIdConnect.Server
         public virtual Task ValidateLogoutRequest(ValidateLogoutRequestContext context) => Task.CompletedTask;
     }
 
-    /// <summary>Serves the token endpoint; it authenticates nothing itself.</summary>
-    public class OpenIdConnectServerHandler : AuthenticationHandler<OpenIdConnectServerOptions>, IAuthenticationRequestHandler
+    /// <summary>Serves the token endpoint (and, in Authorization.cs, discovery and the authorization endpoint); it authenticates nothing itself.</summary>
+    public partial class OpenIdConnectServerHandler : AuthenticationHandler<OpenIdConnectServerOptions>, IAuthenticationRequestHandler
     {
         private readonly IOptionsMonitor<BearerTokenOptions> bearerOptions;
 
@@ -170,6 +171,10 @@ namespace AspNet.Security.OpenIdConnect.Server
 
         public async Task<bool> HandleRequestAsync()
         {
+            if (HttpMethods.IsGet(Request.Method))
+            {
+                return await HandleGetAsync();
+            }
             if (!HttpMethods.IsPost(Request.Method) || Request.Path != Options.TokenEndpointPath)
             {
                 return false;
@@ -213,6 +218,11 @@ namespace AspNet.Security.OpenIdConnect.Server
                     return true;
                 }
             }
+            else if (request.IsAuthorizationCodeGrantType() && (previous = RedeemCode(request)) == null)
+            {
+                await Error(OpenIdConnectConstants.Errors.InvalidGrant, "The authorization code is invalid or has expired.");
+                return true;
+            }
 
             var handling = new HandleTokenRequestContext(Context, request, previous);
             await provider.HandleTokenRequest(handling);
@@ -235,6 +245,10 @@ namespace AspNet.Security.OpenIdConnect.Server
                 response["refresh_token"] = tokens.RefreshTokenProtector.Protect(Issue(ticket, now + tokens.RefreshTokenExpiration));
             }
             var scopes = ticket.GetScopes().ToList();
+            if (scopes.Contains(OpenIdConnectConstants.Scopes.OpenId))
+            {
+                response["id_token"] = IdentityToken(ticket, request.ClientId, now);
+            }
             if (scopes.Count > 0)
             {
                 response["scope"] = string.Join(" ", scopes);

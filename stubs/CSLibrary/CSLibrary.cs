@@ -20,11 +20,16 @@ namespace CSLibrary
         public IDevice Device { get; private set; }
         IAdapter adapter;
 
+        /// <summary>The reader interface connected to the device, through which the device side (the host) reaches it.</summary>
+        public static HighLevelInterface ConnectedTo(IDevice device) { lock (connections) return connections.Find(c => c.Device == device); }
+        static readonly System.Collections.Generic.List<HighLevelInterface> connections = new System.Collections.Generic.List<HighLevelInterface>();
+
         public async Task ConnectAsync(IAdapter adapter, IDevice device)
         {
             await adapter.ConnectToDeviceAsync(device);
             this.adapter = adapter;
             Device = device;
+            lock (connections) connections.Add(this);
             barcode.state = BarcodeReader.STATE.READY;
         }
 
@@ -33,6 +38,7 @@ namespace CSLibrary
             rfid.StopOperation();
             if (adapter != null && Device != null)
                 await adapter.DisconnectDeviceAsync(Device);
+            lock (connections) connections.Remove(this);
             Device = null;
             barcode.state = BarcodeReader.STATE.NOT_INITIALIZE;
         }

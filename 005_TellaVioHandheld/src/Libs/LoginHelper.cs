@@ -74,6 +74,7 @@ namespace TellaVio.Handheld.Libs
                     Scope = "openid profile offline_access",
                     RedirectUri = RedirectUri,
                     Browser = browser,
+                    LoadProfile = false,
                 });
 
                 if (!string.IsNullOrWhiteSpace(Settings.CloudRefreshToken))

@@ -27,7 +27,7 @@ namespace TellaVio.Handheld.ViewModels
         /// </summary>
         public ConfigureScannerDeviceViewModel()
         {
-            var manufacture = DeviceInfo.Manufacturer;
+            var manufacture = DeviceMaker.Manufacturer();
             Scanners = new List<string>();
 
             // Contains is used rather than equality, so any manufacturer string that includes the

@@ -57,8 +57,10 @@ namespace TellaVio.Handheld.ViewModels
             set
             {
                 // An unchanged value returns early, which avoids writing the setting again and
-                // re-sending the mode to the scanner.
-                if (value == scanMode)
+                // re-sending the mode to the scanner. So does null: a picker bound to this view model
+                // clears its selection while its list is reset (a page rebinding after a connection
+                // mode change), which is no choice of mode.
+                if (value == scanMode || value == null)
                     return;
                 SetProperty(ref scanMode, value);
                 Settings.ScanMode = scanMode;

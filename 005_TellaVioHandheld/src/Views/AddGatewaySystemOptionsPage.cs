@@ -23,8 +23,10 @@ namespace TellaVio.Handheld.Views
         {
             InitializeComponent();
 
-            BindingContext = viewModel = App.Container.Get<AddGatewayOptions>();
+            // The gateway is set before the binding context, whose change reads the gateway's hardware info.
+            viewModel = App.Container.Get<AddGatewayOptions>();
             viewModel.AdvertizedGateway = advertizedGateway;
+            BindingContext = viewModel;
         }
 
         protected override async void OnBindingContextChanged()

@@ -9,8 +9,8 @@ namespace TellaVio.Handheld.Views
 {
     /// <summary>
     /// The last step of adding a gateway: the Wi-Fi networks the gateway sees, and the network and
-    /// password chosen for it, kept in AddGatewayOptions. GatewayConfigShared.Manager has no call
-    /// that sends Wi-Fi settings to a gateway, so Done ends the wizard with what was sent before.
+    /// password chosen for it, kept in AddGatewayOptions. Done sends them to the gateway (by DHCP,
+    /// the only mode this page offers) and ends the wizard with the address the gateway got.
     /// </summary>
     public class AddGatewayWifiOptionsPage : ContentPage
     {
@@ -27,7 +27,29 @@ namespace TellaVio.Handheld.Views
             var password = new Entry { IsPassword = true };
             password.SetBinding(Entry.TextProperty, nameof(AddGatewayOptions.WifiPassword));
             var done = new Button { Text = "Done", WidthRequest = 100 };
-            done.Clicked += async (s, e) => await Navigation.PopToRootAsync();
+            done.Clicked += async (s, e) =>
+            {
+                if (viewModel.ConfigureWifi && viewModel.SelectedWifiNetwork != null)
+                {
+                    try
+                    {
+                        var result = await GatewayConfigShared.Manager.instance().SetWifiConfig(viewModel.AdvertizedGateway, true, viewModel.SelectedWifiNetwork.Name, viewModel.WifiPassword, true, 0, 0, 0, 0, 0, null);
+                        if (result.operationResult != GatewayConfigShared.Entities.OperationResult.Success)
+                        {
+                            Hub.Default.Publish(new NotifyMessage($"Couldn't set Wi-Fi Config: {result.operationResult}"));
+                            return;
+                        }
+                        viewModel.WifiDhcpIpAddress = result.ipAddress;
+                        Hub.Default.Publish(new NotifyMessage($"Gateway joined {viewModel.SelectedWifiNetwork.Name} as {result.ipAddress}"));
+                    }
+                    catch (Exception ex)
+                    {
+                        Hub.Default.Publish(new NotifyMessage("Got error:" + ex.Message));
+                        return;
+                    }
+                }
+                await Navigation.PopToRootAsync();
+            };
 
             Content = new ScrollView
             {

@@ -80,6 +80,11 @@ namespace GatewayConfigShared
             return new SetSystemOptionsWorker().SetSystemOptions(deviceOf(gateway), hideWebServer, enableSecurityMode, securityThreshDbm, automaticUpdates);
         }
 
+        public Task<IpAddressResult> SetWifiConfig(AdvertizedGateway gateway, bool enabled, string ssid, string password, bool dhcpEnabled, uint ipAddress, uint mask, uint ipGateway, uint primaryDns, uint secondaryDns, EnterpriseOptions enterpriseOptions)
+        {
+            return new SetWifiConfigWorker().SetWifiConfig(deviceOf(gateway), enabled, ssid, password, dhcpEnabled, ipAddress, mask, ipGateway, primaryDns, secondaryDns, enterpriseOptions);
+        }
+
         /// <summary>
         /// A gateway the scan has not seen gives a null device, which the worker reports as "Device
         /// not found".
