@@ -14,6 +14,9 @@ using Seagull.Framework.Undo;
 using Seagull.Framework.Utility;
 using Xunit;
 
+// Resources with images load through System.Resources.Extensions, which Mono does not load safely from parallel tests.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Seagull.Framework.Tests
 {
     public class FrameworkTests

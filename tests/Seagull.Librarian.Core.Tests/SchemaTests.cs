@@ -6,6 +6,9 @@ using Seagull.BtSystem.Support;
 using Seagull.Librarian.Core.DataAccess;
 using Xunit;
 
+// Resources with images load through System.Resources.Extensions, which Mono does not load safely from parallel tests.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Seagull.Librarian.Core.Tests
 {
     /// <summary>The schema checks a new VaultConnection makes, against a connection that answers from memory.</summary>
