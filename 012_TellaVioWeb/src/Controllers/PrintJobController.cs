@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using TellaVio.Entities;
 using TellaVio.Repository.Interfaces;
+using TellaVio.Web.Libs;
 using TellaVio.Web.Libs.Extensions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -12,8 +13,26 @@ namespace TellaVio.Web.Controllers;
 [Route("api/[controller]")]
 public class PrintJobController : BaseController<PrintJob>
 {
-    public PrintJobController(IPrintJobRepository repo) : base(repo)
+    IPrintJobRepository myRepo;
+    PrintJobHelper printJobHelper;
+
+    public PrintJobController(IPrintJobRepository repo, PrintJobHelper printJobHelper) : base(repo)
     {
+        myRepo = repo;
+        this.printJobHelper = printJobHelper;
+    }
+
+    /// <summary>
+    /// Saves the job with its generated RFID, then hands it to its template's print client.
+    /// </summary>
+    [HttpPost("Print")]
+    [Authorize(Policy = "Add", AuthenticationSchemes = "Token")]
+    public async Task<long> Print([FromBody] PrintJob printJob)
+    {
+        printJob.CompanyID = this.GetCompanyID().Value;
+        printJob.ID = await myRepo.Print(printJob.CompanyID.Value, printJob);
+        await printJobHelper.ProcessPrintJob(printJob);
+        return printJob.ID.Value;
     }
 }
 

@@ -1,6 +1,7 @@
 using TellaVio.Entities;
 using TellaVio.PrintServer.Libs.Extensions;
 using TellaVio.Repository.Interfaces;
+using TellaVio.Web.Libs.Printing;
 using Microsoft.Extensions.Logging;
 using Seagull.BarTender.Print;
 using System;
@@ -453,7 +454,7 @@ namespace TellaVio.PrintServer.Libs.Workers
             }
         }
 
-        void PrintOut(Dictionary<string, object> printFields, Template template)
+        internal void PrintOut(Dictionary<string, object> printFields, Template template)
         {
             // Only the exact string "File" writes CSV to the folder named by FileName. Every other
             // value, including null, prints through BarTender with FileName as the document path.

@@ -105,8 +105,7 @@ namespace TellaVio.PrintServer.Libs.Workers
             try
             {
                 // Stops the timer during a connect attempt so attempts cannot overlap. The finally
-                // block re-arms it at PROCESSTAGSTIMEMS (2 s), not the 15 s CONNECTIONTIMEMS, so
-                // after the first tick connection checks run every 2 s.
+                // block re-arms it at CONNECTIONTIMEMS (15 s).
                 this.connectionTimer.Change(-1, -1);
                 //Set the connection status in the cache
                 this.dataCache.ChirpstackConnected = this.mqttClient.IsConnected;
@@ -179,7 +178,7 @@ namespace TellaVio.PrintServer.Libs.Workers
             }
             finally
             {
-                this.connectionTimer.Change(PROCESSTAGSTIMEMS, PROCESSTAGSTIMEMS);
+                this.connectionTimer.Change(CONNECTIONTIMEMS, CONNECTIONTIMEMS);
 
             }
         }
