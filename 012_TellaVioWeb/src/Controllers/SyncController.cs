@@ -118,7 +118,12 @@ public class SyncController : Controller
         public Task<FixedValleVik> GetFixedValleVik(long id) => fixedValleViks.Get(companyId, id);
         public Task<FixedValleVik> GetFixedValleVikByValleVikID(string valleVikID) => fixedValleViks.GetByValleVikID(companyId.Value, valleVikID);
         public Task<List<CustomField>> GetCustomFields() => customFields.GetAll();
-        public Task<List<Sysuser>> GetUsers() => users.GetAll(companyId);
+        public async Task<List<Sysuser>> GetUsers()
+        {
+            var all = await users.GetAll(companyId);
+            all.ForEach(u => u.Password = null); // the handheld's copy needs no passwords
+            return all;
+        }
         public Task<Asset> GetAsset(long id) => assets.Get(companyId, id);
         public Task<Asset> GetAssetByName(string name) => assets.GetByName(companyId.Value, name);
         public Task<Asset> GetAssetByValleVikID(string valleVikID) => assets.GetByValleVikId(companyId.Value, valleVikID);

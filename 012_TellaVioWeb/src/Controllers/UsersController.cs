@@ -25,6 +25,8 @@ public class UsersController : Controller
     [Authorize(AuthenticationSchemes = "Token")]
     public async Task<List<Sysuser>> GetAll([FromQuery] string search, [FromQuery] string orderColumn, [FromQuery] string orderDirection)
     {
-        return await myRepo.GetAll(this.GetCompanyID(), search, orderColumn, orderDirection);
+        var users = await myRepo.GetAll(this.GetCompanyID(), search, orderColumn, orderDirection);
+        users.ForEach(u => u.Password = null); // callers pick users; none reads a password
+        return users;
     }
 }
