@@ -119,7 +119,7 @@ namespace Seagull.License.Edition
             Process.Start(new ProcessStartInfo(AllFeaturesHyperLinkUrl));
         }
 
-        private ButtonType ShowDialog()
+        protected ButtonType ShowDialog()
         {
             // Preset to the dismissive choice on offer, so closing the window without a button
             // returns Cancel, No or Close in that order.

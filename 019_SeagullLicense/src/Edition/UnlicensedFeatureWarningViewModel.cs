@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.Windows;
-using System.Windows.Interop;
 
 using BtLicense;
 using Caliburn.Micro;
@@ -15,22 +13,12 @@ namespace Seagull.License.Edition
     /// <summary>
     /// Dialog telling the user that a feature or program needs a higher edition than the one licensed.
     /// </summary>
-    public class UnlicensedFeatureWarningViewModel : Screen
+    public class UnlicensedFeatureWarningViewModel : ReprintEditionRequirementViewModel
     {
-        private const string UpgradeHyperLinkUrl = "https://www.labelvendor.example/buy/";
-        private const string AllFeaturesHyperLinkUrl = "https://www.labelvendor.example/compare-editions/";
-        private ButtonType _clickedButton;
-
         public UnlicensedFeatureWarningViewModel()
         {
-            Buttons = ButtonType.ContinueCancel;
-            DisplayName = Resources.UnlicensedFeatureWarning_RequireHigherEditionTitle;
-            _clickedButton = ButtonType.None;
+            Header = null;
         }
-
-        public IntPtr ParentHWND { get; set; }
-
-        public string Header { get; set; }
 
         public string Feature { get; set; }
 
@@ -41,80 +29,8 @@ namespace Seagull.License.Edition
         /// <summary>The edition now licensed, as text.</summary>
         public string CurrentEdition { get; set; }
 
-        public string AdditionalMessage { get; set; }
-
         /// <summary>Whether the link to the editions comparison is shown.</summary>
         public bool ShowHelp { get; set; }
-
-        public ButtonType Buttons { get; set; }
-
-        public bool VisibleClose { get { return Buttons.HasFlag(ButtonType.Close); } }
-
-        public bool VisibleContinue { get { return Buttons.HasFlag(ButtonType.Continue); } }
-
-        public bool VisibleCancel { get { return Buttons.HasFlag(ButtonType.Cancel); } }
-
-        public bool VisibleYes { get { return Buttons.HasFlag(ButtonType.Yes); } }
-
-        public bool VisibleNo { get { return Buttons.HasFlag(ButtonType.No); } }
-
-        public bool VisibleRunActivationWizard
-        {
-            get { return Buttons.HasFlag(ButtonType.RunAivationWizard) && Seagull.Framework.AppManager.ApplicationName.IsInstalled(@"ActivationWizard.exe"); }
-        }
-
-        protected override void OnViewAttached(object view, object context)
-        {
-            base.OnViewAttached(view, context);
-
-            if (ParentHWND == IntPtr.Zero)
-            {
-                ParentHWND = Process.GetCurrentProcess().MainWindowHandle;
-            }
-
-            new WindowInteropHelper(view as Window).Owner = ParentHWND;
-        }
-
-        public void OnButtonClick(ButtonType theButton)
-        {
-            _clickedButton = theButton;
-            switch (theButton)
-            {
-                case ButtonType.Close:
-                case ButtonType.Continue:
-                case ButtonType.Yes:
-                case ButtonType.RunAivationWizard:
-                    TryCloseAsync(true);
-                    break;
-
-                default:
-                    TryCloseAsync(false);
-                    break;
-            }
-        }
-
-        public void OnOpenHyperLink()
-        {
-            Process.Start(new ProcessStartInfo(UpgradeHyperLinkUrl));
-        }
-
-        public void OnOpenAllFeatureHyperLink()
-        {
-            Process.Start(new ProcessStartInfo(AllFeaturesHyperLinkUrl));
-        }
-
-        private ButtonType ShowDialog()
-        {
-            // Closing the window without a button gives the dismissive choice on offer.
-            _clickedButton = Buttons.HasFlag(ButtonType.Cancel) ? ButtonType.Cancel :
-                        Buttons.HasFlag(ButtonType.No) ? ButtonType.No : ButtonType.Close;
-
-            AdditionalMessage = Buttons.HasFlag(ButtonType.Continue) ? Resources.UnlicensedFeatureWarning_Message : string.Empty;
-
-            IoC.Get<IWindowManager>().ShowDialog(this);
-
-            return _clickedButton;
-        }
 
         /// <summary>
         /// Shows the warning for one feature: its name, description and the edition its entry in the feature
