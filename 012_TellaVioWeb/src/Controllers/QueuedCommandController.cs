@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using TellaVio.Entities;
 using TellaVio.Repository.Interfaces;
+using TellaVio.Web.Libs.Caching;
 using TellaVio.Web.Libs.Extensions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -14,10 +15,31 @@ namespace TellaVio.Web.Controllers;
 public class QueuedCommandController : BaseController<QueuedCommand>
 {
     IQueuedCommandRepository myRepo;
+    private readonly IDataCache dataCache;
 
-    public QueuedCommandController(IQueuedCommandRepository repo) : base(repo)
+    public QueuedCommandController(IQueuedCommandRepository repo, IDataCache dataCache) : base(repo)
     {
         myRepo = repo;
+        this.dataCache = dataCache;
+    }
+
+    public override async Task<long> Insert([FromBody] QueuedCommand t, [FromQuery] string madeBy)
+    {
+        return await HandToConnectedReader(await base.Insert(t, madeBy));
+    }
+
+    /// <summary>
+    /// A stored command whose reader is connected goes to the cache that CommandWorker drains; a
+    /// reader that connects later loads its stored commands itself.
+    /// </summary>
+    protected async Task<long> HandToConnectedReader(long id)
+    {
+        var command = await myRepo.Get(this.GetCompanyID(), id);
+        if (command?.ReaderID != null && dataCache.GetConnectedMqttClients().Exists(p => p.Reader.ID == command.ReaderID))
+        {
+            await dataCache.AddQueuedCommand(command.ReaderID.Value, command);
+        }
+        return id;
     }
 
     [HttpPut("LastAttempt/{queuedCommandId:long}")]

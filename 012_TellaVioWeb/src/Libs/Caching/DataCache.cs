@@ -481,11 +481,11 @@ namespace TellaVio.Web.Libs.Caching
 
         public async Task AddAlarmAck(AlarmAck entity)
         {
-            var acks = await GetAlarmAcks();
+            await GetAlarmAcks();
             lock (sync)
             {
-                acks.RemoveAll(a => a.ID == entity.ID);
-                acks.Add(entity);
+                alarmAcks.RemoveAll(a => a.ID == entity.ID);
+                alarmAcks.Add(entity);
             }
         }
 
