@@ -11,7 +11,7 @@ namespace TellaVio.Entities
         public string TableName { get; set; }
         public long TemplateID { get; set; }
         public string GeneratedRfid { get; set; }
-        public bool? Completed { get; set; }
+        public bool? Completed { get; set; } = false;
         public string Message { get; set; }
         public string UseWithService { get; set; }
         public DateTimeOffset? Created { get; set; }

@@ -115,7 +115,7 @@ namespace AspNet.Security.OpenIdConnect.Server
                 return null;
             }
             var challenge = items[".code.code_challenge"];
-            if (challenge != null)
+            if (!string.IsNullOrEmpty(challenge))
             {
                 request.Parameters.TryGetValue("code_verifier", out var verifier);
                 var expected = items[".code.code_challenge_method"] == "S256"

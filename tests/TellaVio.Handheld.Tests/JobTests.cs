@@ -116,6 +116,8 @@ namespace TellaVio.Handheld.Tests
                 users.SearchText = host.Username;
                 await users.Search();
                 var checkout = host.App<CheckoutViewModel>();
+                var grid = Open(new CheckoutPage(checkout)).FindByName<Syncfusion.SfDataGrid.XForms.SfDataGrid>("dataGrid");
+                Assert.True(await FirstStart.Until(() => grid.Columns.Count > 0, 10));   // the settings' asset columns
                 await checkout.Load();
                 checkout.User = users.Users.First(u => u.Username == host.Username);
                 await checkout.ProcessRfidScan(SeedTag);

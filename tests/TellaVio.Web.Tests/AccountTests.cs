@@ -1,5 +1,7 @@
 using System.Net;
+using TellaVio.Entities.Libs;
 using TellaVio.Repository.Interfaces;
+using TellaVio.Web.Libs.Caching;
 using Xunit;
 
 namespace TellaVio.Web.Tests;
@@ -19,8 +21,11 @@ public class AccountTests
     {
         var settingsRepository = host.Get<IApplicationSettingRepository>();
         var settings = await settingsRepository.GetMostRecent(null);
+        var (method, cloudUser, cloudPassword) = (settings.EmailMethod, settings.EmailCloudUsername, settings.EmailCloudPassword);
         settings.TwoFactorAuthEnabled = true;
+        (settings.EmailMethod, settings.EmailCloudUsername, settings.EmailCloudPassword) = (EmailMethod.CLOUD, "alerts", "cloudpw");
         await settingsRepository.Update(settings.CompanyID, settings, "test");
+        await host.Get<IDataCache>().UpdateApplicationSetting();
         try
         {
             using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(WebHost.Url) };
@@ -36,6 +41,10 @@ public class AccountTests
             var users = host.Get<ISysuserRepository>();
             string code = null;
             Assert.True(await WebHost.Eventually(async () => (code = (await users.Get(null, host.UserId)).VerificationCode) != null, 10));
+            // ...and, with the shipped empty CloudEmailPickupFolder, the cloud mail lands in the temp folder.
+            var pickup = Path.Combine(Path.GetTempPath(), "tellavio-cloud-mail");
+            Assert.True(await WebHost.Eventually(() => Task.FromResult(Directory.Exists(pickup)
+                && Directory.GetFiles(pickup, "*.eml").Any(f => File.ReadAllText(f).Contains(host.Username) && File.ReadAllText(f).Contains(code))), 10));
 
             var fields = new[] { ("Username", host.Username), ("Password", host.Password), ("ReturnUrl", "/home"), ("submit.VerificationCode", "Verify") };
             var wrong = await Post(client, fields.Append(("VerificationCode", code == "000000" ? "111111" : "000000")).ToArray());
@@ -55,7 +64,9 @@ public class AccountTests
         finally
         {
             settings.TwoFactorAuthEnabled = false;
+            (settings.EmailMethod, settings.EmailCloudUsername, settings.EmailCloudPassword) = (method, cloudUser, cloudPassword);
             await settingsRepository.Update(settings.CompanyID, settings, "test");
+            await host.Get<IDataCache>().UpdateApplicationSetting();
         }
     }
 }

@@ -42,6 +42,24 @@ public class AuthTests
     }
 
     [Fact]
+    public async Task TheCodeFlowOfAClientThatSendsNoCodeChallengeIssuesATokenToTheSignedInUser()
+    {
+        using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(WebHost.Url) };
+        await browser.PostAsync("account/login", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["Username"] = host.Username, ["Password"] = host.Password, ["ReturnUrl"] = "/home", ["submit.Login"] = "Login"
+        }));
+        const string callback = WebHost.Url + "/signin-oidc";
+        var authorize = await browser.GetAsync($"connect/authorize?client_id=tellavio.web&response_type=code&scope=openid&redirect_uri={Uri.EscapeDataString(callback)}");
+        var code = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(authorize.Headers.Location.Query)["code"].ToString();
+        var token = await browser.PostAsync("connect/token", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["grant_type"] = "authorization_code", ["code"] = code, ["redirect_uri"] = callback, ["client_id"] = "tellavio.web", ["client_secret"] = "<WEB_CLIENT_SECRET>"
+        }));
+        Assert.Equal(HttpStatusCode.OK, token.StatusCode);
+    }
+
+    [Fact]
     public async Task ViewOnlyUserMayReadButNotAdd()
     {
         var name = "viewonly" + host.Suffix;

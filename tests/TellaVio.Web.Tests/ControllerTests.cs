@@ -49,6 +49,7 @@ public class ControllerTests
 
         var acks = new AlarmAckClient(host.Options(), authToken);
         var tag = "ACK" + host.Suffix;
+        Assert.False(await cache.AlarmAckFilters(tag));   // the acks are cached before the new one comes
         var ackId = await acks.Insert(new AlarmAck { Name = "ack", Tag = tag, EventType = "Asset Moved" }, "test");
         Assert.True(await cache.AlarmAckFilters(tag));
         await acks.Delete(new[] { ackId }, "test");

@@ -58,6 +58,13 @@ public class MqttTests
 
             Assert.True(await WebHost.Eventually(async () => (await assets.Get(1, assetId)).LastObservedLocation == "gwloc" + host.Suffix));
             Assert.True(await WebHost.Eventually(async () => (await commands.Get(1, commandId)).Status == "Success"));
+
+            // A command queued through the web server while the gateway stays connected goes out without a reconnect.
+            var laterId = await new TellaVio.Client.QueuedCommandClient(host.Options(), new TellaVio.Client.Libs.AuthToken()).Insert(new QueuedCommand
+            {
+                ValleVikID = "00A1B2", CommandType = "Buzz", CommandText = "Buzz", Status = "Queued", RetryCount = 0, Created = DateTimeOffset.Now, ReaderID = readerId
+            }, "test");
+            Assert.True(await WebHost.Eventually(async () => (await commands.Get(1, laterId)).Status == "Success", 10));
         }
         finally
         {

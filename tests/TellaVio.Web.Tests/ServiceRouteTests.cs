@@ -105,10 +105,10 @@ public class ServiceRouteTests
         var service = "ams" + host.Suffix;
         var templateId = await host.Get<ITemplateRepository>().Insert(1, new Template { Name = "amstpl" + host.Suffix, AssetTemplate = false }, "test");
         var locationId = await AddLocation("pjloc");
-        var jobId = await host.Get<IPrintJobRepository>().Insert(1, new PrintJob
-        {
-            RecordID = locationId, TableName = "Location", TemplateID = templateId, Completed = false, UseWithService = service, Created = DateTimeOffset.Now
-        }, "test");
+        // A job posted without Completed is a new job, so the service's poll finds it.
+        var posted = await host.Send(HttpMethod.Post, "api/PrintJob/Print", await host.Token(), new StringContent(
+            $"{{\"RecordID\":{locationId},\"TableName\":\"Location\",\"TemplateID\":{templateId},\"UseWithService\":\"{service}\"}}", System.Text.Encoding.UTF8, "application/json"));
+        var jobId = long.Parse(await posted.Content.ReadAsStringAsync());
 
         var printJobs = new PrintJobClient(options, authToken);
         var job = Assert.Single(await printJobs.GetNew(service, -1));

@@ -29,7 +29,7 @@ namespace TellaVio.Client.Libs
             {
                 throw new System.InvalidOperationException("The cloud e-mail account is not set.");
             }
-            var folder = PickupFolder ?? Path.Combine(Path.GetTempPath(), "tellavio-cloud-mail");
+            var folder = string.IsNullOrEmpty(PickupFolder) ? Path.Combine(Path.GetTempPath(), "tellavio-cloud-mail") : PickupFolder;
             Directory.CreateDirectory(folder);
             var from = AdminUsername.Contains('@') ? AdminUsername : AdminUsername + "@cloud-mail.invalid";
             using var message = new MailMessage(from, to, subject, body) { IsBodyHtml = true };

@@ -7,10 +7,11 @@ INSERT INTO company (name) VALUES ('Default Company');
 
 INSERT INTO applicationsetting (version, type, company, lastrfidserialnumber, temperatureformat, dateformat, emailmethod,
   vtagpositionreportingmode, assetnameserialprefix, assetnameseriallength, currentassetnameserial, auditenabled,
-  webclientid, webclientsecret, mobileclientid, mobileclientsecret, lastmodifiedby)
+  webclientid, webclientsecret, mobileclientid, mobileclientsecret, assetdisplaycolumns, lastmodifiedby)
 VALUES ('1.0', 'postgresql', 'Default Company', 1, 'C', 'MM/dd/yyyy', 'SMTP',
   'EXACT', 'TV-', 5, 1, true,
-  'tellavio.web', '<WEB_CLIENT_SECRET>', 'TellaVioMobile', '<MOBILE_CLIENT_SECRET>', 'installer');
+  'tellavio.web', '<WEB_CLIENT_SECRET>', 'TellaVioMobile', '<MOBILE_CLIENT_SECRET>',
+  'name,assetType,checkinStatus,checkedOutTo,lastObservedLocation', 'installer');
 
 INSERT INTO sysuser (firstname, lastname, username, password, usertype, lastmodifiedby)
 VALUES ('System', 'Administrator', 'admin', 'admin', 'Create, Edit, Delete', 'installer');
