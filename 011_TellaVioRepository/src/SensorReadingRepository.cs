@@ -104,7 +104,7 @@ namespace TellaVio.Repository
             }
             if (companyId != null)
             {
-                CommandText.Append(" AND companyid=").Append(companyId).Append(" ");
+                CommandText.Append(" AND v_vallevik.companyid=").Append(companyId).Append(" ");
             }
 
             // The group by sits inside the subquery, so the outer COUNT counts grouped tags rather
@@ -138,7 +138,7 @@ namespace TellaVio.Repository
             }
             if (companyId != null)
             {
-                CommandText.Append(" AND companyid=").Append(companyId).Append(" ");
+                CommandText.Append(" AND v_vallevik.companyid=").Append(companyId).Append(" ");
             }
 
             CommandText.Append("group by v_vallevik.vtagid order by count DESC");
