@@ -96,6 +96,9 @@ namespace TellaVio.Web
             services.AddSingleton<AssetRepository, AssetRepository>();
             services.AddSingleton<EventRepository, EventRepository>();
             services.AddSingleton<LocationHistoryRepository, LocationHistoryRepository>();
+            services.AddSingleton<ICompanyRepository, CompanyRepository>();
+            services.AddSingleton<IMapSiteRepository, MapSiteRepository>();
+            services.AddSingleton<IScannerRepository, ScannerRepository>();
             if (!(_configSettings.DbOptions != null && _configSettings.DbOptions.DbType != "sqlserver"))
             {
                 services.AddSingleton<ISqlFormatter, SqlServerFormatter>();

@@ -10,6 +10,15 @@ using Microsoft.AspNetCore.Mvc;
 
 namespace TellaVio.Web.Controllers;
 
+/// <summary>A reader's antennas (002 AntennaClient, ServiceName "Antenna").</summary>
+[Route("api/[controller]")]
+public class AntennaController : BaseController<Antenna>
+{
+    public AntennaController(IAntennaRepository repo) : base(repo)
+    {
+    }
+}
+
 [Route("api/[controller]")]
 public class AntennasController : BasesController<Antenna>
 {
@@ -40,5 +49,13 @@ public class AntennasController : BasesController<Antenna>
         var result = await base.Insert(entities);
         dataCache.ResetAntennas(readerId);
         return result;
+    }
+
+    [HttpDelete("Reader/{readerId}")]
+    [Authorize(Policy = "Delete", AuthenticationSchemes = "Token")]
+    public async Task DeleteByReader(long readerId)
+    {
+        await myRepo.DeleteByReader(readerId);
+        dataCache.ResetAntennas(readerId);
     }
 }

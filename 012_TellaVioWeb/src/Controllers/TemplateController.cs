@@ -12,3 +12,11 @@ public class TemplateController : BaseController<Template>
     {
     }
 }
+
+[Route("api/[controller]")]
+public class TemplatesController : BasesController<Template>
+{
+    public TemplatesController(ITemplateRepository repo) : base(repo)
+    {
+    }
+}
