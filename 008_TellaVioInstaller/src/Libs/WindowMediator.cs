@@ -20,7 +20,7 @@ namespace TellaVio.Installer.Libs
             Process.Start(new ProcessStartInfo(args.EventData));
         }
 
-        public void ShowWindow(string caption,string warning)
+        public virtual void ShowWindow(string caption,string warning)
         {
             Dispatcher dispatcher = Application.Current.Dispatcher;
 

@@ -8,18 +8,21 @@ namespace TellaVio.Installer.ViewModels
 {
     /// <summary>
     /// Steps through the installer's screens: AMS options, IIS options, install summary. Next
-    /// validates the current screen first and shows its error instead of moving on; from the summary
-    /// ("Install More Features") it starts over at the first screen.
+    /// validates the current screen first and shows its error instead of moving on; moving on to the
+    /// summary runs the install and shows what failed; from the summary ("Install More Features") it
+    /// starts over at the first screen.
     /// </summary>
     public class MainViewModel : INotifyPropertyChanged
     {
         private readonly WindowMediator windowMediator;
         private readonly List<ScreenViewModel> screens;
+        private readonly InstallSummaryViewModel installSummary;
         private int index;
 
         public MainViewModel(AmsOptionsViewModel amsOptions, IISOptionsViewModel iisOptions, InstallSummaryViewModel installSummary, WindowMediator windowMediator)
         {
             this.windowMediator = windowMediator;
+            this.installSummary = installSummary;
             screens = new List<ScreenViewModel> { amsOptions, iisOptions, installSummary };
             CurrentScreen.Loaded();
         }
@@ -42,6 +45,8 @@ namespace TellaVio.Installer.ViewModels
                 return;
             }
             Show((index + 1) % screens.Count);
+            if (CurrentScreen == installSummary && !await installSummary.Install())
+                windowMediator.ShowWindow(installSummary.Name, installSummary.lastError);
         }
 
         public void Previous()

@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using TellaVio.Installer.ViewModels;
 
 namespace TellaVio.Installer.Views
 {
@@ -10,6 +12,14 @@ namespace TellaVio.Installer.Views
         public AmsOptionsView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// A PasswordBox's password cannot be bound, so it is copied into the install information.
+        /// </summary>
+        private void PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ((AmsOptionsViewModel)DataContext).InstallInformation.DatabasePassword = ((PasswordBox)sender).Password;
         }
     }
 }

@@ -9,9 +9,12 @@ namespace TellaVio.Installer.Libs.DatabaseInstallers
     {
         public override string DatabaseType => "postgresql";
 
-        public PostgreDatabaseInstaller(string server, string database, string username, string password,string connectionString)
+        private readonly int _port;
+
+        public PostgreDatabaseInstaller(string server, string database, string username, string password,string connectionString, int port = 5432)
             : base(server, database, username, password,connectionString)
         {
+            _port = port;
         }
 
         protected override void DoBeforeInstallation()
@@ -36,11 +39,9 @@ namespace TellaVio.Installer.Libs.DatabaseInstallers
             // A supplied connection string takes precedence and ignores withDatabase, so the
             // server-level connection then also points at whatever database it names.
             if (string.IsNullOrWhiteSpace(_connectionString)) {
-                // The port is fixed at 5432; servers on another port need a full connection
-                // string.
                 conn = withDatabase ?
-                    $"Host={_server};Port=5432;Username={_username};Password={_password};Database={_database}"
-                : $"Host={_server};Port=5432;Username={_username};Password={_password}";
+                    $"Host={_server};Port={_port};Username={_username};Password={_password};Database={_database}"
+                : $"Host={_server};Port={_port};Username={_username};Password={_password}";
             } else {
                 conn = _connectionString;
             }
