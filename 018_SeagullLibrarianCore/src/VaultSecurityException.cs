@@ -45,9 +45,7 @@ namespace Seagull.Librarian.Core {
 				return GetApplicationPermissionViolationMessage(securityPermission);
 			}
 
-			// Only five arguments are passed, {0} to {4}. The combined texts refer to higher
-			// placeholders, up to {9}, and string.Format throws FormatException for any index it
-			// does not have.
+			// Only five arguments are passed, {0} to {4}, and the combined texts use only those.
 			var message = violateBothPermissions ? Properties.Resources.ErrorFileSystemPermission_ApplicationPermission_Denied_NeedBoth : Properties.Resources.ErrorFileSystemPermission_ApplicationPermission_Denied_NeedEither;
 			// The Windows account name of the current process goes into {0} of every message.
 			return string.Format(message, WindowsIdentity.GetCurrent().Name, fileSystemPath, SecurityPermissions.FileSystemPermissionName(fileSystemPermission), GetSecurityApplicationName(securityPermission), SecurityPermissions.PermissionName(securityPermission));

@@ -2,11 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.ServiceModel;
 using Seagull.Librarian.Core;
 using Seagull.Librarian.Core.DataAccess;
 using Seagull.Librarian.Core.Diagnostics;
+using Seagull.Services.SecuritySettings.Client;
+using SecuritySettingsService;
 using Xunit;
 
 namespace Seagull.Librarian.Core.Tests
@@ -242,6 +247,44 @@ namespace Seagull.Librarian.Core.Tests
             last.NodeID = 11; // the item moved without its last change saying so
             last.StateID = 2;
             Assert.False(new ItemHasValidLastTransaction(item, last).Run());
+        }
+    }
+
+    /// <summary>A refused add, with the security settings stand-in on 127.0.0.1:5154 (App.config) and no vault database.</summary>
+    public class SecurityTests
+    {
+        [Fact]
+        public void RefusedAddReportsTheRefusal()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "security-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(file, @"<Security Mode=""Normal"" Enabled=""true"" AllowLoginOverride=""false"">
+  <Account Name=""*"" Allow=""Librarian_Run"" />
+  <Path Path=""*"" Account=""*"" Rights=""List"" />
+</Security>");
+            ServiceHost host = Program.Start(new SecuritySettingsStandIn(file), 5154);
+            try
+            {
+                UseNoSddl();
+                // A new file (with no database it does not exist) in a folder the user may only list.
+                VaultItem properties;
+                var ex = Assert.Throws<VaultSecurityException>(() => Vault.Put("lib://Labels/new.btw", new VaultItem { Comment = "new" }, PutFlags.None, null, out properties, true));
+                Assert.Equal(VaultException.Code.PermissionDenied, ex.ExceptionCode);
+                Assert.StartsWith("Access denied for user '", ex.Message);
+                Assert.Contains("at file system path lib://Labels:", ex.Message);
+                Assert.Contains("are both needed; at least one is denied.", ex.Message);
+            }
+            finally
+            {
+                host.Close();
+                File.Delete(file);
+            }
+        }
+
+        // Apart, so SecurityContext (which asks the service when it starts) starts after the service.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void UseNoSddl()
+        {
+            SecurityContext.SDDL = queries => { };
         }
     }
 }
