@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading.Tasks;
 using CSLibrary.Notification;
 using PubSub;
@@ -354,6 +356,28 @@ namespace TellaVio.Handheld.Tests
                 return ((ReadTagsViewModel)page.BindingContext).ScannedTags.Select(t => t.TagID).ToList();
             });
             Assert.Equal(new[] { "ASSET-0042" }, read);
+        }
+
+        [Fact]
+        public async Task TheDeviceKeyPageRefusesAKeyThatDoesNotVerify()
+        {
+            using var other = RSA.Create(2048);
+            var (kept, notices) = await host.Ui(async () =>
+            {
+                string before = Settings.MobileDeviceKey;
+                var page = Open(new MobileDeviceKeyPage());
+                // A signature of this device's id, but by another RSA key; then an empty and a malformed key.
+                byte[] deviceId = Encoding.UTF8.GetBytes(Handheld.App.Scanner.DeviceID);
+                foreach (var key in new[] { Convert.ToBase64String(other.SignData(deviceId, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)), "", "not a key" })
+                {
+                    page.FindByName<Editor>("txtLicenseKey").Text = key;
+                    ((IMenuItemController)page.ToolbarItems.Single()).Activate();
+                }
+                await Task.Delay(200);
+                return Settings.MobileDeviceKey == before;
+            });
+            Assert.True(kept);
+            Assert.Equal(3, notices.Count(n => n.Contains("License Key is invalid")));
         }
 }
 }
