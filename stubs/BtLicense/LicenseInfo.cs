@@ -39,7 +39,7 @@ namespace BtLicense
             EditionString = GetEditionLevelString(EditionLevel);
         }
 
-        /// <summary>Display name of an edition level, e.g. "BarTender Automation Edition".</summary>
+        /// <summary>Display name of an edition level, e.g. "Automation Edition".</summary>
         public static string GetEditionLevelString(BtEditionLevel level)
         {
             string name;

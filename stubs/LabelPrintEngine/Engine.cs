@@ -1,4 +1,4 @@
-// Stand-in for the label-printing engine SDK (Seagull.BarTender.Print), which is a Windows host
+// Stand-in for the label engine SDK (the print namespace 001 and 009 use), which is a Windows host
 // program of its own and not served here. A label format is a plain text file whose named
 // substrings are written as {{Name}}; printing fills them and writes the label as a text file to
 // the output folder (LABEL_OUTPUT, else a "Printed" folder beside the format file).

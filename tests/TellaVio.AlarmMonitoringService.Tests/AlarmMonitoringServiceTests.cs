@@ -105,7 +105,7 @@ namespace TellaVio.AlarmMonitoringService.Tests
                         new PrintJob { ID = 1, TableName = "Asset", RecordID = 7, TemplateID = 1, Created = now },
                         new PrintJob { ID = 2, TableName = "Location", RecordID = 8, TemplateID = 2, Created = now },
                     };
-                case "GET /api/Template/1": return new Template { ID = 1, PrintMethod = "BarTender", FileName = Path.Combine(Dir, "label.btw") };
+                case "GET /api/Template/1": return new Template { ID = 1, PrintMethod = Entities.Libs.PrintMethod.Bartender, FileName = Path.Combine(Dir, "label.btw") };
                 case "GET /api/Template/2": return new Template { ID = 2, PrintMethod = "File", FileName = Path.Combine(Dir, "csv") };
                 case "GET /api/Asset/7": return new Asset { ID = 7, Name = "Pump 7", ListValue1 = "Red", ListValue2 = "Blue" };
                 case "GET /api/Location/8": return new Location { ID = 8, Name = "Room 8", Site = "North" };

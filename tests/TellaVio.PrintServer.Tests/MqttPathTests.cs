@@ -79,8 +79,8 @@ namespace TellaVio.PrintServer.Tests
             {
                 var company = await conn.ExecuteScalarAsync<long>("SELECT min(id) FROM company");
                 locationId = await conn.ExecuteScalarAsync<long>("INSERT INTO location (name, companyid) VALUES (@name, @company) RETURNING id", new { name, company });
-                templateId = await conn.ExecuteScalarAsync<long>("INSERT INTO template (name, printmethod, filename, printclientid, companyid) VALUES (@name, 'BarTender', @format, @client, @company) RETURNING id",
-                    new { name, format, client = fixture.PrintClientId, company });
+                templateId = await conn.ExecuteScalarAsync<long>("INSERT INTO template (name, printmethod, filename, printclientid, companyid) VALUES (@name, @method, @format, @client, @company) RETURNING id",
+                    new { name, method = Entities.Libs.PrintMethod.Bartender, format, client = fixture.PrintClientId, company });
                 secret = await conn.ExecuteScalarAsync<string>("SELECT secret FROM clientapp WHERE clientid='AlarmMonitoringService'");
             }
 

@@ -50,7 +50,7 @@ namespace TellaVio.PrintServer.Tests
                 var locationId = await conn.ExecuteScalarAsync<long>("INSERT INTO location (name, room, companyid) VALUES (@name, 'R1', @company) RETURNING id", new { name, company });
                 var assetId = await conn.ExecuteScalarAsync<long>("INSERT INTO asset (name, companyid) VALUES (@name, @company) RETURNING id", new { name, company });
                 const string template = "INSERT INTO template (name, printmethod, filename, companyid) VALUES (@name, @method, @file, @company) RETURNING id";
-                var engineTemplate = await conn.ExecuteScalarAsync<long>(template, new { name, method = "BarTender", file = format, company });
+                var engineTemplate = await conn.ExecuteScalarAsync<long>(template, new { name, method = Entities.Libs.PrintMethod.Bartender, file = format, company });
                 var csvTemplate = await conn.ExecuteScalarAsync<long>(template, new { name, method = "File", file = Path.Combine(dir, "csv"), company });
                 const string job = "INSERT INTO printjob (recordid, tablename, templateid, usewithservice, companyid) VALUES (@record, @table, @template, @machine, @company) RETURNING id";
                 engineJob = await conn.ExecuteScalarAsync<long>(job, new { record = locationId, table = "Location", template = engineTemplate, machine = Environment.MachineName, company });

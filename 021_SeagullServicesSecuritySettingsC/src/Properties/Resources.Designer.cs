@@ -171,7 +171,7 @@ namespace Seagull.Services.SecuritySettings.Contracts.Properties {
         internal static string _Administer {
             get { return ResourceManager.GetString("_Administer", resourceCulture); }
         }
-        /// <summary>Looks up a localized string similar to 'BarTender'.</summary>
+        /// <summary>Looks up a localized string similar to 'Designer'.</summary>
         internal static string _BarTender {
             get { return ResourceManager.GetString("_BarTender", resourceCulture); }
         }
