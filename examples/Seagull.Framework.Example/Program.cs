@@ -1,5 +1,5 @@
 // Example: the calls of the framework libraries 015 (logging, serialization, undo/redo,
-// collections, threading), 013 (shared-memory counters) and 014 (the job script).
+// collections, threading, the JavaScript engine), 013 (shared-memory counters) and 014 (the job script).
 // Run: mono Seagull.Framework.Example.exe
 using System;
 using System.Collections.Generic;
@@ -102,6 +102,17 @@ namespace Seagull.Framework.Example
             script.WriteEndElement("Command");
             script.EndScript();
             Console.WriteLine("script: " + Encoding.UTF8.GetString(script.Script).TrimStart('\uFEFF'));
+
+            // 015's JavaScript engine: its native V8 is served for x64 Linux only, none for Arm.
+            try
+            {
+                using (var engine = new JavaScriptEngine.JavaScriptEngine())
+                    Console.WriteLine("javascript 6*7 = " + engine.Evaluate("6*7"));
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("javascript: the engine cannot load on this machine (" + e.GetBaseException().Message.Split('\n')[0] + "); no native V8 is served for Arm");
+            }
             LogManagerFlush();
         }
 
