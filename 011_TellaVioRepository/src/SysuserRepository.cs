@@ -50,6 +50,27 @@ namespace TellaVio.Repository
             }
         }
 
+        public Task<Sysuser> GetByCardId(long? companyId, string cardId) => GetBy(companyId, "cardid", cardId);
+
+        public Task<Sysuser> GetByEmail(long? companyId, string email) => GetBy(companyId, SqlFormatter.GetLowerCase("email"), email?.ToLower());
+
+        public Task<Sysuser> GetByRfidTag(long? companyId, string rfidTag) => GetBy(companyId, "rfidtag", rfidTag);
+
+        public Task<Sysuser> GetByUsername(long? companyId, string username) => GetBy(companyId, SqlFormatter.GetLowerCase("username"), username?.ToLower());
+
+        /// <summary>
+        /// The first user whose column equals the value, within the company when one is given
+        /// (a caller without a company, a super admin, looks in all of them); null when none does.
+        /// </summary>
+        private async Task<Sysuser> GetBy(long? companyId, string column, string value)
+        {
+            using (DbConnection conn = GetConnection())
+            {
+                string sql = SqlFormatter.GetLimitX($"select * from sysuser where {column}=@value" + (companyId.HasValue ? " and companyid=@companyId" : ""), 1);
+                return await conn.QueryFirstOrDefaultAsync<Sysuser>(sql, logger, new { value, companyId });
+            }
+        }
+
         /// <summary>
         /// A null Password keeps the stored one.
         /// </summary>

@@ -10,5 +10,9 @@ namespace TellaVio.Repository.Interfaces
     {
         Task<bool> IsHuman(string username);
         Task<Sysuser> ValidateUsernamePassword(string username, string password);
+        Task<Sysuser> GetByCardId(long? companyId, string cardId);
+        Task<Sysuser> GetByEmail(long? companyId, string email);
+        Task<Sysuser> GetByRfidTag(long? companyId, string rfidTag);
+        Task<Sysuser> GetByUsername(long? companyId, string username);
     }
 }

@@ -30,3 +30,74 @@ public class UsersController : Controller
         return users;
     }
 }
+
+/// <summary>
+/// One user of the caller's company (002 UserClient, ServiceName "User"): RADS signs in through
+/// Validate and Card. An unknown user or a wrong password answers with no user (204).
+/// </summary>
+[Route("api/[controller]")]
+[ServiceFilter(typeof(ApiExceptionFilter))]
+public class UserController : Controller
+{
+    ISysuserRepository myRepo;
+
+    public UserController(ISysuserRepository repo)
+    {
+        myRepo = repo;
+    }
+
+    [HttpGet("Validate")]
+    [Authorize(AuthenticationSchemes = "Token")]
+    public async Task<Sysuser> ValidateUsernamePassword([FromQuery] string username, [FromQuery] string password)
+    {
+        var user = await myRepo.ValidateUsernamePassword(username, password);
+        var companyId = this.GetCompanyID();
+        return companyId == null || user?.CompanyID == companyId ? WithoutSecrets(user) : null;
+    }
+
+    [HttpGet("Card/{cardId}")]
+    [Authorize(AuthenticationSchemes = "Token")]
+    public async Task<Sysuser> GetByCardId(string cardId)
+    {
+        return WithoutSecrets(await myRepo.GetByCardId(this.GetCompanyID(), cardId));
+    }
+
+    [HttpGet("RfidTag/{rfidTag}")]
+    [Authorize(AuthenticationSchemes = "Token")]
+    public async Task<Sysuser> GetByRfidTag(string rfidTag)
+    {
+        return WithoutSecrets(await myRepo.GetByRfidTag(this.GetCompanyID(), rfidTag));
+    }
+
+    [HttpGet("Email")]
+    [Authorize(AuthenticationSchemes = "Token")]
+    public async Task<Sysuser> GetByEmail([FromQuery] string email)
+    {
+        return WithoutSecrets(await myRepo.GetByEmail(this.GetCompanyID(), email));
+    }
+
+    [HttpGet("Username")]
+    [Authorize(AuthenticationSchemes = "Token")]
+    public async Task<Sysuser> GetByUsername([FromQuery] string username)
+    {
+        return WithoutSecrets(await myRepo.GetByUsername(this.GetCompanyID(), username));
+    }
+
+    /// <summary>Whether the name is taken in any company: usernames sign in without a company.</summary>
+    [HttpGet("Exists")]
+    [Authorize(AuthenticationSchemes = "Token")]
+    public async Task<bool> UsernameExists([FromQuery] string username)
+    {
+        return await myRepo.IsHuman(username);
+    }
+
+    private static Sysuser WithoutSecrets(Sysuser user)
+    {
+        if (user != null)
+        {
+            user.Password = null; // no caller reads a stored password or a mailed sign-in code
+            user.VerificationCode = null;
+        }
+        return user;
+    }
+}
