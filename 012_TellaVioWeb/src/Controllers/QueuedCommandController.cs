@@ -55,6 +55,86 @@ public class QueuedCommandController : BaseController<QueuedCommand>
     {
         await myRepo.UpdateStatus(this.GetCompanyID().Value, id, status, reason);
     }
+
+    // The Run posts queue one command each through the repository's Run methods; like Insert,
+    // each new command goes on to its reader when that reader is connected.
+
+    [HttpPost("Activate")]
+    [Authorize(Policy = "Add", AuthenticationSchemes = "Token")]
+    public async Task<long> RunActivate([FromQuery] string tagID)
+    {
+        return await HandToConnectedReader(await myRepo.RunActivate(this.GetCompanyID().Value, tagID));
+    }
+
+    [HttpPost("ResetTag")]
+    [Authorize(Policy = "Add", AuthenticationSchemes = "Token")]
+    public async Task<long> RunResetTag([FromQuery] string tagID)
+    {
+        return await HandToConnectedReader(await myRepo.RunResetTag(this.GetCompanyID().Value, tagID));
+    }
+
+    [HttpPost("ResetNetwork")]
+    [Authorize(Policy = "Add", AuthenticationSchemes = "Token")]
+    public async Task<long> RunResetNetwork([FromQuery] long readerId)
+    {
+        return await HandToConnectedReader(await myRepo.RunResetNetwork(this.GetCompanyID().Value, readerId));
+    }
+
+    [HttpPost("DwellTime")]
+    [Authorize(Policy = "Add", AuthenticationSchemes = "Token")]
+    public async Task<long> RunDwellTime([FromQuery] string tagID, [FromQuery] int dwellTime)
+    {
+        return await HandToConnectedReader(await myRepo.RunDwellTime(this.GetCompanyID().Value, tagID, dwellTime));
+    }
+
+    [HttpPost("GetPosition")]
+    [Authorize(Policy = "Add", AuthenticationSchemes = "Token")]
+    public async Task<long> RunGetPosition([FromQuery] string tagID)
+    {
+        return await HandToConnectedReader(await myRepo.RunGetPosition(this.GetCompanyID().Value, tagID));
+    }
+
+    [HttpPost("SetAccelSensor")]
+    [Authorize(Policy = "Add", AuthenticationSchemes = "Token")]
+    public async Task<long> RunSetAccelSensor([FromQuery] string tagID, [FromQuery] bool enabled)
+    {
+        return await HandToConnectedReader(await myRepo.RunSetAccelSensor(this.GetCompanyID().Value, tagID, enabled));
+    }
+
+    [HttpPost("SetAlgorithmType")]
+    [Authorize(Policy = "Add", AuthenticationSchemes = "Token")]
+    public async Task<long> RunSetAlgorithmType([FromQuery] string tagID, [FromQuery] string algorithmType, [FromQuery] double? tuning, [FromQuery] int? maxFloor, [FromQuery] int? minFloor)
+    {
+        return await HandToConnectedReader(await myRepo.RunSetAlgorithmType(this.GetCompanyID().Value, tagID, algorithmType, tuning, maxFloor, minFloor));
+    }
+
+    [HttpPost("SetPosition")]
+    [Authorize(Policy = "Add", AuthenticationSchemes = "Token")]
+    public async Task<long> RunSetPosition([FromQuery] string tagID, [FromQuery] decimal x, [FromQuery] decimal y, [FromQuery] int z)
+    {
+        return await HandToConnectedReader(await myRepo.RunSetPosition(this.GetCompanyID().Value, tagID, x, y, z));
+    }
+
+    [HttpPost("SetReportingInterval")]
+    [Authorize(Policy = "Add", AuthenticationSchemes = "Token")]
+    public async Task<long> RunSetReportingInterval([FromQuery] long readerId, [FromQuery] string interval)
+    {
+        return await HandToConnectedReader(await myRepo.RunSetReportingInterval(this.GetCompanyID().Value, readerId, interval));
+    }
+
+    [HttpPost("SetSecurityMode")]
+    [Authorize(Policy = "Add", AuthenticationSchemes = "Token")]
+    public async Task<long> RunSetSecurityMode([FromQuery] long readerId, [FromQuery] bool securityMode, [FromQuery] int thresholdDbm)
+    {
+        return await HandToConnectedReader(await myRepo.RunSetSecurityMode(this.GetCompanyID().Value, readerId, securityMode, thresholdDbm));
+    }
+
+    [HttpPost("SetThreshold")]
+    [Authorize(Policy = "Add", AuthenticationSchemes = "Token")]
+    public async Task<long> RunSetThreshold([FromQuery] string tagID, [FromQuery] string thresholdType, [FromQuery] decimal threshold, [FromQuery] int duration)
+    {
+        return await HandToConnectedReader(await myRepo.RunSetThreshold(this.GetCompanyID().Value, tagID, thresholdType, threshold, duration));
+    }
 }
 
 [Route("api/[controller]")]
