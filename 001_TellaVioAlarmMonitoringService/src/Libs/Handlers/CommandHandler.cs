@@ -243,10 +243,10 @@ namespace TellaVio.AlarmMonitoringService.Libs.Handlers
       try
       {
 
-        // Only commands queued since the previous check are returned; the time is updated before
-        // scheduling, so commands from a failed pass are not fetched again here.
+        // Only commands queued since the previous check are returned; the time is updated only
+        // after a full pass, so commands from a failed pass are fetched again here.
+        DateTimeOffset checkTime = DateTimeOffset.Now;
         List<QueuedCommand> allQueuedCommands = await queuedCommandRepository.GetQueuedCommandsByAms(System.Environment.MachineName, lastQueuedCommandCheck);
-        lastQueuedCommandCheck = DateTimeOffset.Now;
 
 
         int i = 0;
@@ -276,6 +276,7 @@ namespace TellaVio.AlarmMonitoringService.Libs.Handlers
           }
           i++;
         }
+        lastQueuedCommandCheck = checkTime;
 
       }
       catch (Exception exception)
