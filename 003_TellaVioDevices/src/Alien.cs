@@ -257,6 +257,7 @@ namespace TellaVio.Devices
                 //only reset the reader when making this call
                 if (_connected)
                 {
+                    _connected = false;
                     _alien_reader.AutoModeReset();
                     _alien_reader.NotifyMode = "Off";
                     _alien_reader.Disconnect();
@@ -358,8 +359,8 @@ namespace TellaVio.Devices
                 else if (_reader_record.Port == "Network" || _reader_record.Port == "Networx")
                 {
                     int iReaderPort = getReaderPort();
-                    // The server is created once and kept across stop and start; later starts only
-                    // register the notify address again.
+                    // The server is created once and kept across stop and start; later starts
+                    // register the message handler and the notify address again.
                     if (_alien_server == null)
                     {
                         _alien_server = new CAlienServer(iReaderPort);
@@ -368,6 +369,11 @@ namespace TellaVio.Devices
                         _alien_server.ServerConnectionEstablished += _alien_server_ServerConnectionEstablished;
                         _alien_server.ServerConnectionEnded += _alien_server_ServerConnectionEnded;
                         _alien_server.StartListening();
+                    }
+                    else
+                    {
+                        _alien_server.ServerMessageReceived -= Reader_MessageReceived;
+                        _alien_server.ServerMessageReceived += new CAlienServer.ServerMessageReceivedEventHandler(Reader_MessageReceived);
                     }
 
                     //get the IP address of the interface necessary for the reader to reach us
