@@ -377,6 +377,7 @@ namespace TellaVio.Devices
                 double phase = tag.PhaseAngleInRadians;
                 // estimate velocity based on phase angles
                 double phaseVelocity = EstimateVelocity(tag, lastTag);
+                lastTag = tag;
 
                 to.CustomFields.Add(DOPPLERFIELD, doppler);
                 to.CustomFields.Add(PHASEFIELD, phase);
@@ -407,12 +408,12 @@ namespace TellaVio.Devices
                         if (to.RSSI < _minRSSI)
                             continue;
 
-                        // Raw phase within ±0.5 radians sets no direction.
-                        if (phase > 0.5)
+                        // Phase velocity within ±0.5 m/s sets no direction.
+                        if (phaseVelocity > 0.5)
                         {
                             to.Direction = "In";
                         }
-                        else if (phase < -0.5)
+                        else if (phaseVelocity < -0.5)
                         {
                             to.Direction = "Out";
                         }
