@@ -361,7 +361,8 @@ namespace TellaVio.Devices
                 else
                 {
                     // Reaches the catch below, which reports the failure through Connected with
-                    // false. Events subscribed above remain attached.
+                    // false. The connection and the events subscribed above are released first.
+                    Disconnect();
                     throw new Exception("Configuration failed..");
                 }
             }
@@ -516,10 +517,11 @@ namespace TellaVio.Devices
             int table_size = _cap_rsp.RegulatoryCapabilities.UHFBandCapabilities.TransmitPowerLevelTableEntry.Length;
             // The power table's direction is taken from its first and last entries, so the table
             // must hold at least one entry. The index scales the configured percent across the
-            // table, for example 101 entries at 50 percent gives (100 * 50) / 100.0 = 50.
+            // table, for example 101 entries at 50 percent gives (100 * 50) / 100.0 = 50. The
+            // table's indexes start at 1, so a lower result is raised to 1.
             int min_index = _cap_rsp.RegulatoryCapabilities.UHFBandCapabilities.TransmitPowerLevelTableEntry[0].TransmitPowerValue;
             bool ascending = (_cap_rsp.RegulatoryCapabilities.UHFBandCapabilities.TransmitPowerLevelTableEntry[table_size - 1].TransmitPowerValue > min_index);
-            int temp = (int)(((table_size - 1) * _iTransmitPower) / 100.0);
+            int temp = Math.Max(1, (int)(((table_size - 1) * _iTransmitPower) / 100.0));
 
             if (ascending)
             {
