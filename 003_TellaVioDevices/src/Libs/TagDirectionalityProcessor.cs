@@ -103,17 +103,6 @@ namespace TellaVio.Devices.Libs
                                 // previous read, so one group spans at most 15 s.
                                 double difMin = (current.Received - observation.Received).TotalSeconds;
 
-                                // The last buffered read ends the walk and the current group is
-                                // published. That read's own direction is not added to the counts.
-                                if (i == observations.Count - 1) 
-                                {
-                                    // Ties go to In: for example, 2 Out and 2 In reads publish In.
-                                    string direction = (outCount > inCount) ? "Out" : "In";
-                                    observation.Direction = direction;
-                                    directionSignaled.Add(observation);
-                                    break;
-                                }
-
                                 // Example with reads at 0, 5, 20 and 22 s: the read at 20 s is
                                 // more than 15 s after 0, so the 0–5 group is published and 20
                                 // starts a new group.
@@ -127,7 +116,7 @@ namespace TellaVio.Devices.Libs
 
                                     // A new group that is not yet 30 s old stops the walk for this
                                     // pass.
-                                    if (msq < MIN_TAG_READ_THRESHOLD_SECONDS) break;
+                                    if (msq < MIN_TAG_READ_THRESHOLD_SECONDS) { i--; break; }
                                        
 
                                     observation = current;
@@ -140,6 +129,17 @@ namespace TellaVio.Devices.Libs
                                     else inCount++;
                                 }
 
+                                // The last buffered read ends the walk and the current group is
+                                // published. That read has already been counted in, or has started, the current group.
+                                if (i == observations.Count - 1) 
+                                {
+                                    // Ties go to In: for example, 2 Out and 2 In reads publish In.
+                                    string direction = (outCount > inCount) ? "Out" : "In";
+                                    observation.Direction = direction;
+                                    directionSignaled.Add(observation);
+                                    break;
+                                }
+
                                
                             }
 
@@ -149,7 +149,7 @@ namespace TellaVio.Devices.Libs
                             // that entry.
                             if (observations.Count == 1) i = 0;
 
-                            if (i == 0)
+                            if (observations.Count == 1)
                             {
                                 directionSignaled.Add(observation);
                             }
