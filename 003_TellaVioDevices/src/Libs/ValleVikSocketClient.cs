@@ -61,6 +61,7 @@ namespace TellaVio.Devices.Libs
         {
             // Cleared here, so a Disconnect call made before the thread starts has no effect.
             _bStopRequested = false;
+            TcpClient client = _client;
             _partial_line = new StringBuilder();
             _last_good_read = DateTime.Now;
 
@@ -69,14 +70,14 @@ namespace TellaVio.Devices.Libs
             try
             {
 
-                while (!_bStopRequested)
+                while (!_bStopRequested && _client == client)
                 {
                     // Reads only what is already buffered, then sleeps 100 ms when idle, so each
                     // poll costs at most one read.
-                    if (_client.Available > 0)
+                    if (client.Available > 0)
                     {
-                        byte[] b = new byte[_client.Available];
-                        _client.GetStream().Read(b, 0, b.Length);
+                        byte[] b = new byte[client.Available];
+                        client.GetStream().Read(b, 0, b.Length);
                         _last_good_read = DateTime.Now;
                         handleBuffer(b);
                     }
@@ -107,7 +108,10 @@ namespace TellaVio.Devices.Libs
             {
                 // Runs on every exit, including a requested stop, but Disconnected is raised only
                 // on the exception path.
-                close_client();
+                if (_client == client)
+                    close_client();
+                else
+                    client.Close();
             }
 
         }
