@@ -820,7 +820,7 @@ namespace TellaVio.Devices
             double days = (double)elapsed * 2048.0 / 86400.0;
             sensor_stat.DaysSinceReset = days;
             // Process position reporting mode for A16:
-            if (parts[1].Length != 72)  // long version so skip this
+            if (parts[1].Length == 72)  // long version
             {
                 int jmode = Convert.ToInt32(buf.Substring(62, 2), 16);
 
