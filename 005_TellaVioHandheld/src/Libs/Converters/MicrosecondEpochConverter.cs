@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
@@ -13,9 +14,9 @@ namespace TellaVio.Handheld.Libs.Converters
         private static readonly DateTime _epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            // Appends "000" to the millisecond count to scale it to microseconds, so 1.5 s after
+            // Divides the tick count by ten to get whole microseconds, so 1.5 s after
             // the epoch is written as 1500000.
-            writer.WriteRawValue(((DateTime)value - _epoch).TotalMilliseconds + "000");
+            writer.WriteRawValue((((DateTime)value - _epoch).Ticks / 10).ToString(CultureInfo.InvariantCulture));
         }
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
