@@ -185,10 +185,9 @@ namespace TellaVio.Handheld.Libs
 		/// <returns></returns>
 		private CustomField GetField(string name)
 		{
-			// Matches by substring and is case sensitive, so "asset.text1" also matches
-			// "asset.text10" to "asset.text19"; the first one in list order wins. Throws when the
+			// Matches the whole name, ignoring case. Throws when the
 			// custom fields have not been loaded yet.
-			return customFields.FirstOrDefault(p => p.Name.Contains(name));
+			return customFields.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
 		}
 
 		/// <summary>
@@ -356,13 +355,12 @@ namespace TellaVio.Handheld.Libs
 				// Returns null when the server holds no settings. AssetDisplayColumns is then
 				// dereferenced on null and the exception propagates to the caller.
 				var appConfig = await GetApplicationSetting();
-				var cols = appConfig.AssetDisplayColumns.Split(',').ToList();
+				var cols = appConfig.AssetDisplayColumns.Split(',').Select(c => c.Trim()).Where(c => c.Length > 0).ToList();
 				var displayCols = new List<string>();
 				foreach (var col in cols)
 				{
-					// An empty entry, for example from "a,,b" or a trailing comma, throws on
-					// col[0]. Spaces after commas are kept and stop the name from matching an
-					// Asset property.
+					// Entries are trimmed and empty ones, for example from "a,,b" or a trailing
+					// comma, are dropped before this point.
 					displayCols.Add($"{char.ToUpper(col[0])}{col.Substring(1)}");
 				}
 
