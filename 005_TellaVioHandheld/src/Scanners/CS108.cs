@@ -61,12 +61,18 @@ namespace TellaVio.Handheld.Scanners
 
                     await reader.ConnectAsync(App.Adapter, msg.Device);
 
+                    reader.rfid.OnAsyncCallback -= Rfid_OnAsyncCallback;
                     reader.rfid.OnAsyncCallback += Rfid_OnAsyncCallback;
+                    reader.rfid.OnStateChanged -= Rfid_OnStateChanged;
                     reader.rfid.OnStateChanged += Rfid_OnStateChanged;
+                    App.Adapter.DeviceDisconnected -= Adapter_DeviceDisconnected;
                     App.Adapter.DeviceDisconnected += Adapter_DeviceDisconnected;
+                    App.Adapter.DeviceConnectionLost -= Adapter_DeviceConnectionLost;
                     App.Adapter.DeviceConnectionLost += Adapter_DeviceConnectionLost;
 
+                    reader.barcode.OnCapturedNotify -= Barcode_OnCapturedNotify;
                     reader.barcode.OnCapturedNotify += Barcode_OnCapturedNotify;
+                    reader.notification.OnKeyEvent -= Notification_OnKeyEvent;
                     reader.notification.OnKeyEvent += Notification_OnKeyEvent;
 
                     connected = true;
@@ -129,7 +135,7 @@ namespace TellaVio.Handheld.Scanners
             }
         }
 
-        int powerLevel = Settings.InventoryPowerLevel;
+        int powerLevel = Math.Min(Settings.InventoryPowerLevel, 100) * 3;
         /// <summary>
         /// The getter returns the stored value, which is three times what was set: setting 100
         /// stores 300, and reading it back gives 300.
