@@ -47,14 +47,14 @@ namespace TellaVio.Handheld.ViewModels
         }
 
         /// <summary>
-        /// This removes the item's ID through the asset repository, not the maintenance history
-        /// repository, and a failure goes to HandleException instead of being thrown.
+        /// This removes the item's ID through the maintenance history repository, and a failure
+        /// goes to HandleException instead of being thrown.
         /// </summary>
         public async Task DeleteMaintenanceHistory(MaintenanceHistory asset)
         {
             try
             {
-                await assetRepository.Delete(new long[] { asset.ID.Value }, Settings.TokenUsername);
+                await maintenanceHistoryRepository.Delete(new long[] { asset.ID.Value }, Settings.TokenUsername);
             }
             catch (Exception ex)
             {
