@@ -203,7 +203,7 @@ namespace TellaVio.Handheld.ViewModels
                 // Length is checked only after the duplicate lookups; the value is not checked for
                 // hex characters. For example, a 6 or 12 character ValleVik ID passes and an 8
                 // character one is rejected.
-                if ((Asset.ValleVikID != null && Asset.ValleVikID.Length != 6 && Asset.ValleVikID.Length != 12))
+                if ((!string.IsNullOrWhiteSpace(Asset.ValleVikID) && Asset.ValleVikID.Length != 6 && Asset.ValleVikID.Length != 12))
                 {
                     PubSub.Hub.Default.Publish(new Handheld.Libs.Messages.NotifyMessage("ValleVik ID must be 6 or 12 hex degits.", false, null, 7000));
                     return false;
