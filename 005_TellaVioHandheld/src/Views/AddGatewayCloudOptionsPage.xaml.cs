@@ -79,7 +79,7 @@ namespace TellaVio.Handheld.Views
                                 {
                                     host = viewModel.MqttAddress;
                                 }
-                                ok &= await Manager.instance().SetMqttCloud(viewModel.AdvertizedGateway, viewModel.MqttEnabled, true, false, viewModel.MqttAddress, string.Empty, viewModel.MqttPassword);
+                                ok &= await Manager.instance().SetMqttCloud(viewModel.AdvertizedGateway, viewModel.MqttEnabled, true, false, host, string.Empty, viewModel.MqttPassword);
                             }
                             if (!ok)
                             {
@@ -107,10 +107,11 @@ namespace TellaVio.Handheld.Views
                 busy = false;
             }
 
-            // Reached only when no early return happened. This runs after busy is cleared, so the
-            // save and navigation are not covered by the guard.
+            // Reached only when no early return happened. The guard is raised again before any
+            // await, so the save and navigation are covered by it.
             if (ok)
             {
+                busy = true;
                 try
                 {
                     if (viewModel.ConfigureCloud)
@@ -127,6 +128,10 @@ namespace TellaVio.Handheld.Views
                 catch (Exception ex)
                 {
                     PubSub.Hub.Default.Publish(new NotifyMessage("Got error in saving:" + ex.Message));
+                }
+                finally
+                {
+                    busy = false;
                 }
             }
 
