@@ -86,6 +86,7 @@ namespace TellaVio.Handheld.Views
             // Unhooking the handler stops devices from being added to the list while the page is
             // off screen.
             App.Adapter.DeviceDiscovered -= Adapter_DeviceDiscovered;
+            Hub.Default.Unsubscribe<RequestPermissionResponseMessage>();
         }
 
         private void Adapter_DeviceDiscovered(object sender, Plugin.BLE.Abstractions.EventArgs.DeviceEventArgs args)
