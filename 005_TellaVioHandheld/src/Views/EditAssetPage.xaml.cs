@@ -297,6 +297,10 @@ namespace TellaVio.Handheld.Views
         {
 
             var location = pckLocation.SelectedItem as Location;
+            if (location == null)
+            {
+                return;
+            }
             viewModel.Asset.LocationID = location.ID;
         }
 
