@@ -18,6 +18,7 @@ namespace TellaVio.Handheld.Views
     {
         #region Fields
         private readonly EditFixedValleVikViewModel viewModel;
+        private bool isSaving;
         #endregion
 
         #region Constructors
@@ -61,11 +62,20 @@ namespace TellaVio.Handheld.Views
 
         private async void Save_Clicked(object sender, EventArgs e)
         {
-            if (await viewModel.Save())
+            if (isSaving) return;
+            isSaving = true;
+            try
             {
-                // Announce the change only after a successful save, and before leaving the page.
-                Hub.Default.Publish(new FixedValleVikUpdatedMessage(viewModel.FixedValleVik));
-                await Navigation.PopAsync();
+                if (await viewModel.Save())
+                {
+                    // Announce the change only after a successful save, and before leaving the page.
+                    Hub.Default.Publish(new FixedValleVikUpdatedMessage(viewModel.FixedValleVik));
+                    await Navigation.PopAsync();
+                }
+            }
+            finally
+            {
+                isSaving = false;
             }
         }
 
