@@ -43,7 +43,7 @@ namespace TellaVio.Handheld.Views
             // strength is never reset before a tag has been heard.
             if ((lastReport.HasValue ? (DateTime.Now - lastReport.Value).Seconds : 0) > 10)
             {
-                viewModel.SetStrength(0, true);
+                Device.BeginInvokeOnMainThread(() => viewModel.SetStrength(0, true));
             }
         }
 
