@@ -30,8 +30,8 @@ namespace TellaVio.Handheld.Views
             BindingContextChanged += FixedVTagsPage_BindingContextChanged;
             BindingContext = this.viewModel = viewModel;
             // Subscribed for the page's whole lifetime, not per appearance, so an update published
-            // while the edit page is on top still refreshes this list. The only unsubscribe is in
-            // OnBackButtonPressed.
+            // while the edit page is on top still refreshes this list. It is removed in
+            // OnBackButtonPressed and when the page is taken off the navigation stack.
             Hub.Default.Subscribe<FixedValleVikUpdatedMessage>(async (t) => await viewModel.Search());
         }
 
@@ -49,6 +49,15 @@ namespace TellaVio.Handheld.Views
         {
             Hub.Default.Unsubscribe<FixedValleVikUpdatedMessage>();
             return base.OnBackButtonPressed();
+        }
+
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            if (Parent == null)
+            {
+                Hub.Default.Unsubscribe<FixedValleVikUpdatedMessage>();
+            }
         }
 
         async void btnSearch_Clicked(object sender, System.EventArgs e)
