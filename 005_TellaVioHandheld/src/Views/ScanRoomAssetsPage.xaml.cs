@@ -94,6 +94,12 @@ namespace TellaVio.Handheld.Views
 			App.Scanner.RfidScanned -= Scanner_RfidScanned;
 			App.Scanner.BarcodeScanned -= Scanner_BarcodeScanned;
 
+			// Stop local subscription once the page has been removed from the navigation stack
+			if (!Navigation.NavigationStack.Contains(this))
+			{
+				Hub.Default.Unsubscribe<AssetUpdatedMessage>();
+			}
+
 			// The room is marked inventoried only if at least one expected asset was scanned.
 			// Leaving with zero scans records nothing.
 			if (viewModel.ScannedCount > 0)
