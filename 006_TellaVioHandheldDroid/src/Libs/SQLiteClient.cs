@@ -40,6 +40,8 @@ namespace TellaVio.Handheld.Droid.Libs
 
         public void ResetDatabase(byte[] newFile = null)
         {
+            // Close pooled connections so the file is released and the next open uses the new file.
+            SQLiteAsyncConnection.ResetPool();
             var ex = File.Exists(DBPath);
             if (ex)
             { File.Delete(DBPath); }
