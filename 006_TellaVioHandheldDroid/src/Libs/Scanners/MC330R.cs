@@ -504,14 +504,14 @@ namespace TellaVio.Handheld.Droid.Libs.Scanners
                 //find connected reader in list, get the updated one
                 var index = 0;
                 // The connected reader is not listed by the SDK, so its slot is overwritten with
-                // the cached readerDevice. If no host name matches, index equals Count and the
-                // assignment throws.
+                // the cached readerDevice. If no host name matches, the list is left as it is.
                 for (; index < ReadersList.Count; index++)
                 {
                     if (ReadersList[index].RFIDReader.HostName.Equals(rfidReader.HostName))
                         break;
                 }
-                ReadersList[index] = readerDevice;
+                if (index < ReadersList.Count)
+                    ReadersList[index] = readerDevice;
             }
             return ReadersList;
         }
@@ -729,6 +729,8 @@ namespace TellaVio.Handheld.Droid.Libs.Scanners
             {
                 emdkManager.Release();
                 emdkManager = null;
+                barcodeManager = null;
+                scanner = null;
             }
         }
 
