@@ -279,7 +279,7 @@ namespace TellaVio.Handheld.Scanners
         {
             get
             {
-                return Nur.IsConnected();
+                return Nur != null && Nur.IsConnected();
 
             }
         }
@@ -303,7 +303,14 @@ namespace TellaVio.Handheld.Scanners
             else if (e == NurTransportStatus.TRANSPORT_DISCONNECTED)
             {             
                 await Task.Delay(1000);
-                Nur.Connect(internalReaderUri);
+                try
+                {
+                    Nur.Connect(internalReaderUri);
+                }
+                catch (Exception ex)
+                {
+
+                }
             }
         }
         private void StopRfidScan()
@@ -401,11 +408,11 @@ namespace TellaVio.Handheld.Scanners
                 tagFilter = value;
                 if (string.IsNullOrWhiteSpace(value))
                 {
-                    locateTag.Stop();
+                    locateTag?.Stop();
                     return;
                 }
 
-                locateTag.Start(value);
+                locateTag?.Start(value);
 
                
             }
