@@ -43,6 +43,7 @@ namespace TellaVio.HandheldRepository.Services
                 // Clearing first makes the new list replace the stored one; an empty list leaves
                 // no fields.
                 await iSqlLite.GetConnection("Update").ExecuteAsync("DELETE FROM customfield");
+                await iSqlLite.GetConnection("Update").ExecuteAsync("DELETE FROM customfieldvalue");
 
                 foreach (var poco in pocos)
                 {
