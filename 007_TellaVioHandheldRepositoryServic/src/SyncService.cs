@@ -245,12 +245,14 @@ namespace TellaVio.HandheldRepository.Services
             List<ConfigurationChange> configurationChanges = await configurationChangeRepositoryLite.GetAfter(-1, "tao pai pai");
 
             // Sorting by table, then record, then time groups every change to one record into a
-            // contiguous run in time order, which GetEndConfigBlock needs. Tables are ordered by
-            // name, so "asset" comes before "checkouthistory", "locationhistory" and
+            // contiguous run in time order, which GetEndConfigBlock needs. Locations come first so
+            // locationIdMappings is filled before assets and fixed tags use it; the other tables
+            // are ordered by name, so "asset" comes before "checkouthistory", "locationhistory" and
             // "maintenancehistory", which look up assetIdMappings.
             configurationChanges =
                 configurationChanges
-                .OrderBy(p => p.ModifiedTable)
+                .OrderBy(p => p.ModifiedTable != "location")
+                .ThenBy(p => p.ModifiedTable)
                 .ThenBy(p => p.RecordID)
                 .ThenBy(p => p.Created)
                 .ToList();
@@ -560,8 +562,8 @@ namespace TellaVio.HandheldRepository.Services
                 }
 
                 // The local name replaces the server's only when they differ and a lookup by the
-                // local name on the server returns a record.
-                if (localAsset.Name != masterAsset.Name && await syncDownModel.GetAssetByName(localAsset.Name) != null)
+                // local name on the server returns no record.
+                if (localAsset.Name != masterAsset.Name && await syncDownModel.GetAssetByName(localAsset.Name) == null)
                 {
                     masterAsset.Name = localAsset.Name;
                 }
@@ -583,6 +585,7 @@ namespace TellaVio.HandheldRepository.Services
                 if (localAsset.LocationID.HasValue && locationIdMappings.ContainsKey(localAsset.LocationID.Value))
                 {
                     long masterLocationId = locationIdMappings[localAsset.LocationID.Value];
+                    localAsset.LocationID = masterLocationId;
                 }
 
                 masterAsset.LocationID = localAsset.LocationID;
@@ -704,7 +707,7 @@ namespace TellaVio.HandheldRepository.Services
                 }
 
                 if (localLocation.Name != masterLocation.Name && 
-                    await syncDownModel.GetLocationByName(localLocation.Name) != null)
+                    await syncDownModel.GetLocationByName(localLocation.Name) == null)
                 {
                     masterLocation.Name = localLocation.Name;
                 }
@@ -921,6 +924,7 @@ namespace TellaVio.HandheldRepository.Services
                 if(localFixedValleVik.LocationID.HasValue && locationIdMappings.ContainsKey(localFixedValleVik.LocationID.Value))
                 {
                     long locationID = locationIdMappings[localFixedValleVik.LocationID.Value];
+                    localFixedValleVik.LocationID = locationID;
                 }
 
                 masterFixedValleVik.LocationID = localFixedValleVik.LocationID;
