@@ -69,23 +69,39 @@ namespace TellaVio.Installer.Libs
                         process.StartInfo.FileName = Path.Combine(certificateDirectory, makeCertFileName);// Location of the makecert.exe
                         // Create a self-signed certificate
                         process.StartInfo.Arguments = $"-n \"CN={certificateName}\" -r -sv \"{certificateName}.pvk\" \"{certificateName}.cer\"";
+                        process.StartInfo.WorkingDirectory = certificateDirectory;
                         process.EnableRaisingEvents = true;
+                        Exception handlerError = null;
                         // The handler adds the new .cer to LocalMachine Root, falling back to the
                         // app's parent directory when the file did not appear in
                         // certificateDirectory.
                         process.Exited += (sender, e) =>
                         {
-                            var exitCode = process.ExitCode;
-                            var myCertDir = File.Exists(mypath) ? certificateDirectory : Constants.APPPARENTDIR;
-                            AddCertificateToStore(StoreName.Root, StoreLocation.LocalMachine, certificateName, myCertDir);
-                            returned = true;
+                            try
+                            {
+                                var exitCode = process.ExitCode;
+                                var myCertDir = File.Exists(mypath) ? certificateDirectory : Constants.APPPARENTDIR;
+                                AddCertificateToStore(StoreName.Root, StoreLocation.LocalMachine, certificateName, myCertDir);
+                            }
+                            catch (Exception handlerExp)
+                            {
+                                handlerError = handlerExp;
+                            }
+                            finally
+                            {
+                                returned = true;
+                            }
                         };
                         process.Start();
-                        // Polls every 200 ms until the Exited handler sets the flag; if the
-                        // handler throws before setting it, this loop never ends.
+                        // Polls every 200 ms until the Exited handler sets the flag; an error
+                        // raised in the handler is rethrown here.
                         while (returned == false)
                         {
                             Thread.Sleep(200);
+                        }
+                        if (handlerError != null)
+                        {
+                            throw handlerError;
                         }
                         return process.ExitCode == 0;
 
