@@ -205,9 +205,10 @@ namespace TellaVio.Installer
                 if (scService == null) return true;
 
                 scService.Start();
-                // With no timeout this waits until the service reaches Running.
-                scService.WaitForStatus(ServiceControllerStatus.Running);
-                return true;
+                // With no timeout this waits until the service reaches Running, or returns to Stopped.
+                do { Thread.Sleep(100); scService.Refresh(); }
+                while (scService.Status != ServiceControllerStatus.Running && scService.Status != ServiceControllerStatus.Stopped);
+                return scService.Status == ServiceControllerStatus.Running;
             }
             catch (Exception)
             {
@@ -228,7 +229,8 @@ namespace TellaVio.Installer
                 // A missing service counts as already stopped.
                 if (scService == null) return true;
 
-                scService.Stop();
+                if (scService.Status != ServiceControllerStatus.Stopped)
+                    scService.Stop();
                 scService.WaitForStatus(ServiceControllerStatus.Stopped);
                 return true;
             }
