@@ -304,13 +304,13 @@ namespace TellaVio.PrintServer.Libs.Workers
 
             //Add Header row for CSV file.
             var keyList = new List<string>(printFields.Keys);
-            // Writes one header row and one data row in insertion order. Quotes are doubled, but
-            // values are not wrapped in quotes, so a comma inside a value shifts the columns. An
+            // Writes one header row and one data row in insertion order. A value holding a comma,
+            // quote or line break is wrapped in quotes, with its quotes doubled. An
             // empty printFields makes keyList[0] throw.
-            sb.Append(keyList[0].Replace("\"", "\"\""));
+            sb.Append(CsvField(keyList[0]));
             for (int i = 1; i < keyList.Count; i++)
             {
-                sb.Append(',').Append(keyList[i].Replace("\"", "\"\""));
+                sb.Append(',').Append(CsvField(keyList[i]));
             }
 
             sb.Append(Environment.NewLine);
@@ -318,7 +318,7 @@ namespace TellaVio.PrintServer.Libs.Workers
             // throws and fails the whole job. Later fields go through ToString, and null becomes
             // empty.
             string dataAsString = (string)printFields[keyList[0]];
-            sb.Append(dataAsString.Replace("\"", "\"\""));
+            sb.Append(CsvField(dataAsString));
 
             //Add data for first row after header.
             for (int i = 1; i < keyList.Count; i++)
@@ -345,17 +345,23 @@ namespace TellaVio.PrintServer.Libs.Workers
                 {
                     dataAsString = "";
                 }
-                sb.Append(',').Append(dataAsString.Replace("\"", "\"\""));
+                sb.Append(',').Append(CsvField(dataAsString));
             }
             try
             {
-                // A write failure is only logged, so the job is still marked "Print Successful".
+                // A write failure is logged and rethrown, so the job is marked with an error.
                 File.WriteAllText(fullPath, sb.ToString());
             }
             catch (Exception ex)
             {
                 this.logger.LogError("Got error in writing print data to file {0}", ex.Message);
+                throw;
             }
+        }
+
+        static string CsvField(string value)
+        {
+            return value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0 ? value : "\"" + value.Replace("\"", "\"\"") + "\"";
         }
 
         bool InitBartender()
