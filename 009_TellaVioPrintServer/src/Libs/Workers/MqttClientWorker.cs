@@ -75,6 +75,7 @@ namespace TellaVio.PrintServer.Libs.Workers
             {
                 this.dataCache.ReleaseMessageLock();
             }
+            var failedGroups = new System.Collections.Generic.List<PrintJobGroup>();
             foreach (var pj in printJobGroups)
             {
                 try
@@ -93,6 +94,19 @@ namespace TellaVio.PrintServer.Libs.Workers
                 catch (Exception e)
                 {
                     this.logger.LogError("MqttClientWorker.ProcessOutgoingMessage: got error " + e.FullMessage());
+                    failedGroups.Add(pj);
+                }
+            }
+            if (failedGroups.Count > 0)
+            {
+                try
+                {
+                    await this.dataCache.GetMessageLock();
+                    this.dataCache.OutgoingPrintJobGroups.InsertRange(0, failedGroups);
+                }
+                finally
+                {
+                    this.dataCache.ReleaseMessageLock();
                 }
             }
         }
