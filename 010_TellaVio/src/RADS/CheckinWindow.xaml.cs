@@ -144,6 +144,11 @@ namespace TellaVio.RADS
 
         private void AssetRead(AssetReadMessage msg)
         {
+            if (!this.Dispatcher.CheckAccess())
+            {
+                this.Dispatcher.Invoke(() => AssetRead(msg));
+                return;
+            }
             // Serialises reader and keyboard reads so the same asset is not added twice.
             lock (dataCache)
             {
