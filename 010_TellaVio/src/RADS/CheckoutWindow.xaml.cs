@@ -140,6 +140,11 @@ namespace TellaVio.RADS
         /// </summary>
         private async Task TagRead(AssetReadMessage msg)
         {
+            if (!this.Dispatcher.CheckAccess())
+            {
+                this.Dispatcher.Invoke(() => TagRead(msg));
+                return;
+            }
             lock (dataCache)
             {
                 var isRemoved = removedList.Any(p => p.ID == msg.Asset.ID);
