@@ -42,6 +42,7 @@ namespace TellaVio.RADS.Models
             {
                 StopReader();
                 _iReader.Disconnect();
+                _reader = null;
             }
         }
 
@@ -115,10 +116,18 @@ namespace TellaVio.RADS.Models
                 if (!this.seenTags.Contains(tag.TagID))
                 {
                     this.seenTags.Add(tag.TagID);
-                    Asset asset = await assetRepo.GetByRfidTag(tag.TagID);
-                    if (asset != null)
+                    try
                     {
-                        Hub.Default.Publish(new AssetReadMessage(asset));
+                        Asset asset = await assetRepo.GetByRfidTag(tag.TagID);
+                        if (asset != null)
+                        {
+                            Hub.Default.Publish(new AssetReadMessage(asset));
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        this.seenTags.Remove(tag.TagID);
+                        Hub.Default.Publish<DisplayMessage>(new DisplayMessage("RFID Reader asset lookup Error- " + ex.Message));
                     }
                 }
             }
