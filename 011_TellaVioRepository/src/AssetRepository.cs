@@ -459,12 +459,16 @@ namespace TellaVio.Repository
                 .Append(this.sqlFormatter.GetLength("vtagid")).Append(" > 0) OR (vtaggpsdeviceid is not null AND ")
                 .Append(this.sqlFormatter.GetLength("vtaggpsdeviceid")).Append(" > 0)) ")
                 .Append("AND (maparea.mapsiteid=" + mapSiteId.ToString()).Append(" OR v_asset.vtagz is null) AND ")
-                .Append(this.sqlFormatter.GetColumnAtUtcTime("v_asset.vtaglastseen")).Append(" > @lastChecked ")
-                .Append(GetOrderString());
+                .Append(this.sqlFormatter.GetColumnAtUtcTime("v_asset.vtaglastseen")).Append(" > @lastChecked ");
+            if (companyId.HasValue)
+            {
+                bldr.Append(" AND v_asset.companyid=@companyId");
+            }
+            bldr.Append(GetOrderString());
 
             using (DbConnection con = GetConnection())
             {
-                return (await con.QueryAsync<Asset>(bldr.ToString(), logger, new {lastChecked })).ToList();
+                return (await con.QueryAsync<Asset>(bldr.ToString(), logger, new {lastChecked, companyId })).ToList();
 
             }
         }
@@ -517,12 +521,16 @@ namespace TellaVio.Repository
             StringBuilder bldr = new StringBuilder();
 
             bldr.Append("SELECT * FROM v_asset ")
-                .Append(" WHERE checkedoutto ").Append(this.sqlFormatter.LikeOperator).Append("@username")
-                .Append(GetOrderString());
+                .Append(" WHERE checkedoutto ").Append(this.sqlFormatter.LikeOperator).Append("@username");
+            if (companyId.HasValue)
+            {
+                bldr.Append(" AND companyid=@companyId");
+            }
+            bldr.Append(GetOrderString());
 
             using (DbConnection con = GetConnection())
             {
-                return (await con.QueryAsync<Asset>(bldr.ToString(), logger, new { username = formatForLike(username) })).ToList();
+                return (await con.QueryAsync<Asset>(bldr.ToString(), logger, new { username = formatForLike(username), companyId })).ToList();
 
             }
         }
@@ -974,7 +982,7 @@ namespace TellaVio.Repository
                     using (DbConnection con = GetConnection())
                     {
                         if(asset.ValleVikID=="00CE6E") { logger.LogError("####################################### aSSETrEPO.UpdateLocation. UPDATELOCATIONHISTORY ! for Tag 00CE6E"); }
-                        await con.ExecuteAsync("insert into locationhistory (assetid, locationid) select asset.id, @locationId from asset WHERE assetparentid=@parentId", logger, new { locationId, parentId = assetId });
+                        await con.ExecuteAsync("insert into locationhistory (assetid, locationid, companyid) select asset.id, @locationId, asset.companyid from asset WHERE assetparentid=@parentId and asset.companyid=@companyId", logger, new { locationId, parentId = assetId, companyId });
                     }
 
                 }
@@ -1275,7 +1283,7 @@ namespace TellaVio.Repository
                     if (updateLocationHistory)
                     {
                         if(sr.ValleVikID== "00CE6E") { logger.LogError("#######################################Insert SensorReading.. Into LocationHistory for Tag 00CE6E"); }
-                        await con.ExecuteAsync("insert into locationhistory (assetid, locationid, companyid) select asset.id, fixedvtag.locationid, asset.companyid from asset left join fixedvtag on fixedvtag.vtagid=asset.nearestfixed where asset.vtagid=@ValleVikID",logger,sr);
+                        await con.ExecuteAsync("insert into locationhistory (assetid, locationid, companyid) select asset.id, fixedvtag.locationid, asset.companyid from asset left join fixedvtag on fixedvtag.vtagid=asset.nearestfixed and fixedvtag.companyid=asset.companyid where asset.vtagid=@ValleVikID and asset.companyid=@CompanyID",logger,sr);
                     }
 
                     return rowCount;
