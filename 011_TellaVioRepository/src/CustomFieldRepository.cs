@@ -33,7 +33,7 @@ namespace TellaVio.Repository
                 "FROM customfield cf " +
                 "LEFT JOIN customfieldvalue cfv ON cfv.customfieldname = cf.name " +
 
-                "ORDER BY cfdisplayindex ASC, cfvdisplayindex ASC");
+                "ORDER BY cfdisplayindex ASC, cfname ASC, cfvdisplayindex ASC");
 
             using (DbConnection conn = GetConnection())
             {
@@ -62,9 +62,9 @@ namespace TellaVio.Repository
 
                     try
                     {
-                        // Rows arrive ordered by field display index, so all rows for one field
-                        // are adjacent only if two fields never share a display index; a field
-                        // name seen again after another field starts a second CustomField entry.
+                        // Rows arrive ordered by field display index and then field name, so all
+                        // rows for one field are adjacent even when two fields share a display
+                        // index.
                         if (currentCustomField == null || !currentCustomField.Name.Equals(cfName))
                         {
                             currentCustomField = new CustomField
@@ -150,9 +150,10 @@ namespace TellaVio.Repository
                     }
                     catch (Exception ex)
                     {
-                        // After rollback the exception is swallowed, so the caller sees a
-                        // completed task whether or not the save was applied.
+                        // After rollback the exception is rethrown, so the caller sees the
+                        // failed save.
                         tr.Rollback();
+                        throw;
                     }
                 }
             }
