@@ -97,7 +97,8 @@ namespace TellaVio.Repository
             // Keeps only rows seen within the last numberOfDays full days. For example, 3 days
             // becomes an offset of -72 hours from now.
             baseSqlString.Append($" and lh.timeseen > {SqlFormatter.GetAddedHoursFromNow(-24 * numberOfDays)}");
-            // Returns the empty sqlString, not baseSqlString, so callers append no filter at all.
+            // Returns the filter prefixed with WHERE, ready for callers to append.
+            sqlString.Append(" WHERE ").Append(baseSqlString.ToString());
             return sqlString.ToString();
         }
 
@@ -220,6 +221,11 @@ namespace TellaVio.Repository
             sql.Append("SELECT COUNT(lh.id) as id FROM v_employeelocationhistory as lh, v_employee ");
             var parameters = new DynamicParameters();
             sql.Append(GetReportWhereSql(groupByEmployee, firstName, lastName, email, location, parameters));
+            if (companyId.HasValue)
+            {
+                sql.Append(" AND lh.companyid=@companyid ");
+                parameters.Add("companyid", companyId.Value);
+            }
             using (var conn = GetConnection())
             {
                 return await conn.ExecuteScalarAsync<int>(sql.ToString(), logger, parameters);
@@ -234,6 +240,11 @@ namespace TellaVio.Repository
             sql.Append("SELECT lh.* FROM v_employeelocationhistory as lh, v_employee ");
             var parameters = new DynamicParameters();
             sql.Append(GetReportWhereSql(groupByEmployee, firstName, lastName, email, location, parameters));
+            if (companyId.HasValue)
+            {
+                sql.Append(" AND lh.companyid=@companyid ");
+                parameters.Add("companyid", companyId.Value);
+            }
             if (groupByEmployee)
             {
                 // The sort order keeps each group's rows together, newest first, so callers can
@@ -255,10 +266,8 @@ namespace TellaVio.Repository
         public async Task<int> GetWorkWindowCount(long? companyId, int numberOfDays)
         {
             var sql = new StringBuilder();
-            // The count selects no employeeid column, so grouping on EmployeeID probably puts
-            // every row into one group. The result is then 1 when any row is returned, and 0 when
-            // none is.
-            sql.Append("SELECT COUNT(lh.id) as id FROM v_employeelocationhistory as lh, v_employee ");
+            // Loads the rows in the window and counts the distinct employees among them.
+            sql.Append("SELECT lh.* FROM v_employeelocationhistory as lh, v_employee ");
             var parameters = new DynamicParameters();
             sql.Append(GetReportWhereSql(numberOfDays, parameters));
             using (var conn = GetConnection())
@@ -271,9 +280,8 @@ namespace TellaVio.Repository
         public async Task<List<EmployeeLocationHistory>> GetWorkWindows(long? companyId, int numberOfDays)
         {
             var sql = new StringBuilder();
-            // No v_employee table follows, yet the where text would refer to it if it were ever
-            // added.
-            sql.Append("SELECT lh.* FROM v_employeelocationhistory as lh");
+            // v_employee is listed because the where text joins on it.
+            sql.Append("SELECT lh.* FROM v_employeelocationhistory as lh, v_employee ");
             var parameters = new DynamicParameters();
             sql.Append(GetReportWhereSql(numberOfDays, parameters));
 
