@@ -92,10 +92,14 @@ namespace TellaVio.Repository
             using (DbConnection conn = GetConnection())
             {
                 StringBuilder sb = new StringBuilder();
-                sb.Append("SELECT * FROM v_fixedvtag")
-                  .Append(GetOrderString());
+                sb.Append("SELECT * FROM v_fixedvtag");
+                if (companyId.HasValue)
+                {
+                    sb.Append(" WHERE companyid=@companyId");
+                }
+                sb.Append(GetOrderString());
 
-                return (await conn.QueryAsync<FixedValleVik>(sb.ToString(), logger)).ToList();
+                return (await conn.QueryAsync<FixedValleVik>(sb.ToString(), logger, new { companyId })).ToList();
             }
         }
         public async Task<List<FixedValleVik>> GetBySite(long? companyId, long mapSiteId)
@@ -129,10 +133,14 @@ namespace TellaVio.Repository
                     .Append(mapSiteId)
                     .Append(" OR v_fixedvtag.vtagz is null) AND ")
                     .Append(SqlFormatter.GetColumnAtUtcTime("v_fixedvtag.vtaglastseen"))
-                    .Append(" > @lastChecked ")
-                  .Append(GetOrderString());
+                    .Append(" > @lastChecked ");
+                if (companyId.HasValue)
+                {
+                    sb.Append("AND v_fixedvtag.companyid=@companyId");
+                }
+                sb.Append(GetOrderString());
 
-                return (await conn.QueryAsync<FixedValleVik>(sb.ToString(), logger, new { lastChecked = lastChecked }))
+                return (await conn.QueryAsync<FixedValleVik>(sb.ToString(), logger, new { lastChecked = lastChecked, companyId }))
                     .ToList();
             }
         }
@@ -145,10 +153,10 @@ namespace TellaVio.Repository
 
                 // Upsert by count. With no row, a new tag is inserted and named after its id;
                 // otherwise the existing row is updated.
-                int count = await conn.ExecuteScalarAsync<int>("SELECT count(id) FROM fixedvtag WHERE vtagid=@ValleVikID", logger, new { ValleVikID = tm.TagID });
-                // tm is the parameter object, so TagMovement must expose GatewayID and ReaderID.
+                int count = await conn.ExecuteScalarAsync<int>("SELECT count(id) FROM fixedvtag WHERE vtagid=@ValleVikID AND companyid=@CompanyID", logger, new { ValleVikID = tm.TagID, CompanyID = tm.CompanyID });
+                // tm is the parameter object, so TagMovement must expose GatewayID, ReaderID and CompanyID.
                 // The reader matches on either one.
-                int readerId = await conn.ExecuteScalarAsync<int>("SELECT id FROM reader WHERE (physicalid=@GatewayID or id=@ReaderID)", logger, tm);
+                int? readerId = await conn.ExecuteScalarAsync<int?>("SELECT id FROM reader WHERE (physicalid=@GatewayID or id=@ReaderID) AND companyid=@CompanyID", logger, tm);
 
                 if (count == 0)
                 {
