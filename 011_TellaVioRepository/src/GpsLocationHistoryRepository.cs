@@ -100,8 +100,8 @@ namespace TellaVio.Repository
                 sb.Append("v_asset.name").Append(SqlFormatter.LikeOperator).Append(" @name ");
                 parameters.Add("name", formatForLike(name));
             }
-            // When missing is set, the Missing check below replaces this location filter.
-            if (!string.IsNullOrWhiteSpace(location) && !missing.HasValue)
+            // When missing is true, the Missing check below replaces this location filter.
+            if (!string.IsNullOrWhiteSpace(location) && missing != true)
             {
                 if (sb.Length > 0)
                 {
@@ -146,7 +146,7 @@ namespace TellaVio.Repository
                     sb.Append(" AND ");
                 }
                 sb.Append("v_asset.disposalstatus=@disposalstatus");
-                parameters.Add("disposalstatus", formatForLike(disposalStatus));
+                parameters.Add("disposalstatus", disposalStatus);
             }
             if (!string.IsNullOrWhiteSpace(checkinStatus))
             {
@@ -155,7 +155,7 @@ namespace TellaVio.Repository
                     sb.Append(" AND ");
                 }
                 sb.Append("v_asset.checkinstatus=@checkinstatus");
-                parameters.Add("checkinstatus", formatForLike(checkinStatus));
+                parameters.Add("checkinstatus", checkinStatus);
             }
 
             if (missing.HasValue)
@@ -164,8 +164,8 @@ namespace TellaVio.Repository
                 {
                     sb.Append(" AND ");
                 }
-                // Only whether missing is set is read here, not its value.
-                sb.Append("v_asset.locationname='Missing' ");                
+                // True keeps only missing assets; false keeps only assets that are not missing.
+                sb.Append(missing.Value ? "v_asset.locationname='Missing' " : "(v_asset.locationname IS NULL OR v_asset.locationname<>'Missing') ");
             }
 
             if (sb.Length > 0)
