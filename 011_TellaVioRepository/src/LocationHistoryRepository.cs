@@ -135,8 +135,8 @@ public class LocationHistoryRepository : RepositoryBase<LocationHistory>, ILocat
             parameters.Add("name", formatForLike(name));
         }
 
-        // A missing filter overrides tagType. The tag conditions apply only when missing is null.
-        if (!string.IsNullOrWhiteSpace(tagType) && !missing.HasValue)
+        // A missing filter overrides tagType. The tag conditions apply unless missing is true.
+        if (!string.IsNullOrWhiteSpace(tagType) && missing != true)
         {
             if (where.Length > 0)
             {
@@ -163,9 +163,9 @@ public class LocationHistoryRepository : RepositoryBase<LocationHistory>, ILocat
             }
         }
 
-        // The location filter is also ignored when missing is set, because that filter pins the
+        // The location filter is also ignored when missing is true, because that filter pins the
         // location to 'Missing'.
-        if (!string.IsNullOrWhiteSpace(location) && !missing.HasValue)
+        if (!string.IsNullOrWhiteSpace(location) && missing != true)
         {
             if (where.Length > 0)
             {
@@ -231,7 +231,7 @@ public class LocationHistoryRepository : RepositoryBase<LocationHistory>, ILocat
             parameters.Add("checkinstatus", formatForLike(checkinStatus));
         }
 
-        // Only HasValue is tested, so false behaves the same as true.
+        // True keeps only missing assets; false excludes them.
         if (missing.HasValue)
         {
             if (where.Length > 0)
@@ -239,7 +239,7 @@ public class LocationHistoryRepository : RepositoryBase<LocationHistory>, ILocat
                 where.Append(" AND ");
             }
 
-            where.Append("v_asset.locationname='Missing' ");
+            where.Append(missing.Value ? "v_asset.locationname='Missing' " : "(v_asset.locationname is null or v_asset.locationname<>'Missing') ");
         }
 
         if (where.Length > 0)
