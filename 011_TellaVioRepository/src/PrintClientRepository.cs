@@ -43,21 +43,21 @@ namespace TellaVio.Repository
 
                 try
                 {
+                    if (printClient == null || printClient.ID != printClientID)
+                    {
+                        printClient = new PrintClient
+                        {
+                            Name = printClientName,
+                            ID = printClientID,
+                            Username = username,
+                            Password = password,
+                            LastSeen = lastseen,
+                            MachineName = machineName
+                        };
+                        printClients.Add(printClient);
+                    }
                     if (printClientCompanyCompanyId.HasValue)
                     {
-                        if (printClient == null || printClient.ID != printClientID)
-                        {
-                            printClient = new PrintClient
-                            {
-                                Name = printClientName,
-                                ID = printClientID,
-                                Username = username,
-                                Password = password,
-                                LastSeen = lastseen,
-                                MachineName = machineName
-                            };
-                            printClients.Add(printClient);
-                        }
                         company = new Company
                         {
                             Name = companyName,
@@ -269,7 +269,7 @@ namespace TellaVio.Repository
                 }
                 catch (Exception e)
                 {
-
+                    throw;
                 }
             }
         }
