@@ -11,7 +11,7 @@ namespace TellaVio.Repository
         public const string SENSORREADING_TRIM_CONFIG = "SENSORREADING_TRIM";
         public const string COMMAND_TRIM_CONFIG = "COMMAND_TRIM_CONFIG";
         public const string SENSORSTATS_TRIM_CONFIG = "SENSORSTATS_TRIM";
-        public const string VALLEVIK_REPORTING_INTERVAL_CONFIG = "SENSORSTATS_TRIM";
+        public const string VALLEVIK_REPORTING_INTERVAL_CONFIG = "VALLEVIK_REPORTING_INTERVAL";
         public const int VALLEVIK_REPORTING_INTERVAL_DEFAULT = 60;
         public const int EVENT_TRIM_DEFAULT = 30;
         public const int ALARM_TRIM_DEFAULT = 180;
