@@ -16,12 +16,8 @@ public static class DateTimeExtension {
         var month = utcDateTime.Month;
         var day = utcDateTime.Day;
         var hour = utcDateTime.Hour;
-        // The hour is reset before the day, month and year. Undoing the hour shift first puts the
-        // date back on the original day before those parts are compared.
-        localDateTime = localDateTime.AddHours(hour - localDateTime.Hour);
-        localDateTime = localDateTime.AddDays(day - localDateTime.Day);
-        localDateTime = localDateTime.AddMonths(month - localDateTime.Month);
-        localDateTime = localDateTime.AddYears(year - localDateTime.Year);
+        // The original year, month, day and hour are set directly, keeping the local part below the hour.
+        localDateTime = new DateTimeOffset(new DateTime(year, month, day, hour, 0, 0).AddTicks(localDateTime.Ticks % TimeSpan.TicksPerHour), localDateTime.Offset);
         logger.LogInformation($"GetDateTimeInTimeZone 2. Modified={localDateTime}");
         return localDateTime;
     }
@@ -73,9 +69,9 @@ public static class DateTimeExtension {
         bool success = false;
         try {
             var timeZone = TZConvert.GetTimeZoneInfo(timeZoneId);
-            // The StandardName from TZConvert is then used as the system time zone ID. If that
+            // The Id from TZConvert is then used as the system time zone ID. If that
             // lookup fails, the catch below returns the input unchanged.
-            timeZoneId = timeZone.StandardName;
+            timeZoneId = timeZone.Id;
             success = true;
         }
         catch (Exception ex) {
