@@ -30,7 +30,7 @@ namespace TellaVio.Web.Libs
         }
 
         /// <summary>
-        /// Opens the connection on first use and reuses it until ResetDatabase clears it.
+        /// Opens the connection on first use and reuses it until ResetDatabase or NewDatabase clears it.
         /// </summary>
         public SQLiteAsyncConnection GetConnection([System.Runtime.CompilerServices.CallerMemberName] string propertyName = "")
         {
@@ -64,12 +64,22 @@ namespace TellaVio.Web.Libs
         /// </summary>
         public void ResetDatabase(byte[] newFile = null)
         {
+            CloseConnection();
             bool exists = File.Exists(DBPath);
             if (exists)
                 File.Delete(DBPath);
             db = null;
             if (newFile?.Length > 0)
                 File.WriteAllBytes(DBPath, newFile);
+        }
+
+        private void CloseConnection()
+        {
+            if (db != null)
+            {
+                db.CloseAsync().GetAwaiter().GetResult();
+                db = null;
+            }
         }
 
         public async Task<byte[]> GetSqlFile()
@@ -85,6 +95,7 @@ namespace TellaVio.Web.Libs
         {
             get
             {
+                CloseConnection();
                 bool files = File.Exists(DBPath);
                 if (files)
                 {
