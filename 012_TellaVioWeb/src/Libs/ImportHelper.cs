@@ -68,7 +68,7 @@ namespace TellaVio.Web.Libs
                             Object value = ws.Cells[row, col].Text;
                             ImportColumn column = new ImportColumn() { ColumnIndex = col - 1, ColumnName = value.ToString() };
                             // ColumnIndex is zero-based, so spreadsheet column 1 becomes index 0.
-                            result.Insert(col - 1, column);
+                            result.Add(column);
                      
                         }
                        
