@@ -92,7 +92,7 @@ namespace TellaVio.Web.Libs.Workers
 
         /// <summary>
         /// A timer callback that is async void, so all failures are caught and logged here and the
-        /// timer is always restarted in finally.
+        /// timer, unless stopped, is restarted in finally.
         /// </summary>
         public async void DoWork(object? state)
         {
@@ -106,6 +106,10 @@ namespace TellaVio.Web.Libs.Workers
 
                 foreach (var tagRead in tagReads)
                 {
+                    var previousLastSeen = GetTagObservationLastSeen(tagRead.TagID);
+                    var previousSavedLocation = GetLastSavedTagLocation(tagRead.TagID);
+                    try
+                    {
                     logger.LogInformation("**********BatchBeaconWorker.DoWork Start for tag {0} at time {1}", tagRead.TagID, tagRead.Received);
 
                     bool updateAssetLocation = false;
@@ -244,6 +248,13 @@ namespace TellaVio.Web.Libs.Workers
                             }
                         }
                     }
+                    }
+                    catch (Exception ex)
+                    {
+                        this.logger.LogError("BatchBeaconWorker.DoWork exception for tag {0} - {1}", tagRead.TagID, ex.FullMessage());
+                        if (previousLastSeen.HasValue) tagObservationLastSeen[tagRead.TagID] = previousLastSeen.Value; else RemoveTagObservationLastSeen(tagRead.TagID);
+                        if (previousSavedLocation.HasValue) AddLastSavedTagLocation(tagRead.TagID, previousSavedLocation.Value); else RemoveLastSavedTagLocation(tagRead.TagID);
+                    }
                 }
                 
                 var lostWinners = this.tagObservationHandler.GetLostWinners();
@@ -260,7 +271,7 @@ namespace TellaVio.Web.Libs.Workers
                 this.logger.LogDebug("TagObservationWorker.Done Working...");
                 // After the first run the interval drops from the 30 second start delay to 3
                 // seconds.
-                this.timer.Change(3000, 3000);
+                this.timer?.Change(3000, 3000);
             }
         }
 
