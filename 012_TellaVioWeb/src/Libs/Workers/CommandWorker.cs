@@ -83,6 +83,10 @@ namespace TellaVio.Web.Libs.Workers
                     await rcp.AddCommand(command);
                 }
             }
+            catch (Exception ex)
+            {
+                this.logger.LogError(ex, "Got error in NewGatewayConnected-" + ex.Message);
+            }
             finally
             {
                 semaphore.Release();
@@ -110,6 +114,10 @@ namespace TellaVio.Web.Libs.Workers
                 {
                     this.logger.LogError("Couldn't find the command response with Command ID of {0}", obj.CommandID);
                 }
+            }
+            catch (Exception ex)
+            {
+                this.logger.LogError(ex, "Got error in CommandResponse-" + ex.Message);
             }
             finally
             {
