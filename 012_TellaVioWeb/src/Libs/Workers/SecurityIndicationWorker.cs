@@ -110,7 +110,7 @@ namespace TellaVio.Web.Libs.Workers
                }
             }
          }
-         else if(reader.LocationID.HasValue)
+         else if(reader != null && reader.LocationID.HasValue)
          {
             location = await dataCache.GetLocation(reader.LocationID.Value);
          }
