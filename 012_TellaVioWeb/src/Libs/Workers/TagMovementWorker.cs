@@ -137,10 +137,9 @@ namespace TellaVio.Web.Libs.Workers
 				 */
 				//Get the Fixed ValleVik
 				bool updateLocationHistory = false;
-				// The history threshold is never below 4; with a processing threshold of 2 or 3,
-				// LFXC stops at 3 or 4 before reaching 4, so history never updates in that case.
+				// The history threshold matches the processing threshold so LFXC can reach it.
 				// With -1 the threshold is 4 and counting is unbounded.
-				int locationHistoryUpdateThreshold = configSettings.TagMovementNearestFixedThreshold < 4 ? 4 : configSettings.TagMovementNearestFixedThreshold; ;
+				int locationHistoryUpdateThreshold = configSettings.TagMovementNearestFixedThreshold == -1 ? 4 : configSettings.TagMovementNearestFixedThreshold; ;
 				bool updateTimeLeft = false;
 				// Captured before LLHID is overwritten below, so UpdateTimeLeft targets the
 				// location being left.
