@@ -27,8 +27,8 @@ namespace Seagull.Performance.SharedMemoryCounters
                 throw new ArgumentNullException("The group name can not be null or empty");
             }
 
-            // The file is read before the mutex is taken, so a concurrent writer's change can be
-            // overwritten.
+            // The file is read again under the mutex before saving, so a concurrent writer's
+            // change is kept.
             Dictionary<string, GroupDefinition> groupDefinitions = GetGroupDefinitionsFromFile(MemoryPeformanceGroupDefinitionFilePath);
             if (groupDefinitions != null && groupDefinitions.ContainsKey(groupName))
             {
@@ -61,6 +61,9 @@ namespace Seagull.Performance.SharedMemoryCounters
                         _log.Error("Could not acquire lock for memory performance binary file.");
                     }
 
+                    groupDefinitions = GetGroupDefinitionsFromFile(MemoryPeformanceGroupDefinitionFilePath);
+                    groupDefinitions.Remove(groupName);
+                    groupDefinitions.Add(groupName, groupDef);
                     SaveGroupdefinitionsToFile(groupDefinitions, MemoryPeformanceGroupDefinitionFilePath);
 
                     _log.Trace("Releasing definition file mutex.");
