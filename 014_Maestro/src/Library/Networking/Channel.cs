@@ -179,6 +179,9 @@ namespace Maestro.Library.Networking
         /// </summary>
         public static void SetSharePrinterStatus(bool shareStatus)
         {
+            if (_NetworkOptionsInit == false)
+                InitializeNetworkOptions();
+
             if (_sharePrinterStatus != shareStatus)
             {
                 _sharePrinterStatus = shareStatus;
@@ -226,6 +229,9 @@ namespace Maestro.Library.Networking
 
         public static void SetAddComputersAutomatically(bool addAutomatically)
         {
+            if (_NetworkOptionsInit == false)
+                InitializeNetworkOptions();
+
             if (_addComputersAutomatically != addAutomatically)
             {
                 _addComputersAutomatically = addAutomatically;
