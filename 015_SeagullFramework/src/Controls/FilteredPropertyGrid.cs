@@ -126,7 +126,7 @@ namespace Seagull.Framework.Controls
                 else if (_wrapper.SelectedObject != value)
                 {
                     // Descriptors depend on the type, so only a change of type rebuilds the list.
-                    bool isDiffrentType = value.GetType() != _wrapper.SelectedObject.GetType();
+                    bool isDiffrentType = value == null || _wrapper.SelectedObject == null || value.GetType() != _wrapper.SelectedObject.GetType();
                     _wrapper.SelectedObject = value;
 
                     if (isDiffrentType)
@@ -238,7 +238,7 @@ namespace Seagull.Framework.Controls
         private void ShowProperty(PropertyDescriptor property)
         {
             // Keeps each descriptor in the list at most once.
-            if (!_propertyDescriptors.Contains(property))
+            if (property != null && !_propertyDescriptors.Contains(property))
             {
                 _propertyDescriptors.Add(property);
             }
