@@ -100,6 +100,7 @@ namespace Seagull.Framework.Controls
             // Controls[1] is the inner edit box. It must be assigned before anything sets Maximum,
             // because that setter uses it.
             m_TextBox = (TextBox)Controls[1];
+            Maximum = 100;
             InitializeComponent();
         }
         #endregion
