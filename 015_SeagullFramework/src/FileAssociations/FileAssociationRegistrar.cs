@@ -102,11 +102,12 @@ namespace Seagull.Framework.FileAssociations
                     //nothing we can do
                 }
 
-                // A null DDECommands list throws here, outside the try, and ends Register.
+                // A null DDECommands list registers no verbs and registration goes on.
+                if (fileAssociationInfo.DDECommands != null)
                 foreach (DDECommandRegisterInfo ddeCommandRegisterInfo in fileAssociationInfo.DDECommands)
                 {
                     //shell - action - command
-                    string commandLine = string.Format("{0} {1}", fullPath,
+                    string commandLine = string.Format("\"{0}\" {1}", fullPath,
                                                        ddeCommandRegisterInfo.CommandLineParameter);
                     RegisterDdeCommand(fileAssociationInfo.FileType, ddeCommandRegisterInfo.Verb,
                                        ddeCommandRegisterInfo.VerbDescription, commandLine,
