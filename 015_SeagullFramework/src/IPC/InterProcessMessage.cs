@@ -1,6 +1,7 @@
 #region
 
 using System;
+using System.IO;
 using System.IO.Pipes;
 using System.Security.AccessControl;
 using System.Security.Principal;
@@ -54,18 +55,25 @@ namespace Seagull.Framework.IPC
         {
             var buffer = new byte[_defaultBufferSize];
             var bytesReturned = 0;
-            if (cancelToken.HasValue)
+            using (var received = new MemoryStream())
             {
-                bytesReturned = AsyncInvoker(
-                    () => serverPipe.BeginRead(buffer, 0, _defaultBufferSize, null, null),
-                    a => serverPipe.EndRead(a),
-                    cancelToken.Value);
+                do
+                {
+                    if (cancelToken.HasValue)
+                    {
+                        bytesReturned = AsyncInvoker(
+                            () => serverPipe.BeginRead(buffer, 0, _defaultBufferSize, null, null),
+                            a => serverPipe.EndRead(a),
+                            cancelToken.Value);
+                    }
+                    else
+                    {
+                        bytesReturned = serverPipe.Read(buffer, 0, _defaultBufferSize);
+                    }
+                    received.Write(buffer, 0, bytesReturned);
+                } while (bytesReturned > 0 && !serverPipe.IsMessageComplete);
+                return Encoding.UTF8.GetString(received.ToArray());
             }
-            else
-            {
-                bytesReturned = serverPipe.Read(buffer, 0, _defaultBufferSize);
-            }
-            return Encoding.UTF8.GetString(buffer, 0, bytesReturned);
         }
 
         /// <summary>
@@ -138,11 +146,20 @@ namespace Seagull.Framework.IPC
                     namedPipeClientStream.Write(messageBytes, 0, messageBytes.Length);
 
                     var messageBufferBack = new byte[_defaultBufferSize];
-                    var bytesRead = namedPipeClientStream.Read(messageBufferBack, 0, _defaultBufferSize);
-                    if (bytesRead > 0)
+                    namedPipeClientStream.ReadMode = PipeTransmissionMode.Message;
+                    using (var messageStreamBack = new MemoryStream())
                     {
-                        var messageStringBack = Encoding.UTF8.GetString(messageBufferBack, 0, bytesRead);
-                        result = Serializer.FromString<TResult>(messageStringBack);
+                        var bytesRead = 0;
+                        do
+                        {
+                            bytesRead = namedPipeClientStream.Read(messageBufferBack, 0, _defaultBufferSize);
+                            messageStreamBack.Write(messageBufferBack, 0, bytesRead);
+                        } while (bytesRead > 0 && !namedPipeClientStream.IsMessageComplete);
+                        if (messageStreamBack.Length > 0)
+                        {
+                            var messageStringBack = Encoding.UTF8.GetString(messageStreamBack.ToArray());
+                            result = Serializer.FromString<TResult>(messageStringBack);
+                        }
                     }
                 }
                 return true;
