@@ -48,7 +48,7 @@ namespace Seagull.Framework.JavaScriptEngine
 
                // Passes the 'expression' as an argument to 'eval()', as opposed to appending to 'eval()' statement. 
                // The later can pose a problem if the expression includes closed single quote, e.g., ", if (json["Age"] == null) \"UnknownAge\" elseif (true) \"18-20\" else \"Adult\"\""
-               V8Script compiledEvalCode = V8Engine.Compile("_____engineHelper.exchangeObject = _____convertJsObjectToHostObject(eval(_____engineHelper.exchangeObject));");
+               using (V8Script compiledEvalCode = V8Engine.Compile("_____engineHelper.exchangeObject = _____convertJsObjectToHostObject(eval(_____engineHelper.exchangeObject));"))
                // The script converts the eval result to a host value and stores it back into
                // exchangeObject, which is read right after this call.
                V8Engine.Execute(compiledEvalCode);
@@ -440,7 +440,7 @@ namespace Seagull.Framework.JavaScriptEngine
                                              return Number.MAX_VALUE;
 
                                           if (hostObject == _____lib.System.Double.MinValue)
-                                             return Number.MIN_VALUE;
+                                             return -Number.MAX_VALUE;
       
                                           if (_____lib.System.Double.IsNaN(hostObject))
                                              return Number.NaN;
@@ -503,7 +503,7 @@ namespace Seagull.Framework.JavaScriptEngine
                                              // Dont use 'return new Date(Date.UTC(hostObject.Year, hostObject.Month - 1, hostObject.Day, hostObject.Hour, hostObject.Minute, hostObject.Second, hostObject.Millisecond));'
                                              // Date object assumes the number for year starts from 1900, unless explicitly use setUTCFullYear();
                                              var date = new Date();
-                                             date.setUTCFullYear(hostObject.Year);
+                                             date.setUTCFullYear(hostObject.Year, hostObject.Month - 1, hostObject.Day);
                                              date.setUTCMonth(hostObject.Month - 1);
                                              date.setUTCDate(hostObject.Day);
                                              date.setUTCHours(hostObject.Hour);
@@ -517,7 +517,7 @@ namespace Seagull.Framework.JavaScriptEngine
                                              // Dont use 'return new Date(hostObject.Year, hostObject.Month - 1, hostObject.Day, hostObject.Hour, hostObject.Minute, hostObject.Second, hostObject.Millisecond);'
                                              // Date object assumes the number for year starts from 1900, unless explicitly use setFullYear();
                                              var date = new Date();
-                                             date.setFullYear(hostObject.Year);
+                                             date.setFullYear(hostObject.Year, hostObject.Month - 1, hostObject.Day);
                                              date.setMonth(hostObject.Month - 1);
                                              date.setDate(hostObject.Day);
                                              date.setHours(hostObject.Hour);
