@@ -136,7 +136,8 @@ namespace Seagull.Framework.JavaScriptEngine.ScriptInterop
 				// Convert the value to a specific type to prevent failure on SetValue.
 				try
 				{
-					value = Convert.ChangeType(value, propertyInfo.PropertyType);
+					if (!propertyInfo.PropertyType.IsInstanceOfType(value))
+						value = Convert.ChangeType(value, propertyInfo.PropertyType);
 				}
 
 				catch
@@ -326,6 +327,8 @@ namespace Seagull.Framework.JavaScriptEngine.ScriptInterop
 				try
 				{
 					Type type = expectedParameterInfos[i].ParameterType;
+					if (type.IsInstanceOfType(receivedParameters[i]))
+						continue;
 					if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Nullable<>))
 					{
 						// It is a nullable type.  Use the underlying type to change the value.
