@@ -78,7 +78,7 @@ namespace Seagull.Framework.Logging
         /// </summary>
         public static void Reload()
         {
-            LogManager.Configuration.Reload();
+            LogManager.Configuration = LogManager.Configuration.Reload();
         }
         public static bool HasTarget(string targetName)
         {
@@ -262,6 +262,7 @@ namespace Seagull.Framework.Logging
 
             config.RemoveTarget(targetName);
             config.Reload();
+            LogManager.ReconfigExistingLoggers();
         }
     }
 }
