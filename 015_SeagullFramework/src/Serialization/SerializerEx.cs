@@ -106,7 +106,7 @@ namespace Seagull.Framework.Serialization
                         }
                         else
                         {
-                            writer.WriteAttributeString(attributeName, value.ToString());
+                            writer.WriteAttributeString(attributeName, Convert.ToString(value, CultureInfo.InvariantCulture));
                         }
                     }
                 }
@@ -154,9 +154,16 @@ namespace Seagull.Framework.Serialization
                                                             CultureInfo.InvariantCulture,
                                                             DateTimeStyles.RoundtripKind);
                         }
+                        else if (Nullable.GetUnderlyingType(property.PropertyType) != null ||
+                                 property.PropertyType == typeof(Guid) ||
+                                 property.PropertyType == typeof(TimeSpan))
+                        {
+                            attributeValue = TypeDescriptor.GetConverter(property.PropertyType)
+                                .ConvertFromString(null, CultureInfo.InvariantCulture, attributeValue.ToString());
+                        }
                         else
                         {
-                            attributeValue = Convert.ChangeType(attributeValue, property.PropertyType);
+                            attributeValue = Convert.ChangeType(attributeValue, property.PropertyType, CultureInfo.InvariantCulture);
                         }
 
                         if (attributeValue != null)
