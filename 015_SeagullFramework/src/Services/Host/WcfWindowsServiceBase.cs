@@ -62,8 +62,18 @@ namespace Seagull.Framework.Services.Host
                 // returned, so Stop never overlaps Start.
                 lock (this._lockService)
                 {
-                    // A Start that throws leaves the services after it unstarted.
-                    this._wcfServices.ForEach(item => item.Start());
+                    // A Start that throws is traced, and the services after it are still started.
+                    this._wcfServices.ForEach(item =>
+                    {
+                        try
+                        {
+                            item.Start();
+                        }
+                        catch (System.Exception ex)
+                        {
+                            System.Diagnostics.Trace.TraceError(ex.ToString());
+                        }
+                    });
                 }
             }));
             // As a background thread, it does not keep the process alive after the service stops.
