@@ -84,9 +84,11 @@ namespace Seagull.Framework.Threading
                 }
             };
 
+            token.ThrowIfCancellationRequested();
+
             try
             {
-                var runActionTask = Task.Factory.StartNew(runTask, token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+                var runActionTask = Task.Factory.StartNew(runTask, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
                
                 // -1 is Timeout.Infinite for WaitAny.
                 if (timeout <= 0) timeout = -1;
