@@ -247,7 +247,7 @@ namespace Seagull.Framework.Threading
         // Protected methods
         protected bool PrepareWaitHandles()
         {
-            if( m_syncroItems == null )
+            if( m_syncroItems == null || m_syncroItems.Count == 0 )
                 return false;
 
             // Reuse the existent array of handles
