@@ -430,8 +430,8 @@ namespace Seagull.Framework.Threading {
         /// call its <see cref="Action"/>, then do it again until the <see cref="CancellationToken"/> says to stop</returns>
         public static Task ThenDoAtInterval<T>(this Task<T> task, Action action, TimeSpan interval, CancellationToken cancellationToken,
             TaskContinuationOptions options = Success) {
-            // Unlike the Task overload, there is no check after the loop; cancellation still
-            // throws from the in-loop check or on the next pass.
+            // Like the Task overload, the check after the loop throws when cancellation ends
+            // the wait.
             return task.ContinueWith(t => {
                 cancellationToken.ThrowIfCancellationRequested();
                 while (!cancellationToken.WaitHandle.WaitOne(interval)) {
@@ -441,6 +441,7 @@ namespace Seagull.Framework.Threading {
                     // without waiting out another interval.
                     cancellationToken.ThrowIfCancellationRequested();
                 }
+                cancellationToken.ThrowIfCancellationRequested();
             });
         }
 
@@ -464,10 +465,11 @@ namespace Seagull.Framework.Threading {
                     // Returns at once on a match, so a cancel after the match does not fault this
                     // task.
                     if (action() == targetValue) { return; }
-                    // If cancellation ends the wait, no check follows, so the task completes
-                    // normally rather than throwing.
+                    // If cancellation ends the wait, the check after the loop throws, so the task
+                    // does not complete normally.
                     cancellationToken.ThrowIfCancellationRequested();
                 }
+                cancellationToken.ThrowIfCancellationRequested();
             });
         }
         #endregion
