@@ -216,6 +216,11 @@ namespace Seagull.Framework.Threading
                     Cleanup();
                     isOk = false;
                 }
+                catch (ThreadStateException)
+                {
+                    Cleanup();
+                    isOk = false;
+                }
 
                 return isOk;
             }
