@@ -69,9 +69,10 @@ namespace Seagull.Framework.Threading
             {
                 if (m_q.Count > 0)
                 {
-                    // Clear releases the semaphore once for each dropped item, raising its count
-                    // rather than draining it.
-                    m_msgAvailable.Release(m_q.Count);
+                    // Clear takes the semaphore once for each dropped item, draining its count
+                    // without blocking.
+                    for (int i = 0; i < m_q.Count; i++)
+                        m_msgAvailable.WaitOne(0);
                     m_q.Clear();
                     m_q.TrimExcess();
                 }
