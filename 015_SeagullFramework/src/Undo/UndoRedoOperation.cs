@@ -228,7 +228,7 @@ namespace Seagull.Framework.Undo
                     undoableCmd.Execute();
                     this._undoStack.Push(undoableCmd);
                 }
-                while (undoableCmd.IsMinor && this.CanRedo);
+                while (this.CanRedo && this._redoStack.Peek().IsMinor);
             }
             finally
             {
