@@ -75,9 +75,9 @@ namespace Seagull.Framework.Utility
             Int32 val = BitConverter.ToInt32(this._randomBytes, this._index);
             this._index += 4;
 
-            // Math.Abs throws OverflowException when the four bytes decode to Int32.MinValue. Both
-            // 5 and -5 map to 5, so zero is half as likely as other values.
-            return Math.Abs(val);
+            // Int32.MinValue has no positive counterpart, so it maps to zero. Both 5 and -5 map
+            // to 5, and zero and Int32.MinValue map to zero, so all results are equally likely.
+            return val == Int32.MinValue ? 0 : Math.Abs(val);
         }
 
         /// <summary>
