@@ -259,7 +259,7 @@ namespace Seagull.Framework.Utility
                 {
                     // Uses the public DefaultThreadCurrentCulture when the runtime has it,
                     // otherwise the private field, otherwise the current culture.
-                    ret = (CultureInfo)typeof(CultureInfo).InvokeMember("DefaultThreadCurrentCulture", BindingFlags.Static | BindingFlags.Public | BindingFlags.GetProperty, null, null, null);
+                    ret = (CultureInfo)typeof(CultureInfo).InvokeMember("DefaultThreadCurrentCulture", BindingFlags.Static | BindingFlags.Public | BindingFlags.GetProperty, null, null, null) ?? ret;
                 }
                 catch (Exception)
                 {
@@ -299,7 +299,7 @@ namespace Seagull.Framework.Utility
                 CultureInfo ret = CultureInfo.CurrentUICulture;
                 try
                 {
-                    ret = (CultureInfo)typeof(CultureInfo).InvokeMember("DefaultThreadCurrentUICulture", BindingFlags.Static | BindingFlags.Public | BindingFlags.GetProperty, null, null, null);
+                    ret = (CultureInfo)typeof(CultureInfo).InvokeMember("DefaultThreadCurrentUICulture", BindingFlags.Static | BindingFlags.Public | BindingFlags.GetProperty, null, null, null) ?? ret;
                 }
                 catch (Exception)
                 {
