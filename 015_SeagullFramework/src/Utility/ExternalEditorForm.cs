@@ -60,11 +60,12 @@ namespace Seagull.Framework.Utility
                 lock (_syncObject)
                 {
                     EditDocumentResult = editDocumentResult;
+                    _editFinished = true;
 
-                    // Invoke needs a handle and runs Close on the UI thread. Close ends the
+                    // BeginInvoke needs a handle and runs Close on the UI thread. Close ends the
                     // ShowDialog in DoEditDocument.
                     if (this.IsHandleCreated)
-                        this.Invoke(new System.Windows.Forms.MethodInvoker(this.Close));   // Invokes Close method 
+                        this.BeginInvoke(new System.Windows.Forms.MethodInvoker(this.Close));   // Invokes Close method 
                 }
             }
             catch (Exception)
@@ -77,9 +78,9 @@ namespace Seagull.Framework.Utility
         {
             lock (_syncObject)
             {
-                // A Failure reported before the handle existed could not be closed by the worker
+                // A result reported before the handle existed could not be closed by the worker
                 // thread, so it is closed here.
-                if (EditDocumentResult == EditDocumentResult.Failure)
+                if (_editFinished)
                     this.Close();
             }
         }
@@ -101,5 +102,7 @@ namespace Seagull.Framework.Utility
         private System.Threading.Thread _editThread;
 
         private object _syncObject = new object();
+
+        private bool _editFinished;
     }
 }
