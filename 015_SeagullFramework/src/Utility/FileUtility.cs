@@ -84,7 +84,7 @@ namespace Seagull.Framework.Utility
 
                 if (shouldCancel.HasValue && shouldCancel.Value == true)
                 {
-                    return (int)CopyFileCallbackAction.STOP;
+                    return (int)CopyFileCallbackAction.CANCEL;
                 }
                 else
                 {
@@ -129,7 +129,7 @@ namespace Seagull.Framework.Utility
 
                 if (shouldCancel.HasValue && shouldCancel.Value == true)
                 {
-                    return (int)CopyFileCallbackAction.STOP;
+                    return (int)CopyFileCallbackAction.CANCEL;
                 }
                 else
                 {
