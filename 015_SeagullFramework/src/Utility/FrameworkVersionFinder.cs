@@ -185,7 +185,7 @@ namespace Seagull.Framework.Utility
 			switch (aFrameworkVersion)
 			{
 				case FrameworkVersion.Version10:
-					GetDotNetExactVersion(info.RegistryKey, info.VersionKey, out regValue);
+					GetRegistryValue(RegistryHive.LocalMachine, DotNet10SPxMSIRegKeyName, info.VersionKey, RegistryValueKind.String, out regValue);
 					if (!string.IsNullOrEmpty(regValue))
 					{
 						int commaPos = regValue.LastIndexOf(',');
@@ -204,9 +204,9 @@ namespace Seagull.Framework.Utility
 					break;
 				case FrameworkVersion.Version11:
 					int installvalue = 0;
-					// Despite the name, this reads VersionKey as a DWord and requires it to equal
+					// This reads InstallKey as a DWord and requires it to equal
 					// 1; the version itself comes from the constant key path, "1.1.4322".
-					if (GetRegistryValue(RegistryHive.LocalMachine, info.RegistryKey, info.VersionKey, RegistryValueKind.DWord, out installvalue) && installvalue == 1)
+					if (GetRegistryValue(RegistryHive.LocalMachine, info.RegistryKey, info.InstallKey, RegistryValueKind.DWord, out installvalue) && installvalue == 1)
 					{
 						const string keytest = DotNet11RegKeyName;
 						var lastPieceOfKey = keytest.Split(new string[] { "NDP\\v" }, StringSplitOptions.None);
@@ -219,7 +219,13 @@ namespace Seagull.Framework.Utility
 				case FrameworkVersion.Version20:
 					try
 					{
-						return GetDotNetExactVersion(info.RegistryKey, info.VersionKey, out regValue);
+						Version version20 = GetDotNetExactVersion(info.RegistryKey, info.VersionKey, out regValue);
+						// A missing Version value reads as 0.0 and takes the Increment fallback below.
+						if (version20.Major > 0)
+						{
+							return version20;
+						}
+						throw new IOException();
 					}
 					catch (IOException)
 					{
@@ -236,7 +242,7 @@ namespace Seagull.Framework.Utility
 								string[] versionNumbers = lastPieceOfKey[1].Split(new char[] { '.' });
 								if (versionNumbers.Length == 3)
 								{
-									return new Version(Convert.ToInt32(versionNumbers[0], NumberFormatInfo.InvariantInfo), Convert.ToInt32(versionNumbers[1], NumberFormatInfo.InvariantInfo), Convert.ToInt32(versionNumbers[2], NumberFormatInfo.InvariantInfo), Convert.ToInt32(regValue, NumberFormatInfo.InvariantInfo));
+									return new Version(Convert.ToInt32(versionNumbers[0], NumberFormatInfo.InvariantInfo), Convert.ToInt32(versionNumbers[1], NumberFormatInfo.InvariantInfo), Convert.ToInt32(versionNumbers[2], NumberFormatInfo.InvariantInfo), version.Major);
 								}	
 							}
 						}
@@ -318,6 +324,10 @@ namespace Seagull.Framework.Utility
 					}
 					// A missing value or a value of another kind both make this return false with
 					// data left at default.
+					if (regKey.GetValue(value, null) == null)
+					{
+						return false;
+					}
 					RegistryValueKind registryValueKind = regKey.GetValueKind(value);
 					if (registryValueKind != kind)
 					{
