@@ -103,10 +103,31 @@ namespace Seagull.Framework.Utility
         {
             // The bitmap from ToBitmap is dimmed into a new bitmap, so the original icon is left
             // unchanged.
-            Bitmap halfOpacity = DimBitmap(original.ToBitmap());
-            // GetHicon creates a new native icon handle. Icon.FromHandle does not free it when the
-            // Icon is disposed.
-            return Icon.FromHandle(halfOpacity.GetHicon());
+            using (Bitmap source = original.ToBitmap())
+            using (Bitmap halfOpacity = DimBitmap(source))
+            {
+                // The returned Icon owns a copy of the native icon handle made by GetHicon.
+                return CreateOwnedIcon(halfOpacity);
+            }
+        }
+
+        /// <summary>
+        /// Creates an icon from the bitmap that owns its own handle.
+        /// </summary>
+        private static Icon CreateOwnedIcon(Bitmap bitmap)
+        {
+            IntPtr hIcon = bitmap.GetHicon();
+            try
+            {
+                using (Icon temp = Icon.FromHandle(hIcon))
+                {
+                    return (Icon)temp.Clone();
+                }
+            }
+            finally
+            {
+                UnmanagedMethods.DestroyIcon(hIcon);
+            }
         }
 
         /// <summary>
@@ -134,9 +155,12 @@ namespace Seagull.Framework.Utility
                 g.DrawImage(topImage, new Point(0, 0));
             }
 
-            // As with the other icon builders, the handle from GetHicon is not released by the
-            // returned Icon.
-            return Icon.FromHandle(finalImage.GetHicon());
+            // As with the other icon builders, the returned Icon owns a copy of the handle.
+            Icon result = CreateOwnedIcon(finalImage);
+            bottomImage.Dispose();
+            topImage.Dispose();
+            finalImage.Dispose();
+            return result;
         }
 
         /// <summary>
@@ -162,8 +186,12 @@ namespace Seagull.Framework.Utility
                 g.DrawImage(imgRight, new Point(imgLeft.Width, 0));
             }
 
-            // The handle from GetHicon is not released by the returned Icon.
-            return Icon.FromHandle(finalImage.GetHicon());
+            // The returned Icon owns a copy of the handle.
+            Icon result = CreateOwnedIcon(finalImage);
+            imgLeft.Dispose();
+            imgRight.Dispose();
+            finalImage.Dispose();
+            return result;
         }
 
         /// <summary>
@@ -235,8 +263,12 @@ namespace Seagull.Framework.Utility
             }
 
             // The result is built from a GDI bitmap handle made by GetHbitmap. Bitmap.FromHbitmap
-            // copies the pixels and does not delete that handle.
-            return Bitmap.FromHbitmap(newBitmap.GetHbitmap());
+            // copies the pixels and does not delete that handle, so it is deleted afterwards.
+            IntPtr hBitmap = newBitmap.GetHbitmap();
+            Image result = Bitmap.FromHbitmap(hBitmap);
+            UnmanagedMethods.DeleteObject(hBitmap);
+            newBitmap.Dispose();
+            return result;
         }
 
         /// <summary>
@@ -435,6 +467,8 @@ namespace Seagull.Framework.Utility
 
             [DllImport("gdi32.dll")]
             internal static extern bool DeleteObject(IntPtr hObject);
+            [DllImport("user32.dll")]
+            internal static extern bool DestroyIcon(IntPtr hIcon);
             [DllImport("user32.dll")]
             internal static extern IntPtr GetDC(IntPtr hwnd);
             [DllImport("gdi32.dll")]
