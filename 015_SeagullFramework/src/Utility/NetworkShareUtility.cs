@@ -316,7 +316,13 @@ namespace Seagull.Framework.Utility
                 if (timedOut)
                 {
                     // Get the result for the function and free the native memory.
-                    func.EndInvoke(result);
+                    try
+                    {
+                        func.EndInvoke(result);
+                    }
+                    catch
+                    {
+                    }
                 }
             }
         }
