@@ -94,7 +94,7 @@ namespace Seagull.Framework.Utility
             {
                 // Before properties are loaded, the printer is matched by name. This way the check
                 // does not itself trigger InitializeProperties, which calls it.
-                if (_properties != null)
+                if (_properties != null && _properties.Count > 0)
                     return DriverName.Equals(GetNativePDFPrinterModelName());
                 return PrinterName.Equals(GetNativePDFPrinterName());
             }
