@@ -401,8 +401,8 @@ namespace Seagull.Framework.Utility
             // 0.1255 gives 125.
             if (wasatchPrinter != null)
             {
-                paperMaxHeight = (int)(wasatchPrinter.MaxPaperWidth * 1000m);
-                paperMaxWidth = (int)(wasatchPrinter.MaxPaperHeight * 1000m);
+                paperMaxHeight = (int)(wasatchPrinter.MaxPaperHeight * 1000m);
+                paperMaxWidth = (int)(wasatchPrinter.MaxPaperWidth * 1000m);
                 marginLeft = (int)(wasatchPrinter.MarginLeft * 1000m);
                 marginTop = (int)(wasatchPrinter.MarginTop * 1000m);
                 marginRight = (int)(wasatchPrinter.MarginRight * 1000m);
