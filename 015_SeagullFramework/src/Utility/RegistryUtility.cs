@@ -97,7 +97,7 @@ namespace Seagull.Framework.Utility
                 object value = key.GetValue(name, defaultValue);
 
                 if (value is uint || value is int)
-                    return (uint)value;
+                    return value is int ? unchecked((uint)(int)value) : (uint)value;
             }
 
             return defaultValue;
@@ -139,7 +139,7 @@ namespace Seagull.Framework.Utility
 
                 if (value is uint || value is int)
                 {
-                    defaultValue = (uint)value;
+                    defaultValue = value is int ? unchecked((uint)(int)value) : (uint)value;
                     return true;
                 }
             }
