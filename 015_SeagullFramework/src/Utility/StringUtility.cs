@@ -205,6 +205,14 @@ namespace Seagull.Framework.Utility
                 {
                     resultName = nameIn.Substring(0, nameMatch.Index);
                     nameIndex = int.Parse(nameMatch.Value);
+                    var nameStart = format.IndexOf("{0}", StringComparison.Ordinal);
+                    var indexStart = format.IndexOf("{1}", StringComparison.Ordinal);
+                    if (nameStart >= 0 && indexStart > nameStart + 3)
+                    {
+                        var separator = format.Substring(nameStart + 3, indexStart - nameStart - 3);
+                        if (resultName.EndsWith(separator, StringComparison.Ordinal))
+                            resultName = resultName.Substring(0, resultName.Length - separator.Length);
+                    }
                 }
                 nameIn = string.Format(format, resultName, ++nameIndex);
             }
