@@ -66,17 +66,17 @@ namespace Seagull.Framework.Utility
             for (int i = 0; i < totalBytes; )
             {
                 int bytesInChar = 0;
-                // == compares references, so only the shared Encoding instances match these
-                // branches; other instances reach the code-page test.
-                if (encoding == Encoding.UTF32)
+                // Branches match on code page, so any instance of these encodings is recognised;
+                // other encodings reach the code-page test.
+                if (encoding.CodePage == Encoding.UTF32.CodePage)
                 {
                     bytesInChar = 4;
                 }
-                else if (encoding == Encoding.Unicode || encoding == Encoding.BigEndianUnicode)
+                else if (encoding.CodePage == Encoding.Unicode.CodePage || encoding.CodePage == Encoding.BigEndianUnicode.CodePage)
                 {
                     bytesInChar = 2;
                 }
-                else if (encoding == Encoding.UTF8)
+                else if (encoding.CodePage == Encoding.UTF8.CodePage)
                 {
                     bytesInChar = UTF8GetCharBytesCount(bytes[i]);
                 }
