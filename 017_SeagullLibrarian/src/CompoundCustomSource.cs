@@ -80,6 +80,9 @@ namespace Seagull.Librarian {
     }
 
     public void Unbind() {
+      if (_iac2AutoCompleteObject != null)
+        _iac2AutoCompleteObject.Enable(false);
+      ReleaseCOMObject(_iac2AutoCompleteObject);
       _iac2AutoCompleteObject = null;
     }
 
