@@ -197,10 +197,10 @@ namespace Seagull.Librarian
 
             // Wait for the dialog to come up and finish.
             const int SleepInterval = 60; // milleseconds
-            // The loop ends as soon as the thread leaves the Running state, and _results is read
+            // The loop ends only once the thread has finished, and _results is read
             // only after that. Pumping messages here keeps the calling thread's windows responsive
             // while it waits.
-            while (fileDialogThread.ThreadState == ThreadState.Running)
+            while (fileDialogThread.IsAlive)
             {
                 Thread.Sleep(SleepInterval);
                 // Without DoEvents the calling thread would process no messages for the whole time
