@@ -1073,7 +1073,18 @@ namespace Seagull.Librarian
 							string DesktopPath = shortcutFolderViewControl1.VaultTree.SelectedNode.Path;
 							// GetFullPath resolves "..\x" against the selected folder before the
 							// check runs.
-							StartVerifyDirectoryOrFileWorkers(Path.GetFullPath(Path.Combine(DesktopPath, fileNames)));
+							try
+							{
+								StartVerifyDirectoryOrFileWorkers(Path.GetFullPath(Path.Combine(DesktopPath, fileNames)));
+							}
+							catch (PathTooLongException)
+							{
+								Support.ShowMessage(Resources.tooLongFileName, MessageBoxIcon.Exclamation);
+							}
+							catch (Exception)
+							{
+								Support.ShowMessage(Resources.invalidCharacterWarning, MessageBoxIcon.Exclamation);
+							}
 						}
 					}
 					else
@@ -2147,6 +2158,7 @@ namespace Seagull.Librarian
 							if (previewBox.Image != null)
 							{
 								previewBox.Image.Dispose();
+								previewBox.Image = null;
 							}
 
 							ThreadPool.QueueUserWorkItem(new WaitCallback(this.RenderVaultObjectPreview), vaultItem);
