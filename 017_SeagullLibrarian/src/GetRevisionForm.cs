@@ -237,6 +237,11 @@ namespace Seagull.Librarian
         {
             // The result is the path and the revision joined by "?". Example: path "/a.lbl" with
             // revision "3" gives "/a.lbl?3". This handler runs before the dialog closes with OK.
+            if (revisionListView.SelectedItems.Count == 0)
+            {
+                this.DialogResult = DialogResult.None;
+                return;
+            }
             _revisionFileName = string.Format("{0}?{1}", _vaultItem.Path, revisionListView.SelectedItems[0].Text);
         }
 
