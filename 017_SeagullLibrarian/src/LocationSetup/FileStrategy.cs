@@ -135,6 +135,11 @@ namespace Seagull.Librarian.LocationSetup
                         return true;
                     }
                 }
+                else
+                {
+                    File.Copy(source, destination);
+                    return true;
+                }
             }
             catch (Exception ex)
             {
@@ -168,6 +173,11 @@ namespace Seagull.Librarian.LocationSetup
                         File.Move(source, destination);
                         return true;
                     }
+                }
+                else
+                {
+                    File.Move(source, destination);
+                    return true;
                 }
             }
             catch (Exception ex)
