@@ -868,9 +868,14 @@ namespace Seagull.Librarian.LocationSetup
 
                 using (System.IO.Compression.DeflateStream decompressor = new System.IO.Compression.DeflateStream(ms, System.IO.Compression.CompressionMode.Decompress))
                 {
-                    // A single Read call fills the buffer from a stream that is already in memory,
-                    // sized from the stored length.
-                    decompressor.Read(decompressedBytes, 0, decompressedBytes.Length);
+                    // Read is repeated until the buffer, sized from the stored length, is full or
+                    // the stream ends.
+                    int offset = 0;
+                    int read;
+                    while (offset < decompressedBytes.Length && (read = decompressor.Read(decompressedBytes, offset, decompressedBytes.Length - offset)) > 0)
+                    {
+                        offset += read;
+                    }
                 }
                 return decompressedBytes;
             }
