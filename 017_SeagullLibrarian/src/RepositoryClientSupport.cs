@@ -1256,7 +1256,7 @@ namespace Seagull.Librarian
 
             bool canAccess;
 
-            using (new ScopedSecurityContext(allowInteractive ? ScopedSecurityContext.UISuppression.AvoidPrompting : ScopedSecurityContext.UISuppression.AllowPrompting))
+            using (new ScopedSecurityContext(allowInteractive ? ScopedSecurityContext.UISuppression.AllowPrompting : ScopedSecurityContext.UISuppression.AvoidPrompting))
             {
                 canAccess = SecurityContext.Instance.HasPermissions(path, FileSystemPermission.FileRead,
                     permission, null, null, null, false, false, null);
