@@ -100,7 +100,7 @@ namespace Seagull.Librarian
 		{
 			if (SeagullPath.IsLibrarian(path))
 			{
-				int index = path.LastIndexOf('/', Constants.VaultRootLength);
+				int index = path.LastIndexOf('/', path.Length - 1, path.Length - Constants.VaultRootLength);
 				if (index == -1)
 				{
 					return null;
