@@ -112,7 +112,6 @@ namespace Seagull.Librarian.Core.DataAccess
                      break;
                   }
                }
-               break;
             }
             if (isField)
             {
