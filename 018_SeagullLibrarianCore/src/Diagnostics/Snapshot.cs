@@ -181,6 +181,9 @@ namespace Seagull.Librarian.Core.Diagnostics
         /// </summary>
         public void Restore(string path)
         {
+            DataSet ds = new DataSet();
+            ds.ReadXml(path);
+
             // Empty the database
             EntityJanitor.Purge(_cn);
 
@@ -198,15 +201,13 @@ namespace Seagull.Librarian.Core.Diagnostics
             _foreignKeysRequiringUpdate =
                 new Dictionary<Type, List<PropertyInfo>>();
 
-            DataSet ds = new DataSet();
-            ds.ReadXml(path);
-
             // Iterate by type on the entities
             for (int index = 0; index < EntityJanitor.TypesByDependency.Length; index++)
             {
                 Type entityType = EntityJanitor.TypesByDependency[index];
                 // The entry exists before Save runs. Save therefore counts types earlier in the
-                // order, and this type itself, as already restored when it sorts its foreign keys.
+                // order as already restored when it sorts its foreign keys, and defers keys to
+                // this type itself.
                 _identityMappings[entityType] = new Dictionary<int, int>();
                 _foreignKeysRequiringUpdate[entityType] = new List<PropertyInfo>();
 
@@ -250,7 +251,7 @@ namespace Seagull.Librarian.Core.Diagnostics
             foreach (PropertyInfo foreignKey in entity.ForeignKeys.Keys)
             {
                 targetType = entity.ForeignKeys[foreignKey];
-                if (!_identityMappings.ContainsKey(targetType))
+                if (!_identityMappings.ContainsKey(targetType) || targetType == entityType)
                 {
                     _foreignKeysRequiringUpdate[entityType].Add(foreignKey);
                 }
