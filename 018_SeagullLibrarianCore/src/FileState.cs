@@ -80,7 +80,7 @@ namespace Seagull.Librarian.Core
         {
             foreach (KeyValuePair<int, int> modifiedID in modifiedIDsMap)
             {
-                for (int i = 0; i < _allowedPreviousStates.Length; i++)
+                for (int i = 0; _allowedPreviousStates != null && i < _allowedPreviousStates.Length; i++)
                 {
                     if (_allowedPreviousStates[i] == modifiedID.Key)
                     {
@@ -92,7 +92,7 @@ namespace Seagull.Librarian.Core
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return _name == null ? 0 : _name.GetHashCode();
         }
 
         public override bool Equals(object obj)
