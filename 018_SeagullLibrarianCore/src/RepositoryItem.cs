@@ -272,6 +272,10 @@ namespace Seagull.Librarian.Core
         {
             get
             {
+                if (_location == null)
+                {
+                    _location = RepositoryNode.GetLocation(_cn, _entity.NodeID, false, false);
+                }
                 return _location;
             }
         }
