@@ -466,6 +466,7 @@ namespace Seagull.Librarian.Core
 			newRevision.Entity.TransactionID = trans.Entity.TransactionID;
 			newRevision.Entity.LastWriteDateTime = DateTime.Now.ToUniversalTime().Ticks;
 			newRevision.Entity.Save();
+			item.HeadRevision = newRevision;
 
 			return newRevision;
 		}
