@@ -159,8 +159,9 @@ namespace Seagull.Librarian.Core
             try
             {
                using (MemoryStream m = new MemoryStream(item.PreviewData))
+               using (Bitmap streamBmp = new Bitmap(m))
                {
-                  Bitmap bmp = new Bitmap(m);
+                  Bitmap bmp = new Bitmap(streamBmp);
                   return bmp;
                }
             }
@@ -183,8 +184,9 @@ namespace Seagull.Librarian.Core
             try
             {
                using (MemoryStream m = new MemoryStream(item.FileData))
+               using (Bitmap streamBmp = new Bitmap(m))
                {
-                  bmp = new Bitmap(m);
+                  bmp = new Bitmap(streamBmp);
                   return bmp;
                }
             }
@@ -204,8 +206,9 @@ namespace Seagull.Librarian.Core
             if (data != null)
             {
                using (MemoryStream m = new MemoryStream(data))
+               using (Bitmap streamBmp = new Bitmap(m))
                {
-                  bmp = new Bitmap(m);
+                  bmp = new Bitmap(streamBmp);
                   return bmp;
                }
             }
