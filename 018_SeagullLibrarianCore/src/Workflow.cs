@@ -124,10 +124,9 @@ namespace Seagull.Librarian.Core
             {
                 FileStateEntity entity = GenericEntity<FileStateEntity>.Create(cn);
                 List<FileStateEntity> states = entity.FindAll();
-                // The new state is placed after every row FindAll returns, retired rows included,
-                // so its sort index can exceed the number of in-use states until SetFileStateOrder
-                // renumbers them.
-                int sortIndex = states.Count;
+                // The new state is placed after every in-use row FindAll returns; retired rows
+                // are not counted.
+                int sortIndex = states.FindAll(s => s.Enumeration != FileStateUnused).Count;
 
                 entity.Name = fileState.Name;
 
@@ -135,6 +134,13 @@ namespace Seagull.Librarian.Core
                 // the same name does not block reuse of the name.
                 if (entity.Find("Name") != int.MinValue && entity.Enumeration != FileStateUnused)
                     throw new VaultException(string.Format(Properties.Resources.ErrorStateExists, fileState.Name), VaultException.Code.StateAlreadyExists);
+
+                // A retired row with this name keeps its revisions; the new state gets its own row.
+                if (entity.FileStateID != int.MinValue)
+                {
+                    entity = GenericEntity<FileStateEntity>.Create(cn);
+                    entity.Name = fileState.Name;
+                }
 
                 // The lowest enumeration not held by any row is picked; retired rows all hold -1,
                 // so their old numbers become free again.
