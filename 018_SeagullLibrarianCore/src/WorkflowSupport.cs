@@ -9,7 +9,7 @@ namespace Seagull.Librarian.Core
    {
       public static ulong GetEnumerationBit(int enumeration)
       {
-         return (uint)(1 << enumeration);
+         return 1UL << enumeration;
       }
 
       public static bool HasPotentialOpenPublishedPermission()
