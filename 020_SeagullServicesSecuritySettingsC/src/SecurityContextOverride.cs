@@ -241,7 +241,10 @@ namespace Seagull.Services.SecuritySettings.Client
                     {
                         // File grants accumulate by OR, so a bit once allowed in the transaction
                         // stays allowed until cleanup.
-                        userResults.previouslyAllowedFilePermissions[fsq.path] |= fsq.allowed;
+                        if (transactionState && !suppressLogging)
+                        {
+                            userResults.previouslyAllowedFilePermissions[fsq.path] |= fsq.allowed;
+                        }
                     }
                 }
             }
