@@ -337,8 +337,9 @@ namespace Seagull.Services.SecuritySettings.Client
 		public SecurityResult PermissionCheck (SecurityQuery query)
 		{
 			bool forceReconnect = false;
-			// Opens a retrySeconds window: after a declined retry, or a null result, the loop
-			// keeps asking the service until that window closes, and only then uses the cache.
+			// Opens a retrySeconds window: after a null result, the loop keeps asking the
+			// service until that window closes, and only then uses the cache; a declined retry
+			// goes straight to the cache.
 			_reconnectTime = DateTime.Now.AddSeconds(retrySeconds);
 			do
 			{
@@ -374,6 +375,7 @@ namespace Seagull.Services.SecuritySettings.Client
 						continue;			// at the end of the do-while loop.
 					}
 						// ...or provide a cached result...
+					break;
 				}
 			} while (DateTime.Compare(DateTime.Now, _reconnectTime) < 0);
 			// Fallback result: override is never offered, and every requested permission comes
