@@ -50,9 +50,8 @@ namespace Seagull.Services.SecuritySettings.Contracts
             static internal UserAccount GetLocalAccount(string name)
             {
                 UserAccount mAccountInfo = null;
-                // This uses the DNS host name, while Find(name, className) uses
-                // Environment.MachineName; the two can differ, for example in length or case.
-                string query = string.Format(DomainCondition, EscapeWql(System.Net.Dns.GetHostName()));
+                // This uses Environment.MachineName, the same as Find(name, className).
+                string query = string.Format(DomainCondition, EscapeWql(Environment.MachineName));
                 if (!string.IsNullOrEmpty(name))
                 {
                     query += string.Format(NameCondition, EscapeWql(name));
