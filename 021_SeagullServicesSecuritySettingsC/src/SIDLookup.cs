@@ -211,7 +211,12 @@ namespace Seagull.Services.SecuritySettings.Contracts
             int err = NO_ERROR;
             IntPtr ptrSid = new IntPtr(0);
 
-            ConvertStringSidToSid(sid, out ptrSid);
+            if (!ConvertStringSidToSid(sid, out ptrSid))
+            {
+                lock (_locks2u)
+                    _SIDtoUser[sid] = ans;
+                return ans;
+            }
             int byteCount = (int)GetLengthSid(ptrSid);
             byte[] bytes = new byte[byteCount];
 
@@ -269,14 +274,14 @@ namespace Seagull.Services.SecuritySettings.Contracts
                 _SIDtoUser[sid] = ans;
 
             // Also seeds the reverse cache under "domain\name" in lower case. On failure this key
-            // is just "\" and maps to the lower-cased "domain\name" string, not to the SID.
+            // is just "\".
             Name _name = default(Name);
             StringBuilder sb=new StringBuilder();
             sb.Append(ans.Domain);sb.Append(@"\"); sb.Append(ans.Name);
-            _name.name = sb.ToString().ToLowerInvariant();
+            _name.name = sid;
             _name.lastUsed = ans.lastUsed;
             lock (_lockn2s)
-                _nameToSID[_name.name] = _name;
+                _nameToSID[sb.ToString().ToLowerInvariant()] = _name;
 
             return ans;
         }
