@@ -62,14 +62,15 @@ namespace ValviRio
             _bStopRequested = false;
             _partial_line = new StringBuilder();
             _last_good_read = DateTime.Now;
+            var client = _client;
             try
             {
-                while (!_bStopRequested)
+                while (!_bStopRequested && ReferenceEquals(client, _client))
                 {
-                    if (_client.Available > 0)
+                    if (client.Available > 0)
                     {
-                        var buffer = new byte[_client.Available];
-                        _client.GetStream().Read(buffer, 0, buffer.Length);
+                        var buffer = new byte[client.Available];
+                        client.GetStream().Read(buffer, 0, buffer.Length);
                         _last_good_read = DateTime.Now;
                         handleBuffer(buffer);
                     }
@@ -101,7 +102,14 @@ namespace ValviRio
             finally
             {
                 this.Logger.Write("Closing Client.", "RunClient");
-                close_client();
+                if (ReferenceEquals(client, _client))
+                {
+                    close_client();
+                }
+                else
+                {
+                    try { client.Close(); } catch (Exception) { }
+                }
             }
         }
 
