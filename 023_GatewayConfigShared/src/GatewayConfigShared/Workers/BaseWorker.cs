@@ -127,7 +127,7 @@ namespace GatewayConfigShared.Workers
         }
         private void handleSessionWrite2Complete(CharacteristicGattResult result)
         {
-            session_characteristic.Read()
+            Observable.Timeout(session_characteristic.Read(), TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                   .Subscribe(handleSessionRead2Complete, handleException);
         }
         private void handleSessionRead2Complete(CharacteristicGattResult result)
