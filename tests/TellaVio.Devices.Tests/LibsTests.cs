@@ -33,9 +33,9 @@ namespace TellaVio.Devices.Tests
             void Read(string tag, int secondsAgo, string direction) =>
                 processor.AddTagRead(new TagObservation(tag) { Received = DateTimeOffset.Now.AddSeconds(-secondsAgo), Direction = direction });
 
-            // A: two Out, one In, then the closing read: Out wins.
+            // A: two Out and two In, the closing read counted too: a tie goes to In.
             Read("A", 40, "Out"); Read("A", 39, "Out"); Read("A", 38, "In"); Read("A", 37, "In");
-            // B: a tie goes to In.
+            // B: the closing read counts: two Out against one In, Out wins.
             Read("B", 40, "Out"); Read("B", 39, "In"); Read("B", 38, "Out");
             // C: a gap of more than 15 s from the group's first read starts a new group.
             Read("C", 60, "Out"); Read("C", 58, "Out"); Read("C", 40, "In"); Read("C", 39, "In");
@@ -46,7 +46,7 @@ namespace TellaVio.Devices.Tests
             {
                 var got = new List<string>();
                 while (got.Count < 4 && published.TryTake(out var o, 8000)) got.Add(o.TagID + ":" + o.Direction);
-                Assert.Equal(new[] { "A:Out", "B:In", "C:In", "C:Out" }, got.OrderBy(x => x, StringComparer.Ordinal));
+                Assert.Equal(new[] { "A:In", "B:Out", "C:In", "C:Out" }, got.OrderBy(x => x, StringComparer.Ordinal));
                 Assert.False(published.TryTake(out _, 500));
             }
             finally
