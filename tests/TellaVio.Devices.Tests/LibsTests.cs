@@ -41,12 +41,14 @@ namespace TellaVio.Devices.Tests
             Read("C", 60, "Out"); Read("C", 58, "Out"); Read("C", 40, "In"); Read("C", 39, "In");
             // D: younger than 30 s, not published yet.
             Read("D", 5, "Out");
+            // E: a new group not yet 30 s old stays buffered and is published on a later pass.
+            Read("E", 50, "Out"); Read("E", 22, "In");
             processor.Start();
             try
             {
                 var got = new List<string>();
-                while (got.Count < 4 && published.TryTake(out var o, 8000)) got.Add(o.TagID + ":" + o.Direction);
-                Assert.Equal(new[] { "A:In", "B:Out", "C:In", "C:Out" }, got.OrderBy(x => x, StringComparer.Ordinal));
+                while (got.Count < 6 && published.TryTake(out var o, 8000)) got.Add(o.TagID + ":" + o.Direction);
+                Assert.Equal(new[] { "A:In", "B:Out", "C:In", "C:Out", "E:In", "E:Out" }, got.OrderBy(x => x, StringComparer.Ordinal));
                 Assert.False(published.TryTake(out _, 500));
             }
             finally

@@ -119,6 +119,8 @@ namespace TellaVio.Devices.Tests
             gw.NewSensorReading += (g, seq, r) => readings.Add((seq, r));
             gw.NewTags += (g, t) => { foreach (var o in t) tags.Add(o); };
             gw.NewFirmwareUpgradeMessage += (g, tag, seq, blocks, version) => firmware.Add(seq);
+            var stats = new BlockingCollection<SensorStat>();
+            gw.NewSensorStatistics += (g, seq, st) => stats.Add(st);
             try
             {
                 Assert.True(Connect(gw).ok);
@@ -152,6 +154,15 @@ namespace TellaVio.Devices.Tests
                 _peer.Send("F 00000101000042" + "1A" + "0000" + "0300" + "05" + "000000");
                 Assert.True(firmware.TryTake(out var fseq, 10000));
                 Assert.Equal(26, fseq);
+
+                // Statistics: only the long form (72 characters) carries the reporting mode, at 62.
+                string Stats(string tail) => "M 0000010100004209010505040000000001B4000301640000001002002A0000" + tail;
+                _peer.Send(Stats("BA0000"));
+                Assert.True(stats.TryTake(out var shortForm, 10000));
+                Assert.Null(shortForm.PositionReportingMode);
+                _peer.Send(Stats("BA00000000"));
+                Assert.True(stats.TryTake(out var longForm, 10000));
+                Assert.Equal("EXACT", longForm.PositionReportingMode);
             }
             finally
             {
