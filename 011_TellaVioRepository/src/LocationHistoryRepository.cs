@@ -217,7 +217,7 @@ public class LocationHistoryRepository : RepositoryBase<LocationHistory>, ILocat
             }
 
             where.Append("v_asset.disposalstatus=@disposalstatus");
-            parameters.Add("disposalstatus", formatForLike(disposalStatus));
+            parameters.Add("disposalstatus", disposalStatus);
         }
 
         if (!string.IsNullOrWhiteSpace(checkinStatus))
@@ -228,7 +228,7 @@ public class LocationHistoryRepository : RepositoryBase<LocationHistory>, ILocat
             }
 
             where.Append("v_asset.checkinstatus=@checkinstatus");
-            parameters.Add("checkinstatus", formatForLike(checkinStatus));
+            parameters.Add("checkinstatus", checkinStatus);
         }
 
         // True keeps only missing assets; false excludes them.
