@@ -478,12 +478,16 @@ namespace TellaVio.Repository
             StringBuilder bldr = new StringBuilder();
 
             bldr.Append("SELECT v_asset.* FROM v_asset WHERE ")
-                .Append(this.sqlFormatter.GetColumnAtUtcTime("v_asset.vtaglastmoved")).Append(" > @lastChecked ")
-                .Append(GetOrderString());
+                .Append(this.sqlFormatter.GetColumnAtUtcTime("v_asset.vtaglastmoved")).Append(" > @lastChecked ");
+            if (companyId.HasValue)
+            {
+                bldr.Append(" AND v_asset.companyid=@companyId");
+            }
+            bldr.Append(GetOrderString());
 
             using (DbConnection con = GetConnection())
             {
-                return (await con.QueryAsync<Asset>(bldr.ToString(), logger, new { lastChecked })).ToList();
+                return (await con.QueryAsync<Asset>(bldr.ToString(), logger, new { lastChecked, companyId })).ToList();
 
             }
         }
@@ -493,12 +497,16 @@ namespace TellaVio.Repository
             StringBuilder bldr = new StringBuilder();
             
             bldr.Append("SELECT v_asset.* FROM v_asset WHERE ")
-                .Append(this.sqlFormatter.GetColumnAtUtcTime("v_asset.lastmodified")).Append(" > @lastChecked ")
-                .Append(GetOrderString());
+                .Append(this.sqlFormatter.GetColumnAtUtcTime("v_asset.lastmodified")).Append(" > @lastChecked ");
+            if (companyId.HasValue)
+            {
+                bldr.Append(" AND v_asset.companyid=@companyId");
+            }
+            bldr.Append(GetOrderString());
 
             using (DbConnection con = GetConnection())
             {
-                return (await con.QueryAsync<Asset>(bldr.ToString(), logger, new { lastChecked})).ToList();
+                return (await con.QueryAsync<Asset>(bldr.ToString(), logger, new { lastChecked, companyId })).ToList();
 
             }
         }
