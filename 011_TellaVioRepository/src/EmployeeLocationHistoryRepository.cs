@@ -270,6 +270,11 @@ namespace TellaVio.Repository
             sql.Append("SELECT lh.* FROM v_employeelocationhistory as lh, v_employee ");
             var parameters = new DynamicParameters();
             sql.Append(GetReportWhereSql(numberOfDays, parameters));
+            if (companyId.HasValue)
+            {
+                sql.Append(" AND lh.companyid=@companyid ");
+                parameters.Add("companyid", companyId.Value);
+            }
             using (var conn = GetConnection())
             {
                 var result = (await conn.QueryAsync<EmployeeLocationHistory>(sql.ToString(), logger, parameters)).ToList();
@@ -284,6 +289,11 @@ namespace TellaVio.Repository
             sql.Append("SELECT lh.* FROM v_employeelocationhistory as lh, v_employee ");
             var parameters = new DynamicParameters();
             sql.Append(GetReportWhereSql(numberOfDays, parameters));
+            if (companyId.HasValue)
+            {
+                sql.Append(" AND lh.companyid=@companyid ");
+                parameters.Add("companyid", companyId.Value);
+            }
 
             using (var conn = GetConnection())
             {
