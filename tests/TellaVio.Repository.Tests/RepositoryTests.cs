@@ -171,6 +171,45 @@ namespace TellaVio.Repository.Tests
         }
 
         [Fact]
+        public async Task LocationHistoryReportKeepsNotMissingAssetsOfAStatus()
+        {
+            long companyId = await CompanyId();
+            var room = new Location { Name = Unique("Room ") };
+            await locations.Insert(companyId, room, "tester");
+            var asset = new Asset { Name = Unique("Crate "), LocationID = room.ID, DisposalStatus = "In Service" };
+            long id = await assets.Insert(companyId, asset, "tester");
+            try
+            {
+                await history.Insert(companyId, id, room.ID.Value);
+                var row = Assert.Single(await history.GetReportItems(companyId, true, asset.Name, room.Name, null, null, "In Service", null, false, null));
+                Assert.Equal(room.ID, row.LocationID);
+                Assert.Equal(1, await history.GetReportCount(companyId, true, asset.Name, room.Name, null, null, "In Service", null, false, null));
+            }
+            finally
+            {
+                await assets.Delete(companyId, new[] { id }, "tester");
+            }
+        }
+
+        [Fact]
+        public async Task PrintClientWithoutCompaniesIsFoundAndListed()
+        {
+            long companyId = await CompanyId();
+            var clients = new PrintClientRepository(db, fmt, NullLogger<PrintClientRepository>.Instance);
+            var client = new PrintClient { CompanyID = companyId, Name = Unique("Desk "), Username = Unique("pc"), Password = "secret" };
+            long id = await clients.Insert(client);
+            try
+            {
+                Assert.Equal(client.Name, (await clients.GetByUsernamePassword(client.Username, "secret")).Name);
+                Assert.Contains(await clients.GetAll(companyId), c => c.ID == id);
+            }
+            finally
+            {
+                await clients.Delete(id);
+            }
+        }
+
+        [Fact]
         public async Task EvaluationModeAndForgedLicenceRefused()
         {
             Assert.True(await settings.GetEvaluation());
