@@ -160,10 +160,12 @@ public class TagObservationWorker {
 
         if (updateAssetLocation) {
          
-            // The caches are updated before any repository call, so a failed write below still
-            // counts as saved and will not be retried until a later rule triggers.
+            // The caches are updated before any repository call; a failed write below puts them
+            // back, so the next read of the tag retries it.
+            DateTimeOffset? previousLastUpdated = GetTagObservationLastUpdated(msg.TagID);
             AddLastSavedTagLocation(msg.TagID, location.ID.Value);
             UpdateTagObservationLastUpdated(msg.TagID);
+            try {
 
             Antenna? antenna = await dataCache.GetAntenna(reader.ID.Value, msg.AntennaID);
             AlertingAction? alertingAction = null;
@@ -221,6 +223,12 @@ public class TagObservationWorker {
             } else if (updateLocationHistory && alertingAction != null) {
                 _logger.LogInformation("TagObservationWorker.. running alerting action. TagID={0}. Reader={1}. Location={2}", msg.TagID, reader.Name, location?.Name);
                 await alertingActionHandler.RunAlertingAction(alertingAction, msg, reader, "Asset Moved");
+            }
+            } catch {
+                if (tagLastSeen.HasValue) tagObservationLastSeen[msg.TagID] = tagLastSeen.Value; else RemoveTagObservationLastSeen(msg.TagID);
+                if (lastSavedLocation.HasValue) AddLastSavedTagLocation(msg.TagID, lastSavedLocation.Value); else RemoveLastSavedTagLocation(msg.TagID);
+                if (previousLastUpdated.HasValue) tagObservationLastUpdated[msg.TagID] = previousLastUpdated.Value; else RemoveTagObservationLastUpdated(msg.TagID);
+                throw;
             }
 
 
