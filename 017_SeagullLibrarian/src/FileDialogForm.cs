@@ -310,8 +310,9 @@ namespace Seagull.Librarian
 				else 
 				{
 					using (var ms = new MemoryStream(FilePreviewUtility.GetPreviewFromFile(fileName)))
+					using (var streamImage = new Bitmap(ms))
 					{
-						image = new Bitmap(ms);
+						image = new Bitmap(streamImage);
 					}
 				}
 
@@ -359,8 +360,9 @@ namespace Seagull.Librarian
                 try
                 {
                     using (var ms = new MemoryStream(vaultItem.PreviewData))
+                    using (var streamImage = new Bitmap(ms))
                     {
-                        Bitmap image = new Bitmap(ms);
+                        Bitmap image = new Bitmap(streamImage);
                         previewImage = image;
                     }
                 }
