@@ -181,6 +181,14 @@ namespace Seagull.Librarian.Core.Tests
         }
 
         [Fact]
+        public void EqualStatesAreOneSetEntry()
+        {
+            var released = new FileState("Released", 4, true, true, false, false, new[] { 1 });
+            var same = new FileState("Released", 4, true, true, false, false, new[] { 1 });
+            Assert.Single(new HashSet<FileState> { released, same });
+        }
+
+        [Fact]
         public void TransactionRowsBindToChanges()
         {
             var table = new DataTable();

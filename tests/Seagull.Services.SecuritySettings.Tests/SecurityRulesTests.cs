@@ -112,6 +112,18 @@ namespace Seagull.Services.SecuritySettings.Tests
         }
 
         [Fact]
+        public void ServiceLost_NoRetry_PermissionCheckAnnouncesOnce()
+        {
+            SecuritySettingsIntermediate security = Connect();
+            _service.Down = true;
+            var query = new SecurityQuery { user = new UserAccount { Name = "reader" } };
+            query.requested.Add(SecurityPermission.Librarian_Run);
+
+            Assert.Equal(SecurityPermission.Librarian_Run, Assert.Single(security.PermissionCheck(query).denied));
+            Assert.Equal(new[] { false }, _lost);
+        }
+
+        [Fact]
         public void ServiceLost_ValuesFromCacheOrThrow_FaultsTranslated()
         {
             SecuritySettingsIntermediate security = Connect();
