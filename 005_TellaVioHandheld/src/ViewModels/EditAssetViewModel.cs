@@ -208,9 +208,7 @@ namespace TellaVio.Handheld.ViewModels
                     PubSub.Hub.Default.Publish(new Handheld.Libs.Messages.NotifyMessage("ValleVik ID must be 6 or 12 hex degits.", false, null, 7000));
                     return false;
                 }
-                // An empty but non-null ValleVikGpsDeviceID fails this check, since only null is
-                // exempt.
-                if (Asset.ValleVikGpsDeviceID != null && Asset.ValleVikGpsDeviceID.Length != 16)
+                if (!string.IsNullOrWhiteSpace(Asset.ValleVikGpsDeviceID) && Asset.ValleVikGpsDeviceID.Length != 16)
                 {
                     PubSub.Hub.Default.Publish(new Handheld.Libs.Messages.NotifyMessage("ValleVik ID must be 16 HEX degits.", false, null, 7000));
                     return false;
