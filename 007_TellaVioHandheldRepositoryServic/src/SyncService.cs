@@ -390,6 +390,8 @@ namespace TellaVio.HandheldRepository.Services
                     var serverAssetId = this.assetIdMappings[locationHistory.AssetID];
 
                     locationHistory.AssetID = serverAssetId;
+                    if (locationHistory.LocationID.HasValue && locationIdMappings.ContainsKey(locationHistory.LocationID.Value))
+                        locationHistory.LocationID = locationIdMappings[locationHistory.LocationID.Value];
                     await this.syncUpModel.InsertLocationHistory(locationHistory, SYNCNAME);
 
                     return null;
@@ -488,6 +490,8 @@ namespace TellaVio.HandheldRepository.Services
                     long masterAssetId = assetIdMappings[checkoutHistory.AssetID];
 
                     checkoutHistory.AssetID = masterAssetId;
+                    if (checkoutHistory.LocationID.HasValue && locationIdMappings.ContainsKey(checkoutHistory.LocationID.Value))
+                        checkoutHistory.LocationID = locationIdMappings[checkoutHistory.LocationID.Value];
 
                     await syncUpModel.InsertCheckoutHistory(checkoutHistory, SYNCNAME);
                 }
@@ -534,6 +538,9 @@ namespace TellaVio.HandheldRepository.Services
             {
                 try
                 {
+                    if (localAsset.LocationID.HasValue && locationIdMappings.ContainsKey(localAsset.LocationID.Value))
+                        localAsset.LocationID = locationIdMappings[localAsset.LocationID.Value];
+
                     long masterAssetId = await syncUpModel.InsertAsset(localAsset, SYNCNAME);
 
                     // Add throws if the local ID is already present. Sorting puts each record in a
@@ -890,6 +897,9 @@ namespace TellaVio.HandheldRepository.Services
             {
                 try
                 {
+                    if (localFixedValleVik.LocationID.HasValue && locationIdMappings.ContainsKey(localFixedValleVik.LocationID.Value))
+                        localFixedValleVik.LocationID = locationIdMappings[localFixedValleVik.LocationID.Value];
+
                     await syncUpModel.InsertFixedValleVik(localFixedValleVik, SYNCNAME);
 
                     return null;
@@ -916,7 +926,7 @@ namespace TellaVio.HandheldRepository.Services
                 masterFixedValleVik.Name = localFixedValleVik.Name;
 
                 if (localFixedValleVik.ValleVikID != masterFixedValleVik.ValleVikID && 
-                    await syncDownModel.GetFixedValleVikByValleVikID(localFixedValleVik.ValleVikID) != null)
+                    await syncDownModel.GetFixedValleVikByValleVikID(localFixedValleVik.ValleVikID) == null)
                 {
                     masterFixedValleVik.ValleVikID = localFixedValleVik.ValleVikID;
                 }
