@@ -74,6 +74,7 @@ namespace TellaVio.Handheld.Tests
     class ServerWrites : ISyncUpModel
     {
         public List<string> Calls = new List<string>();
+        public List<Asset> UpdatedAssets = new List<Asset>();
         long next = 900;
         Task<long> New(string call) { Calls.Add(call); return Task.FromResult(next++); }
         Task Did(string call) { Calls.Add(call); return Task.CompletedTask; }
@@ -84,7 +85,7 @@ namespace TellaVio.Handheld.Tests
         public Task<long> InsertCheckoutHistory(CheckoutHistory c, string p) => New($"InsertCheckoutHistory asset {c.AssetID}");
         public Task DeleteAsset(long id, string p) => Did($"DeleteAsset {id}");
         public Task<long> InsertAsset(Asset a, string p) => New($"InsertAsset {a.Name}");
-        public Task UpdateAsset(Asset a, string p) => Did($"UpdateAsset {a.ID} {a.CheckinStatus}");
+        public Task UpdateAsset(Asset a, string p) { UpdatedAssets.Add(a); return Did($"UpdateAsset {a.ID} {a.CheckinStatus}"); }
         public Task DeleteLocation(long id, string p) => Did($"DeleteLocation {id}");
         public Task<long> InsertLocation(Location l, string p) => New($"InsertLocation {l.Name}");
         public Task UpdateLocation(Location l, string p) => Did($"UpdateLocation {l.ID}");
@@ -168,6 +169,24 @@ namespace TellaVio.Handheld.Tests
             Assert.Empty(errors);
             Assert.Equal(new[] { "UpdateAsset 101 Checked Out", "InsertAsset Scanner", "InsertCheckoutHistory asset 101", "InsertLocationHistory asset 900 at 10" }, serverWrites.Calls);
             Assert.Equal("Lab 1", (await assets.Get(localId)).LastObservedLocation);
+        }
+
+        [Fact]
+        public async Task SyncUpSendsARenameAndAMoveToANewLocationWithItsServerId()
+        {
+            await SyncDown();
+            long lab2 = await locations.Insert(new Location { Name = "Lab 2", Site = "North" }, "ann");
+            var scope = await assets.Get(101);
+            scope.Name = "Scope 2";
+            scope.LocationID = lab2;
+            await assets.Update(scope, "ann");
+
+            var errors = await sync.SyncUp(new Progress());
+
+            Assert.Empty(errors);
+            Assert.Contains("InsertLocation Lab 2", serverWrites.Calls);
+            var sent = Assert.Single(serverWrites.UpdatedAssets);
+            Assert.Equal(("Scope 2", (long?)900), (sent.Name, sent.LocationID));
         }
 
         [Fact]

@@ -236,6 +236,30 @@ namespace TellaVio.Handheld.Tests
         }
 
         [Fact]
+        public async Task AMaintenanceRecordIsDeletedAndItsAssetKept()
+        {
+            var (result, notices) = await host.Ui(async () =>
+            {
+                var editAsset = host.App<EditAssetViewModel>();
+                editAsset.Asset = new Asset { Name = "Handheld repaired " + Guid.NewGuid().ToString("N").Substring(0, 6) };
+                Assert.True(await editAsset.Save());
+                var asset = await host.App<IAssetRepository>().GetByName(editAsset.Asset.Name);
+                var edit = host.App<EditMaintenanceHistoryViewModel>();
+                edit.MaintenanceHistory = new MaintenanceHistory { AssetID = asset.ID.Value, ActionPerformed = "Cleaned", WhenPerformed = DateTimeOffset.Now };
+                Assert.True(await edit.Save());
+                var histories = host.App<AssetMaintenanceHistoriesViewModel>();
+                histories.AssetID = asset.ID;
+                await histories.Refresh();
+                await histories.DeleteMaintenanceHistory(histories.MaintenanceHistories.Single());
+                await histories.Refresh();
+                return (Left: histories.MaintenanceHistories.Count, Kept: await host.App<IAssetRepository>().Get(asset.ID.Value));
+            });
+            NoErrors(notices);
+            Assert.Equal(0, result.Left);
+            Assert.NotNull(result.Kept);
+        }
+
+        [Fact]
         public async Task AnAssetAndALocationAreAssociatedWithTheTagTheScannerReads()
         {
             var assetTag = "E2000017221101441890" + Guid.NewGuid().ToString("N").Substring(0, 4).ToUpper();
