@@ -11,7 +11,7 @@ namespace TellaVio.Web.Libs
         public const string SENSORREADING_TRIM_CONFIG = "SENSORREADING_TRIM";
         public const string COMMAND_TRIM_CONFIG = "COMMAND_TRIM_CONFIG";
         public const string SENSORSTATS_TRIM_CONFIG = "SENSORSTATS_TRIM";
-        public const string VALLEVIK_REPORTING_INTERVAL_CONFIG = "SENSORSTATS_TRIM";
+        public const string VALLEVIK_REPORTING_INTERVAL_CONFIG = "VALLEVIK_REPORTING_INTERVAL";
 
 
         public const int VALLEVIK_REPORTING_INTERVAL_DEFAULT = 60;
