@@ -310,8 +310,9 @@ namespace Seagull.Librarian
 				else 
 				{
 					using (var ms = new MemoryStream(FilePreviewUtility.GetPreviewFromFile(fileName)))
+					using (var streamImage = new Bitmap(ms))
 					{
-						image = new Bitmap(ms);
+						image = new Bitmap(streamImage);
 					}
 				}
 
@@ -359,8 +360,9 @@ namespace Seagull.Librarian
                 try
                 {
                     using (var ms = new MemoryStream(vaultItem.PreviewData))
+                    using (var streamImage = new Bitmap(ms))
                     {
-                        Bitmap image = new Bitmap(ms);
+                        Bitmap image = new Bitmap(streamImage);
                         previewImage = image;
                     }
                 }
@@ -1073,7 +1075,18 @@ namespace Seagull.Librarian
 							string DesktopPath = shortcutFolderViewControl1.VaultTree.SelectedNode.Path;
 							// GetFullPath resolves "..\x" against the selected folder before the
 							// check runs.
-							StartVerifyDirectoryOrFileWorkers(Path.GetFullPath(Path.Combine(DesktopPath, fileNames)));
+							try
+							{
+								StartVerifyDirectoryOrFileWorkers(Path.GetFullPath(Path.Combine(DesktopPath, fileNames)));
+							}
+							catch (PathTooLongException)
+							{
+								Support.ShowMessage(Resources.tooLongFileName, MessageBoxIcon.Exclamation);
+							}
+							catch (Exception)
+							{
+								Support.ShowMessage(Resources.invalidCharacterWarning, MessageBoxIcon.Exclamation);
+							}
 						}
 					}
 					else
@@ -2147,6 +2160,7 @@ namespace Seagull.Librarian
 							if (previewBox.Image != null)
 							{
 								previewBox.Image.Dispose();
+								previewBox.Image = null;
 							}
 
 							ThreadPool.QueueUserWorkItem(new WaitCallback(this.RenderVaultObjectPreview), vaultItem);
