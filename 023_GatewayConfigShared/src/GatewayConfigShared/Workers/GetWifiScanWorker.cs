@@ -64,7 +64,7 @@ namespace GatewayConfigShared.Workers
         public override void transact()
         {
             device.GetKnownCharacteristics(new Guid(VALLEVIK_SERVICE), new Guid(VALLEVIK_CHARACTERISTIC_SCAN))
-            .Timeout(TimeSpan.FromSeconds(10))
+            .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
             .Subscribe(sendSsidQueryStart, handleException);
         }
 
@@ -73,14 +73,14 @@ namespace GatewayConfigShared.Workers
             scan_characteristic = gattCharacteristic;
 
             scan_characteristic.Write(MessageHelper.prepareWifiScanMsg(security_key_holder))
-                .Timeout(TimeSpan.FromSeconds(10))
+                .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                 .Subscribe(handleSsidQueryStartWriteComplete, handleException);
         }
 
         private void handleSsidQueryStartWriteComplete(CharacteristicGattResult result)
         {
             scan_characteristic.Read()
-                .Timeout(TimeSpan.FromSeconds(10))
+                .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                 .Subscribe(handleSsidQueryStartWriteVerifyComplete, handleException);
         }
 
@@ -121,7 +121,7 @@ namespace GatewayConfigShared.Workers
                 {
                     bPollTransactionInProgress = true;
                     scan_characteristic.Write(MessageHelper.prepareWifiStatusMsg(security_key_holder))
-                        .Timeout(TimeSpan.FromSeconds(10))
+                        .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                         .Subscribe(handleGetSsidQueryStatusWriteComplete, handleException);
                 }
             }
@@ -133,7 +133,7 @@ namespace GatewayConfigShared.Workers
         private void handleGetSsidQueryStatusWriteComplete(CharacteristicGattResult result)
         {
             scan_characteristic.Read()
-                .Timeout(TimeSpan.FromSeconds(10))
+                .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                 .Subscribe(handleGetSsidQueryStatusReadComplete, handleException);
         }
 
@@ -181,7 +181,7 @@ namespace GatewayConfigShared.Workers
                 int max = (unfetched > 3) ? 3 : unfetched;
 
                 scan_characteristic.Write(MessageHelper.prepareWifiResultMsg(security_key_holder, resultIndex, max))
-                    .Timeout(TimeSpan.FromSeconds(10))
+                    .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                     .Subscribe(handleSsidQueryGetResultsWriteComplete, handleException);
             }
         }
@@ -189,7 +189,7 @@ namespace GatewayConfigShared.Workers
         private void handleSsidQueryGetResultsWriteComplete(CharacteristicGattResult result)
         {
             scan_characteristic.Read()
-                .Timeout(TimeSpan.FromSeconds(10))
+                .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                 .Subscribe(handleSsidQueryGetResultsWriteVerifyComplete, handleException);
         }
 

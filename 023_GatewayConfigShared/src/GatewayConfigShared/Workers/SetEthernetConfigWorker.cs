@@ -46,7 +46,7 @@ namespace GatewayConfigShared.Workers
         public override void transact()
         {
             device.GetKnownCharacteristics(new Guid(VALLEVIK_SERVICE), new Guid(VALLEVIK_CHARACTERISTIC_ETHERNET))
-                .Timeout(TimeSpan.FromSeconds(10))
+                .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                 .Subscribe(sendSetEthernetConfigCommand, handleException);
         }
 
@@ -55,7 +55,7 @@ namespace GatewayConfigShared.Workers
             ethernet_characteristic = gattCharacteristic;
 
             ethernet_characteristic.Write(MessageHelper.prepareSetEthernetConfigMsg(security_key_holder, dhcpEnabled, ipAddress, mask, ipGateway, primaryDns, secondaryDns))
-                .Timeout(TimeSpan.FromSeconds(10))
+                .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                 .Subscribe(readSetEthernetConfigResult, handleException);
         }
 
@@ -66,7 +66,7 @@ namespace GatewayConfigShared.Workers
         private void readSetEthernetConfigResult(CharacteristicGattResult result)
         {
             ethernet_characteristic.Read()
-                .Timeout(TimeSpan.FromSeconds(10))
+                .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                 .Subscribe(parseSetEthernetConfigResult, handleException);
         }
 

@@ -44,7 +44,7 @@ namespace GatewayConfigShared.Workers
         public override void transact()
         {
             device.GetKnownCharacteristics(new Guid(VALLEVIK_SERVICE), new Guid(VALLEVIK_CHARACTERISTIC_CLOUD))
-                .Timeout(TimeSpan.FromSeconds(10))
+                .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                 .Subscribe(sendCloudConfigCommand, handleException);
         }
 
@@ -55,14 +55,14 @@ namespace GatewayConfigShared.Workers
             // The true flag is the only difference from the message SetHttpCloudWorker writes to
             // this same characteristic.
             cloud_characteristic.Write(MessageHelper.prepareCloudConfigMsg(security_key_holder, true, enabled, usingTellaVio, usingClientCertificates, url, username, password))
-                .Timeout(TimeSpan.FromSeconds(10))
+                .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                 .Subscribe(readCloudConfigResult, handleException);
         }
 
         private void readCloudConfigResult(CharacteristicGattResult result)
         {
             cloud_characteristic.Read()
-                .Timeout(TimeSpan.FromSeconds(10))
+                .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                 .Subscribe(parseCloudConfigResult, handleException);
         }
 

@@ -40,7 +40,7 @@ namespace GatewayConfigShared.Workers
         public override void transact()
         {
             device.GetKnownCharacteristics(new Guid(VALLEVIK_SERVICE), new Guid(VALLEVIK_CHARACTERISTIC_SYSTEM))
-                .Timeout(TimeSpan.FromSeconds(10))
+                .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                 .Subscribe(sendSetSystemOptionsCommand, handleException);
         }
 
@@ -49,7 +49,7 @@ namespace GatewayConfigShared.Workers
             system_characteristic = gattCharacteristic;
 
             system_characteristic.Write(MessageHelper.prepareSetOptionsMsg(security_key_holder, hideWebServer, enableSecurityMode, securityThreshDbm, automaticUpdates))
-                .Timeout(TimeSpan.FromSeconds(10))
+                .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                 .Subscribe(readSetSystemOptionsResult, handleException);
         }
 
@@ -58,7 +58,7 @@ namespace GatewayConfigShared.Workers
             // The write only delivers the command. The reply is read back from the same
             // characteristic.
             system_characteristic.Read()
-                .Timeout(TimeSpan.FromSeconds(10))
+                .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                 .Subscribe(parseSetSystemOptionsResult, handleException);
         }
 

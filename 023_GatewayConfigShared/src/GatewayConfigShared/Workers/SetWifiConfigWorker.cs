@@ -84,7 +84,7 @@ namespace GatewayConfigShared.Workers
 
         public override void transact() {
             this.device.GetKnownCharacteristics(new Guid(VALLEVIK_SERVICE), new Guid(VALLEVIK_CHARACTERISTIC_CONFIG))
-            .Timeout(TimeSpan.FromSeconds(10))
+            .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
             .Subscribe(sendConfiguration, handleException);
         }
 
@@ -96,14 +96,14 @@ namespace GatewayConfigShared.Workers
             if (this.enterpriseOptions != null) { // Step #1 User has requested Enterprise WiFi set up. Send Enterprise Options configuration packet
                 config_characteristic = gattCharacteristic;
                 config_characteristic.Write(MessageHelper.prepareEnterpriseOptionsMsg(security_key_holder, this.enterpriseOptions))
-                .Timeout(TimeSpan.FromSeconds(10))
+                .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                 .Subscribe(handleEnterpriseOptionsWriteComplete, handleException);
             } else { // Step #1 User has requested Personal WiFi set up. By-pass enterprise configuration and send WiFi credentials packet
                 config_characteristic = gattCharacteristic;
                 config_characteristic.Write(MessageHelper.prepareWiFiConfigMsg(security_key_holder, this.enabled, this.ssid, this.password,
                                                                                 this.dhcpEnabled, this.ipAddress, this.mask,
                                                                                 this.ipGateway, this.primaryDns, this.secondaryDns))
-                .Timeout(TimeSpan.FromSeconds(10))
+                .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                 .Subscribe(handleConfigWriteComplete, handleException);
             }
         }
@@ -112,7 +112,7 @@ namespace GatewayConfigShared.Workers
         {
             // Read enterprise options config response
             config_characteristic.Read()
-            .Timeout(TimeSpan.FromSeconds(10))
+            .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
             .Subscribe(handleEnterpriseOptionsVerifyComplete, handleException);
         }
 
@@ -128,7 +128,7 @@ namespace GatewayConfigShared.Workers
                 config_characteristic.Write(MessageHelper.prepareWiFiConfigMsg(security_key_holder, this.enabled, this.ssid, this.password,
                                                                                 this.dhcpEnabled, this.ipAddress, this.mask,
                                                                                 this.ipGateway, this.primaryDns, this.secondaryDns))
-                .Timeout(TimeSpan.FromSeconds(10))
+                .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                 .Subscribe(handleConfigWriteComplete, handleException);
             } else {
                 // Enterprise Options not formatted or populated properly. Terminate Transfer and AuthRetry
@@ -147,7 +147,7 @@ namespace GatewayConfigShared.Workers
         {
             // Read/verify
             config_characteristic.Read()
-            .Timeout(TimeSpan.FromSeconds(10))
+            .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
             .Subscribe(handleConfigWriteVerifyComplete, handleException);
         }
 
@@ -162,7 +162,7 @@ namespace GatewayConfigShared.Workers
                 if (this.enabled) {
                     // Configuration was accepted, so progress to the next step
                     config_characteristic.Write(MessageHelper.prepareApplyWiFiConfigMsg(security_key_holder))
-                    .Timeout(TimeSpan.FromSeconds(10))
+                    .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                     .Subscribe(handleApplyConfigWriteComplete, handleException);
                 } else {
                     // User has requested WiFi be disabled, so break early
@@ -187,7 +187,7 @@ namespace GatewayConfigShared.Workers
         {
             // Read/verify
             config_characteristic.Read()
-            .Timeout(TimeSpan.FromSeconds(10))
+            .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
             .Subscribe(handleApplyConfigWriteVerifyComplete, handleException);
         }
 
@@ -233,7 +233,7 @@ namespace GatewayConfigShared.Workers
                 {
                     bPollTransactionInProgress = true;
                     config_characteristic.Write(MessageHelper.prepareGetWiFiConfigStatusMsg(security_key_holder))
-                        .Timeout(TimeSpan.FromSeconds(10))
+                        .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                         .Subscribe(handleGetStatusWriteComplete, handleException);
                 }
             }
@@ -246,7 +246,7 @@ namespace GatewayConfigShared.Workers
         void handleGetStatusWriteComplete(CharacteristicGattResult result)
         {
             config_characteristic.Read()
-            .Timeout(TimeSpan.FromSeconds(10))
+            .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
             .Subscribe(handleGetStatusReadComplete, handleException);
         }
 

@@ -31,7 +31,7 @@ namespace GatewayConfigShared.Workers
         public override void transact()
         {
             this.device.GetKnownCharacteristics(new Guid(VALLEVIK_SERVICE), new Guid(VALLEVIK_CHARACTERISTIC_SYSTEM))
-            .Timeout(TimeSpan.FromSeconds(10))
+            .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
             .Subscribe(sendSystemResetCommand, handleException);
         }
 
@@ -39,14 +39,14 @@ namespace GatewayConfigShared.Workers
         {
             system_characteristic = gattCharacteristic;
             system_characteristic.Write(MessageHelper.prepareSystemResetMsg(security_key_holder))
-            .Timeout(TimeSpan.FromSeconds(10))
+            .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
             .Subscribe(readSystemResetResult, handleException);
         }
 
         void readSystemResetResult(CharacteristicGattResult result)
         {
             system_characteristic.Read()
-            .Timeout(TimeSpan.FromSeconds(10))
+            .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
             .Subscribe(parseResetSystemResult, handleException);
         }
 

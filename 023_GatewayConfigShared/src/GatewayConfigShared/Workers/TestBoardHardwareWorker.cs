@@ -37,7 +37,7 @@ namespace GatewayConfigShared.Workers
         public override void transact()
         {
             this.device.GetKnownCharacteristics(new Guid(VALLEVIK_SERVICE), new Guid(VALLEVIK_CHARACTERISTIC_TEST))
-            .Timeout(TimeSpan.FromSeconds(10))
+            .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
             .Subscribe(sendTestStartCommand, handleException);
         }
 
@@ -45,14 +45,14 @@ namespace GatewayConfigShared.Workers
         {
             test_characteristic = gattCharacteristic;
             test_characteristic.Write(MessageHelper.prepareStartTestMsg(security_key_holder))
-            .Timeout(TimeSpan.FromSeconds(10))
+            .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
             .Subscribe(readTestStartResult, handleException);
         }
 
         void readTestStartResult(CharacteristicGattResult result)
         {
             test_characteristic.Read()
-            .Timeout(TimeSpan.FromSeconds(10))
+            .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
             .Subscribe(parseTestStartResult, handleException);
         }
 
@@ -66,7 +66,7 @@ namespace GatewayConfigShared.Workers
                 // callback thread is held for that second.
                 Thread.Sleep(1000);
                 test_characteristic.Write(MessageHelper.prepareEndTestMsg(security_key_holder, serialNumber))
-                .Timeout(TimeSpan.FromSeconds(10))
+                .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
                 .Subscribe(readTestEndResult, handleException);
             }
             else
@@ -78,7 +78,7 @@ namespace GatewayConfigShared.Workers
         void readTestEndResult(CharacteristicGattResult result)
         {
             test_characteristic.Read()
-            .Timeout(TimeSpan.FromSeconds(10))
+            .Timeout(TimeSpan.FromSeconds(MAX_TRANSACTION_TIME_SECONDS))
             .Subscribe(parseTestEndResult, handleException);
         }
 
