@@ -376,7 +376,7 @@ namespace TellaVio.Devices
                 model = parameters[position - 1];
                 firmware = parameters[position + 1];
 
-                if (Convert.ToDouble(firmware) >= (double)1.016)
+                if (Convert.ToDouble(firmware) >= 1.016)
                 {
                     send_command("POSITION_REPORT_MODE");
                 } else

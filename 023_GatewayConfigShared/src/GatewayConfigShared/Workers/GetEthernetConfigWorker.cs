@@ -60,11 +60,11 @@ namespace GatewayConfigShared.Workers
 
                 EthernetConfiguration ethConfig = new EthernetConfiguration();
                 ethConfig.dhcpEnabled = response.RespGetConfig.DhcpEnabled;
-                ethConfig.ipAddress = new IPAddress((long) response.RespGetConfig.Ip).ToString();
-                ethConfig.mask = new IPAddress((long) response.RespGetConfig.Mask).ToString();
-                ethConfig.ipGateway = new IPAddress((long) response.RespGetConfig.Gateway).ToString();
-                ethConfig.primaryDns = new IPAddress((long) response.RespGetConfig.PrimaryDns).ToString();
-                ethConfig.secondaryDns = new IPAddress((long) response.RespGetConfig.SecondaryDns).ToString();
+                ethConfig.ipAddress = new IPAddress(response.RespGetConfig.Ip).ToString();
+                ethConfig.mask = new IPAddress(response.RespGetConfig.Mask).ToString();
+                ethConfig.ipGateway = new IPAddress(response.RespGetConfig.Gateway).ToString();
+                ethConfig.primaryDns = new IPAddress(response.RespGetConfig.PrimaryDns).ToString();
+                ethConfig.secondaryDns = new IPAddress(response.RespGetConfig.SecondaryDns).ToString();
 
                 tcs.SetResult(ethConfig);
             }
