@@ -1020,13 +1020,13 @@ namespace TellaVio.Devices
             MSG_SET_READER_CONFIG_RESPONSE setReaderConfigResponse
                 = reader.SET_READER_CONFIG(setConfig, out err,2000);
 
-            bool yep = false;
+            bool success = false;
             if (setReaderConfigResponse != null)
             {
                 Console.WriteLine(setReaderConfigResponse.ToString());
-                yep = true;
+                success = true;
             }
-            return yep;
+            return success;
         }
 
         /// <summary>

@@ -84,10 +84,10 @@ namespace TellaVio.Devices.Libs
                         // Any direction other than exactly "Out" counts as In.
                         int outCount = observation.Direction == "Out" ? 1 : 0;
                         int inCount = observation.Direction != "Out" ? 1 : 0;
-                        double msq = (DateTimeOffset.Now - observation.Received).TotalSeconds;
+                        double ageSeconds = (DateTimeOffset.Now - observation.Received).TotalSeconds;
                         // A tag whose first read is younger than the threshold is left untouched
                         // until a later pass.
-                        if (msq >= MIN_TAG_READ_THRESHOLD_SECONDS)
+                        if (ageSeconds >= MIN_TAG_READ_THRESHOLD_SECONDS)
                         {
                             //publish
 
@@ -98,15 +98,15 @@ namespace TellaVio.Devices.Libs
                             {
                                 TagObservation current = observations[i];
 
-                                msq = (System.DateTimeOffset.Now - current.Received).TotalSeconds;
+                                ageSeconds = (System.DateTimeOffset.Now - current.Received).TotalSeconds;
                                 // The gap is measured from the group's first read, not the
                                 // previous read, so one group spans at most 15 s.
-                                double difMin = (current.Received - observation.Received).TotalSeconds;
+                                double gapSeconds = (current.Received - observation.Received).TotalSeconds;
 
                                 // Example with reads at 0, 5, 20 and 22 s: the read at 20 s is
                                 // more than 15 s after 0, so the 0–5 group is published and 20
                                 // starts a new group.
-                                if (difMin > TAGGROUPING_THRESHOLD_SECONDS)
+                                if (gapSeconds > TAGGROUPING_THRESHOLD_SECONDS)
                                 {
                                  
                                     string direction = (outCount > inCount) ? "Out" : "In";
@@ -116,7 +116,7 @@ namespace TellaVio.Devices.Libs
 
                                     // A new group that is not yet 30 s old stops the walk for this
                                     // pass.
-                                    if (msq < MIN_TAG_READ_THRESHOLD_SECONDS) { i--; break; }
+                                    if (ageSeconds < MIN_TAG_READ_THRESHOLD_SECONDS) { i--; break; }
                                        
 
                                     observation = current;
