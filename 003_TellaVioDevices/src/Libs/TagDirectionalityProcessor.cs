@@ -91,9 +91,7 @@ namespace TellaVio.Devices.Libs
                         {
                             //publish
 
-                            int i = 0;
-
-                            i = 1;
+                            int i = 1;
                             for (; i < observations.Count; i++)
                             {
                                 TagObservation current = observations[i];
