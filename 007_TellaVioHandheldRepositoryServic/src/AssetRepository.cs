@@ -50,7 +50,7 @@ namespace TellaVio.HandheldRepository.Services
 
         async Task<Asset> First(string column, string value)
         {
-            var list = await Query($"select * from asset where {ee.GetLowerCase(column)}=?", value?.ToLower()).ConfigureAwait(false);
+            var list = await Query($"select * from asset where {sqlFormatter.GetLowerCase(column)}=?", value?.ToLower()).ConfigureAwait(false);
             return list.FirstOrDefault();
         }
 
@@ -67,14 +67,14 @@ namespace TellaVio.HandheldRepository.Services
         {
             if (rfidTags.Length == 0) return new List<Asset>();
             var lower = rfidTags.Select(t => (object)t?.ToLower()).ToArray();
-            return await Query($"select * from asset where {ee.GetLowerCase("rfidtag")} in ({string.Join(",", lower.Select(_ => "?"))})", lower).ConfigureAwait(false);
+            return await Query($"select * from asset where {sqlFormatter.GetLowerCase("rfidtag")} in ({string.Join(",", lower.Select(_ => "?"))})", lower).ConfigureAwait(false);
         }
 
         public Task<List<Asset>> GetByLocation(long locationId) =>
             Query("select * from asset where locationid=?" + GetOrderString(), locationId);
 
         public Task<List<Asset>> GetCheckedOutByUsername(string username) =>
-            Query($"select * from asset where checkedoutto{ee.LikeOperator}?" + GetOrderString(), "%" + username.ToLower() + "%");
+            Query($"select * from asset where checkedoutto{sqlFormatter.LikeOperator}?" + GetOrderString(), "%" + username.ToLower() + "%");
 
         /// <summary>Assets with a next maintenance date, matching search, within the dates given.</summary>
         public Task<List<Asset>> GetByMaintenance(string search, DateTimeOffset? startDate, DateTimeOffset? endDate)

@@ -11,11 +11,8 @@ namespace TellaVio.HandheldRepository.Services
 {
 	public class ConfigurationChangeRepository : Repository, IConfigurationChangeRepository
 	{
-        private readonly ISqlFormatter sqlFormatter;
-
         public ConfigurationChangeRepository(ISQLite connection,ISqlFormatter sqlFormatter):base(connection,sqlFormatter)
 		{
-            this.sqlFormatter=sqlFormatter;
 		}
 
         /// <summary>

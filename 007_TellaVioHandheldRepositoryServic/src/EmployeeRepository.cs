@@ -15,7 +15,6 @@ namespace TellaVio.HandheldRepository.Services
     {
         public EmployeeRepository(ISQLite connection,ISqlFormatter sqlFormatter):base(connection,sqlFormatter)
         {
-            _ = ee;
         }
         public override string[] SearchColumns => new[] { "firstName", "lastName", "email", "phone", "rfidtag" };
         public override string TableName => "Employee";
@@ -26,7 +25,7 @@ namespace TellaVio.HandheldRepository.Services
         {
             // Both sides are lowercased, so the match ignores case; a null e-mail binds null and
             // matches no row. With duplicates, the first row returned wins.
-            var sql = $"select * from employee where {ee.GetLowerCase("email")}=?";
+            var sql = $"select * from employee where {sqlFormatter.GetLowerCase("email")}=?";
             using (await Mutex.LockAsync().ConfigureAwait(false))
             {
                 var list = await iSqlLite.GetConnection("GetByEmail").QueryAsync<Employee>(sql, email?.ToLower()).ConfigureAwait(false);
@@ -37,7 +36,7 @@ namespace TellaVio.HandheldRepository.Services
         public async Task<Employee> GetByRfidTag(string rfid)
         {
             // Same case-insensitive rule as GetByEmail, applied to the RFID tag.
-            var sql = $"select * from employee where {ee.GetLowerCase("rfidtag")}=?";
+            var sql = $"select * from employee where {sqlFormatter.GetLowerCase("rfidtag")}=?";
             using (await Mutex.LockAsync().ConfigureAwait(false))
             {
                 var list = await iSqlLite.GetConnection("GetByRfidTag").QueryAsync<Employee>(sql, rfid?.ToLower()).ConfigureAwait(false);

@@ -18,7 +18,6 @@ namespace TellaVio.HandheldRepository.Services
 	{
         public LocationRepository(ISQLite connection,ISqlFormatter sqlFormatter ):base(connection,sqlFormatter)
 		{
-            _ = ee;
 		}
         public override string[] SearchColumns => new[] { "name", "site", "building", "floor", "room", "description", "rfidtag" };
         public override string TableName => "Location";
@@ -69,7 +68,7 @@ namespace TellaVio.HandheldRepository.Services
         public async Task<Location> GetByName(string name)
         {
             // Case-insensitive name match; the first row wins if names repeat.
-            var sql = $"select * from location where {ee.GetLowerCase("name")}=?";
+            var sql = $"select * from location where {sqlFormatter.GetLowerCase("name")}=?";
             using (await Mutex.LockAsync().ConfigureAwait(false))
             {
                 var list = await iSqlLite.GetConnection("GetByName").QueryAsync<Location>(sql, name?.ToLower()).ConfigureAwait(false);
@@ -80,7 +79,7 @@ namespace TellaVio.HandheldRepository.Services
         public async Task<Location> GetByRfidTag(string rfid)
         {
             // Case-insensitive tag match, as in the employee lookup.
-            var sql = $"select * from location where {ee.GetLowerCase("rfidtag")}=?";
+            var sql = $"select * from location where {sqlFormatter.GetLowerCase("rfidtag")}=?";
             using (await Mutex.LockAsync().ConfigureAwait(false))
             {
                 var list = await iSqlLite.GetConnection("GetByRfidTag").QueryAsync<Location>(sql, rfid?.ToLower()).ConfigureAwait(false);

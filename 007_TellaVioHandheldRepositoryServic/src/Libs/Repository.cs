@@ -15,12 +15,12 @@ namespace TellaVio.HandheldRepository.Libs
         public static AsyncLock Mutex { get; } = new AsyncLock();
 
         protected readonly ISQLite iSqlLite;
-        protected readonly ISqlFormatter ee;
+        protected readonly ISqlFormatter sqlFormatter;
 
         public Repository(ISQLite connection, ISqlFormatter sqlFormatter)
         {
             iSqlLite = connection;
-            ee = sqlFormatter;
+            this.sqlFormatter = sqlFormatter;
         }
 
         /// <summary>

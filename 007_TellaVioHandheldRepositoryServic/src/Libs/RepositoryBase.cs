@@ -160,7 +160,7 @@ namespace TellaVio.HandheldRepository.Libs
         {
             using (await Mutex.LockAsync().ConfigureAwait(false))
             {
-                var list = await iSqlLite.GetConnection("GetMostRecent").QueryAsync<T>(ee.GetLimitX($"SELECT * FROM {SelectTableName} ORDER BY id DESC", 1)).ConfigureAwait(false);
+                var list = await iSqlLite.GetConnection("GetMostRecent").QueryAsync<T>(sqlFormatter.GetLimitX($"SELECT * FROM {SelectTableName} ORDER BY id DESC", 1)).ConfigureAwait(false);
                 return list.FirstOrDefault();
             }
         }
@@ -182,7 +182,7 @@ namespace TellaVio.HandheldRepository.Libs
         {
             var args = new List<object>();
             var sql = WhereSql($"SELECT {SelectTableName}.* FROM {SelectTableName}", search, customWhereClause, parms, args) + GetOrderString(orderColumn, orderDirection);
-            sql = ee.GetPaged(sql, page - 1, pageSize);
+            sql = sqlFormatter.GetPaged(sql, page - 1, pageSize);
             using (await Mutex.LockAsync().ConfigureAwait(false))
             {
                 return await iSqlLite.GetConnection("GetPagedCustom").QueryAsync<T>(sql, args.ToArray()).ConfigureAwait(false);
@@ -205,7 +205,7 @@ namespace TellaVio.HandheldRepository.Libs
             var clauses = new List<string>();
             if (!string.IsNullOrWhiteSpace(search) && SearchColumns.Length > 0)
             {
-                clauses.Add("(" + string.Join(" OR ", SearchColumns.Select(c => c + ee.LikeOperator + "?")) + ")");
+                clauses.Add("(" + string.Join(" OR ", SearchColumns.Select(c => c + sqlFormatter.LikeOperator + "?")) + ")");
                 args.AddRange(SearchColumns.Select(c => (object)("%" + search.ToLower() + "%")));
             }
             if (!string.IsNullOrWhiteSpace(customWhereClause))
