@@ -191,7 +191,7 @@ namespace TellaVio.Handheld.ViewModels
                     // An asset that is not in the list yet is added as unexpected, and the
                     // counters do not change.
                     Assets.Add(asset);
-                    systemSound.SystemSound(3);
+                    systemSound.SystemSound(SoundType.BARCODE_SCANNED);
                     return;
                 }
                 else 
@@ -206,7 +206,7 @@ namespace TellaVio.Handheld.ViewModels
                             // nothing and makes no sound.
                             ScannedCount++;
                             expectedAssets[asset.ID.Value] = true;
-                            systemSound.SystemSound(3);
+                            systemSound.SystemSound(SoundType.BARCODE_SCANNED);
                         }
                     }
                 }                

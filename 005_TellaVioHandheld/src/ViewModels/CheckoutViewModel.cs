@@ -152,7 +152,7 @@ namespace TellaVio.Handheld.ViewModels
                 {
                     Count++;
                     Assets.Add(asset);
-                    systemSound.SystemSound(3);
+                    systemSound.SystemSound(SoundType.BARCODE_SCANNED);
                 }
             }
         }

@@ -56,13 +56,13 @@ namespace TellaVio.Handheld.Views
             // reads only the first tag is taken.
             if (tagReads.Length == 0) return;
 
-            this.viewModel.SystemSound.SystemSound(3);
+            this.viewModel.SystemSound.SystemSound(SystemSound.PrimaryModal);
             this.viewModel.NewRfidTag = tagReads[0].TagID;
         }
 
         private void Scanner_BarcodeScanned(string barcode)
         {
-            this.viewModel.SystemSound.SystemSound(3);
+            this.viewModel.SystemSound.SystemSound(SystemSound.PrimaryModal);
             // A barcode becomes a tag value by prefixing it, e.g. prefix "E2" and barcode "1234"
             // give "E21234".
             var c = $"{viewModel.RfidPrefix}{barcode}";

@@ -48,7 +48,7 @@ namespace TellaVio.Handheld.Views
             {
                 return;
             }
-            viewModel.SystemSound.SystemSound(3);
+            viewModel.SystemSound.SystemSound(SystemSound.PrimaryModal);
             // Only the first tag is used when one scan reads several.
             viewModel.NewRfidTag = tagReads[0].TagID;
         }
@@ -58,7 +58,7 @@ namespace TellaVio.Handheld.Views
             // The prefix is read at scan time, so editing the prefix field changes the next
             // barcode scan.
             var tag = $"{viewModel.RfidPrefix}{barcode}";
-            viewModel.SystemSound.SystemSound(3);
+            viewModel.SystemSound.SystemSound(SystemSound.PrimaryModal);
             viewModel.NewRfidTag = tag;
         }
 

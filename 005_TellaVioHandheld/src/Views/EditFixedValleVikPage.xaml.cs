@@ -81,7 +81,7 @@ namespace TellaVio.Handheld.Views
 
         private void Scanner_RfidScanned(ScannerTagRead[] tagReads)
         {
-            viewModel.SystemSound.SystemSound(3);
+            viewModel.SystemSound.SystemSound(SystemSound.PrimaryModal);
             foreach (ScannerTagRead tagRead in tagReads)
             {
                 // Each read is queued on its own, and every read writes the same focused Entry, so
@@ -99,7 +99,7 @@ namespace TellaVio.Handheld.Views
 
         private void Scanner_BarcodeScanned(String barcode)
         {
-            viewModel.SystemSound.SystemSound(3);
+            viewModel.SystemSound.SystemSound(SystemSound.PrimaryModal);
             Device.BeginInvokeOnMainThread(() =>
             {
                 var currentControl = slMain.GetViewWithFocus();
@@ -126,7 +126,7 @@ namespace TellaVio.Handheld.Views
             if (string.IsNullOrWhiteSpace(barcode)) return;
 
             entry.Text = barcode;
-            viewModel.SystemSound.SystemSound(3);
+            viewModel.SystemSound.SystemSound(SystemSound.PrimaryModal);
         }
 
         private void pckLocation_SelectedIndexChanged(object sender, EventArgs e)
