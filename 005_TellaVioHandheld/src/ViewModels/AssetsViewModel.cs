@@ -1,6 +1,7 @@
 using TellaVio.Client.Interface;
 using TellaVio.Entities;
 using TellaVio.Handheld.Libs;
+using TellaVio.Handheld.Libs.Constants;
 using TellaVio.Handheld.Libs.Messages;
 using TellaVio.Handheld.Services;
 using Plugin.BluetoothLE;
@@ -93,7 +94,7 @@ namespace TellaVio.Handheld.ViewModels
             try
             {
                 // Page 1 with a size of 2500, so matches past the first 2500 are never shown.
-                Assets = await assetRepository.GetPaged(SearchText, 1, 2500);
+                Assets = await assetRepository.GetPaged(SearchText, 1, Constants.MAX_ENTITY_REQUEST_SIZE);
             }
             catch (Exception ex)
             {

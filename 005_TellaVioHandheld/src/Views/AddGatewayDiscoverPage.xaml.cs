@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using TellaVio.Handheld.Libs.Messages;
+using TellaVio.Handheld.Libs.Constants;
 using TellaVio.Handheld.ViewModels;
 using GatewayConfigShared;
 using GatewayConfigShared.Entities;
@@ -37,13 +38,13 @@ namespace TellaVio.Handheld.Views {
             // The page subscribes before publishing, so a permission reply sent at once is not
             // missed; the handler is added on every appearance and removed on disappearing.
             Hub.Default.Subscribe<RequestPermissionResponseMessage>(async msg => await RequestPermissionResponse(msg));
-            Hub.Default.Publish(new RequestPermissionMessage("Need BLE to configure V-Tag Gateway.", 199));
+            Hub.Default.Publish(new RequestPermissionMessage("Need BLE to configure V-Tag Gateway.", Constants.PERMISSION_LOCATION_REQUEST));
         }
 
         private async Task RequestPermissionResponse(RequestPermissionResponseMessage message) {
             // 199 ties the reply to this page's request; a grant for any other code leaves the
             // page untouched.
-            if (message.Granted && message.Code == 199) {
+            if (message.Granted && message.Code == Constants.PERMISSION_LOCATION_REQUEST) {
                 granted = true;
                 await RefreshGateways();
             }
@@ -71,7 +72,7 @@ namespace TellaVio.Handheld.Views {
 
         private async void Refresh_Clicked(object sender, EventArgs e) {
             if (!granted) {
-                Hub.Default.Publish(new RequestPermissionMessage("Need BLE to configure V-Tag Gateway.", 199));
+                Hub.Default.Publish(new RequestPermissionMessage("Need BLE to configure V-Tag Gateway.", Constants.PERMISSION_LOCATION_REQUEST));
             } else {
                 await RefreshGateways();
             }

@@ -6,6 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Ninject;
 using TellaVio.Handheld.Libs;
+using TellaVio.Handheld.Libs.Constants;
 using PubSub;
 using Syncfusion.SfDataGrid.XForms;
 using TellaVio.Client.Interface;
@@ -66,8 +67,8 @@ namespace TellaVio.Handheld.Views {
             await viewModel.SearchAssets();
             // 2500 is taken as the search's record cap; a result of exactly that size may have
             // been cut short, so the user is told only the first 2500 records came back.
-            if (viewModel.Assets.Count == 2500) {
-                Hub.Default.Publish(new NotifyMessage(string.Format("Only grabbed first {0} records", 2500), false, null, 7000));
+            if (viewModel.Assets.Count == Constants.MAX_ENTITY_REQUEST_SIZE) {
+                Hub.Default.Publish(new NotifyMessage(string.Format("Only grabbed first {0} records", Constants.MAX_ENTITY_REQUEST_SIZE), false, null, 7000));
             }
         }
 

@@ -8,6 +8,7 @@ using TellaVio.Handheld.ViewModels;
 using PubSub;
 using TellaVio.Handheld.Libs.Messages;
 using TellaVio.Handheld.Libs;
+using TellaVio.Handheld.Libs.Constants;
 
 namespace TellaVio.Handheld.Views
 {
@@ -56,7 +57,7 @@ namespace TellaVio.Handheld.Views
             Hub.Default.Subscribe<RequestPermissionResponseMessage>(async msg => await RequestPermissionResponse(msg));
             // The code 199 is echoed back in the response and routed in RequestPermissionResponse;
             // both places must use the same value.
-            Hub.Default.Publish(new RequestPermissionMessage("Need BLE to connect to scanner.", 199));
+            Hub.Default.Publish(new RequestPermissionMessage("Need BLE to connect to scanner.", Constants.PERMISSION_LOCATION_REQUEST));
 
             // The handler is attached on every appearance and removed on each disappearance, so it
             // is attached once while the page is visible.
@@ -74,7 +75,7 @@ namespace TellaVio.Handheld.Views
                 {
                     // Codes other than 199 are ignored, as are denied requests, so no scan starts
                     // and the list stays empty.
-                    case 199: await TryStartScanning(); break;
+                    case Constants.PERMISSION_LOCATION_REQUEST: await TryStartScanning(); break;
                 }
             }
         }

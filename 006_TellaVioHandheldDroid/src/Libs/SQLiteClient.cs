@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using SQLite;
 using TellaVio.Handheld.Libs;
+using TellaVio.Handheld.Libs.Constants;
 using TellaVio.HandheldRepository.Libs;
 
 
@@ -64,14 +65,14 @@ namespace TellaVio.Handheld.Droid.Libs
                 var ex = File.Exists(DBPath);
                 var version = Settings.DatabaseVersion;
                 // Any stored version other than -1 or 7 deletes an existing file.
-                if ((version != -1) && (version != 7) && ex)
+                if ((version != -1) && (version != Constants.CURRENT_DATABASE_VERSION) && ex)
                 {
                     File.Delete(DBPath);
                     ex = false;
                     db = null;
                 }
                 // Written on every read, so an outdated file is deleted only once.
-                Settings.DatabaseVersion = 7;
+                Settings.DatabaseVersion = Constants.CURRENT_DATABASE_VERSION;
 
                 var n = db == null;
                 // True when no database file exists at this point.
