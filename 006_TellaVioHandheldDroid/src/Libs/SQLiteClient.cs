@@ -23,7 +23,6 @@ namespace TellaVio.Handheld.Droid.Libs
             // Opened lazily once and reused until ResetDatabase or NewDatabase clears it.
             if (db == null)
             { db = new SQLiteAsyncConnection(DBPath, false); }
-            var ex = File.Exists(DBPath);
 
              return db;
         }
@@ -74,7 +73,6 @@ namespace TellaVio.Handheld.Droid.Libs
                 // Written on every read, so an outdated file is deleted only once.
                 Settings.DatabaseVersion = Constants.CURRENT_DATABASE_VERSION;
 
-                var n = db == null;
                 // True when no database file exists at this point.
                 return !ex;
             }
