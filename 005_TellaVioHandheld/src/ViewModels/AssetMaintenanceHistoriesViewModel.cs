@@ -50,11 +50,11 @@ namespace TellaVio.Handheld.ViewModels
         /// This removes the item's ID through the maintenance history repository, and a failure
         /// goes to HandleException instead of being thrown.
         /// </summary>
-        public async Task DeleteMaintenanceHistory(MaintenanceHistory asset)
+        public async Task DeleteMaintenanceHistory(MaintenanceHistory maintenanceHistory)
         {
             try
             {
-                await maintenanceHistoryRepository.Delete(new long[] { asset.ID.Value }, Settings.TokenUsername);
+                await maintenanceHistoryRepository.Delete(new long[] { maintenanceHistory.ID.Value }, Settings.TokenUsername);
             }
             catch (Exception ex)
             {
