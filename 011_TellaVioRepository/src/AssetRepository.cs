@@ -1276,17 +1276,17 @@ namespace TellaVio.Repository
                         locationid = "locationid=case when locationid is null then (select locationid from reader where physicalid=@GatewayID and companyid=@CompanyID) else locationid end,";
                         locationName = "lastobservedlocation=case when locationid is null then (select locationname from v_reader where physicalid=@GatewayID and companyid=@CompanyID) else lastobservedlocation end, ";
                     }
-                    string s2 = "";
-                    string s3 = "";
-                    string s4 = "";
+                    string vtagXSql = "";
+                    string vtagYSql = "";
+                    string vtagZSql = "";
                     if (!string.IsNullOrEmpty(nearestFixed))
                     {
-                        s2 = "vtagx=(select vtagx from fixedvtag where vtagid=@FixedValleVik and companyid=@CompanyID), ";
-                        s3 = "vtagy=(select vtagy from fixedvtag where vtagid=@FixedValleVik and companyid=@CompanyID), ";
-                        s4 = "vtagz=(select vtagz from fixedvtag where vtagid=@FixedValleVik and companyid=@CompanyID), ";
+                        vtagXSql = "vtagx=(select vtagx from fixedvtag where vtagid=@FixedValleVik and companyid=@CompanyID), ";
+                        vtagYSql = "vtagy=(select vtagy from fixedvtag where vtagid=@FixedValleVik and companyid=@CompanyID), ";
+                        vtagZSql = "vtagz=(select vtagz from fixedvtag where vtagid=@FixedValleVik and companyid=@CompanyID), ";
                     }
-                    string s5 = sr.ReaderID.HasValue ? "readerid=@ReaderID " : "readerid=(select id from reader where physicalid=@GatewayID and companyid=@companyId) ";
-                    string q = string.Format("UPDATE asset set unseennotified=@unseenNotified, vtagtype=@ValleVikType, vtagpositiontype=@LocationConfidence,vtaglastseen={0},batterylevel=@BatteryVolts,lastinventoried={0},lastobservedtime={0},lastmodified={0},NearestFixed=@NearestFixed, " + locationid + locationName + s2 + s3 + s4 + s5 + "WHERE vtagid=@ValleVikID and companyid=@CompanyID", time);
+                    string readerIdSql = sr.ReaderID.HasValue ? "readerid=@ReaderID " : "readerid=(select id from reader where physicalid=@GatewayID and companyid=@companyId) ";
+                    string q = string.Format("UPDATE asset set unseennotified=@unseenNotified, vtagtype=@ValleVikType, vtagpositiontype=@LocationConfidence,vtaglastseen={0},batterylevel=@BatteryVolts,lastinventoried={0},lastobservedtime={0},lastmodified={0},NearestFixed=@NearestFixed, " + locationid + locationName + vtagXSql + vtagYSql + vtagZSql + readerIdSql + "WHERE vtagid=@ValleVikID and companyid=@CompanyID", time);
                     int rowCount = await con.ExecuteAsync(q, logger, new { unseenNotified = false, sr.CompanyID, sr.ValleVikType, sr.BatteryVolts, sr.X, sr.Y, sr.Z, sr.NearestFixed, sr.ValleVikID, sr.GatewayID, sr.ReaderID, sr.LocationConfidence, FixedValleVik = nearestFixed });
                     if (updateLocationHistory)
                     {
