@@ -81,9 +81,7 @@ public class LocationHistoryRepository : RepositoryBase<LocationHistory>, ILocat
             StringBuilder updateSql = new StringBuilder();
             updateSql.Append("update locationhistory set timeleft=").Append(sqlFormatter.GetCurrentTime(false)).Append(" where id=(").Append(selectSql).Append(")");
 
-            var tmp = await conn.ExecuteAsync(updateSql.ToString(), logger);
-
-            return tmp;
+            return await conn.ExecuteAsync(updateSql.ToString(), logger);
         }
     }
 
@@ -106,9 +104,7 @@ public class LocationHistoryRepository : RepositoryBase<LocationHistory>, ILocat
             StringBuilder updateSql = new StringBuilder();
             updateSql.Append("update locationhistory set timeleft=").Append(sqlFormatter.GetCurrentTime(false)).Append(" where id=(").Append(selectSql).Append(")");
 
-            var tmp = await conn.ExecuteAsync(updateSql.ToString(), logger, new { tagID });
-
-            return tmp;
+            return await conn.ExecuteAsync(updateSql.ToString(), logger, new { tagID });
         }
     }
 
