@@ -316,10 +316,10 @@ public class LocationRepository : RepositoryBase<Location>, ILocationRepository
     {
         foreach (var id in ids)
         {
-            var tmp = await Get(companyId, id);
-            if (tmp != null)
+            var location = await Get(companyId, id);
+            if (location != null)
             {
-                await this.auditRepository.NoteLocationChange(companyId, tmp, "Delete", madeBy);
+                await this.auditRepository.NoteLocationChange(companyId, location, "Delete", madeBy);
             }
         }
 
