@@ -61,12 +61,12 @@ namespace TellaVio.RADS.ViewModels
             {
                 Working = true;
 
-                foreach (var temp in this.Assets)
+                foreach (var checkinAsset in this.Assets)
                 {
-                    if (temp.Found == true)
+                    if (checkinAsset.Found == true)
                     {
-                        await this.assetRepo.UpdateCheckin(temp.Asset!.ID!.Value, null, "Checked In", string.Empty);
-                        await this.assetRepo.UpdateLastObservedTime(temp.Asset.ID!.Value);
+                        await this.assetRepo.UpdateCheckin(checkinAsset.Asset!.ID!.Value, null, "Checked In", string.Empty);
+                        await this.assetRepo.UpdateLastObservedTime(checkinAsset.Asset.ID!.Value);
                     }
                 }
             }
