@@ -216,8 +216,7 @@ namespace TellaVio.Web.Libs.Workers
 			        }
 					else if(!string.IsNullOrWhiteSpace(tm.GatewayID))
 					{
-						var tagMovementGatewayReader = await this.dataCache.GetReader(tm.GatewayID);
-						reader = tagMovementGatewayReader;
+						reader = await this.dataCache.GetReader(tm.GatewayID);
 					}
 					//Do we have an alerting action?
 					if (reader?.AssetMovedAlertingActionID != null)

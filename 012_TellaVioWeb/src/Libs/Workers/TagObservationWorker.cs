@@ -59,7 +59,7 @@ public class TagObservationWorker {
     public void Start() {
         // The first run comes 10000 ms after Start and then every 2000 ms, though DoWork replaces
         // that period on every tick.
-        timer = new System.Threading.Timer(DoWork, null, 10000, 2000); ;
+        timer = new System.Threading.Timer(DoWork, null, 10000, 2000);
     }
 
     /// <summary>
