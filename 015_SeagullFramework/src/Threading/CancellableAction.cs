@@ -90,8 +90,7 @@ namespace Seagull.Framework.Threading
             {
                 var runActionTask = Task.Factory.StartNew(runTask, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
                
-                // -1 is Timeout.Infinite for WaitAny.
-                if (timeout <= 0) timeout = -1;
+                if (timeout <= 0) timeout = Timeout.Infinite;
                 var waitHandleForAnyOf = new[] { token.WaitHandle, runActionFinished };
                 // Returns on whichever comes first: cancellation or completion.
                 if (WaitHandle.WaitAny(waitHandleForAnyOf, timeout) == WaitHandle.WaitTimeout)

@@ -167,8 +167,7 @@ namespace Seagull.Framework.Threading
                 {
                     WaitHandle triggeredHandle = null;
                     
-                    // -1 waits without limit for the lock.
-                    _syncroLock.AcquireReaderLock(-1);
+                    _syncroLock.AcquireReaderLock(Timeout.Infinite);
                     
                     if (_syncroSet != null)
                         triggeredHandle = _syncroSet.TriggeredHandle;
@@ -257,7 +256,7 @@ namespace Seagull.Framework.Threading
 
             public void Synchronize()
             {
-                _syncroLock.AcquireReaderLock(-1);
+                _syncroLock.AcquireReaderLock(Timeout.Infinite);
 
                 InitializeSyncro();
                 
@@ -272,7 +271,7 @@ namespace Seagull.Framework.Threading
             {
                 try
                 {
-                    _syncroLock.AcquireWriterLock(-1);
+                    _syncroLock.AcquireWriterLock(Timeout.Infinite);
                     InitializeSyncro();
                     _syncroSet.Add(handle, bIsShutdown);
                 }
@@ -306,7 +305,7 @@ namespace Seagull.Framework.Threading
                 {
                     bool isShutdown = false;
                     
-                    _syncroLock.AcquireReaderLock(-1);
+                    _syncroLock.AcquireReaderLock(Timeout.Infinite);
                     
                     isShutdown = _syncroSet.IsShutdownSignaled();
                     
@@ -320,7 +319,7 @@ namespace Seagull.Framework.Threading
             {
                 bool timedOut = false;
                 
-                _syncroLock.AcquireReaderLock(-1);
+                _syncroLock.AcquireReaderLock(Timeout.Infinite);
 
                 if (_syncroSet != null)
                     timedOut = _syncroSet.TimedOut;
