@@ -58,7 +58,7 @@ namespace Seagull.Framework.JavaScriptEngine
                     // Whole numbers shrink to the smallest fitting type: 3.0 becomes int 3, 3e9
                     // becomes long, 1e16 stays double, 2.5 stays double.
                     if (Math.Truncate(dblVal) == dblVal) {
-                        if (-2147483648 <= dblVal && dblVal <= 2147483647) {
+                        if (int.MinValue <= dblVal && dblVal <= int.MaxValue) {
                             return Convert.ToInt32(valueObject);
                         }
                         if (-MaxSafeInteger <= dblVal && dblVal <= MaxSafeInteger) {
