@@ -294,13 +294,13 @@ namespace Seagull.Framework.JavaScriptEngine.ScriptInterop
 			if (expectedParameterInfos.Length != receivedParameters.Length)
 			{
 				// Truncate unnecessary parameter values
-				object[] receivedParameters1 = receivedParameters;
+				object[] originalParameters = receivedParameters;
 				receivedParameters = new object[expectedParameterInfos.Length];
 				for (int i = 0; i < expectedParameterInfos.Length; i++)
 				{
-					if (receivedParameters1.Length > i)
+					if (originalParameters.Length > i)
 					{
-						receivedParameters[i] = receivedParameters1[i];
+						receivedParameters[i] = originalParameters[i];
 					}
 					else
 					{
