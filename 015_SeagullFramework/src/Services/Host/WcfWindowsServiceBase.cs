@@ -56,7 +56,7 @@ namespace Seagull.Framework.Services.Host
             CultureSupport.UpdateServiceCultureForAppDomain();
            
             // Starting on another thread lets OnStart return to the service controller at once.
-            Thread digestThread = new Thread(new ThreadStart(delegate
+            Thread startThread = new Thread(new ThreadStart(delegate
             {
                 // Holding the lock while starting makes OnStop wait until every Start has
                 // returned, so Stop never overlaps Start.
@@ -77,8 +77,8 @@ namespace Seagull.Framework.Services.Host
                 }
             }));
             // As a background thread, it does not keep the process alive after the service stops.
-            digestThread.IsBackground = true;
-            digestThread.Start();
+            startThread.IsBackground = true;
+            startThread.Start();
         }
         protected override void OnStop()
         {
