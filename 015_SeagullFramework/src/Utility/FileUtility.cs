@@ -266,8 +266,8 @@ namespace Seagull.Framework.Utility
                 ext = "?";
             }
 
-            // 128 is passed as the file attributes used together with UsefileAttributes.
-            int nRet = (int)Shell32.SHGetFileInfo(ext, 128, out shinfo, (uint)Marshal.SizeOf(shinfo), flags);
+            // FILE_ATTRIBUTE_NORMAL is passed as the file attributes used together with UsefileAttributes.
+            int nRet = (int)Shell32.SHGetFileInfo(ext, Shell32.FILE_ATTRIBUTE_NORMAL, out shinfo, (uint)Marshal.SizeOf(shinfo), flags);
             if (nRet >= 0)
             {
                 // Cloned so the returned Icon keeps working after the native handle is destroyed
