@@ -25,7 +25,6 @@ namespace Seagull.Interop
                 _name = string.Empty;
                 _size = 0;
             }
-            return;
         }
 
         /// <summary>
@@ -35,7 +34,6 @@ namespace Seagull.Interop
         {
             this.Close();
             _desktop = desktop;
-            return;
         }
 
         /// <summary>
@@ -74,13 +72,11 @@ namespace Seagull.Interop
         {
             this.Dispose(true);
             GC.SuppressFinalize(this);
-            return;
         }
 
         static AutoDesktop()
         {
             AutoDesktop.s_pCreateDesktopEx = AutoDesktop.GetCreateDesktopExPtr();
-            return;
         }
 
         /// <summary>
@@ -104,7 +100,6 @@ namespace Seagull.Interop
         ~AutoDesktop()
         {
             this.Close();
-            return;
         }
     }
 }

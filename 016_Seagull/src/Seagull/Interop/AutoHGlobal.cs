@@ -13,9 +13,7 @@ namespace Seagull.Interop
 
         public AutoHGlobal(string @string)
         {
-            IntPtr ptr2 = Marshal.StringToHGlobalUni(@string);
-            this.Attach(ptr2);
-            return;
+            this.Attach(Marshal.StringToHGlobalUni(@string));
         }
 
         /// <summary>
@@ -24,9 +22,7 @@ namespace Seagull.Interop
         /// </summary>
         public AutoHGlobal(AutoHGlobal ptr)
         {
-            IntPtr ptr2 = ptr.Detach();
-            this.Attach(ptr2);
-            return;
+            this.Attach(ptr.Detach());
         }
 
         /// <summary>
@@ -50,7 +46,6 @@ namespace Seagull.Interop
         {
             this.Dispose(true);
             GC.SuppressFinalize(this);
-            return;
         }
 
         public void Attach(IntPtr ptr)
@@ -61,7 +56,6 @@ namespace Seagull.Interop
                 this.Free();
                 this._ptr = ptr;
             }
-            return;
         }
 
         /// <summary>
@@ -84,7 +78,6 @@ namespace Seagull.Interop
             {
                 this.Free();
                 this._ptr = value;
-                return;
             }
         }
 
@@ -95,13 +88,11 @@ namespace Seagull.Interop
                 Marshal.FreeHGlobal(this._ptr);
                 this._ptr = IntPtr.Zero;
             }
-            return;
         }
 
         ~AutoHGlobal()
         {
             this.Free();
-            return;
         }
     }
 }

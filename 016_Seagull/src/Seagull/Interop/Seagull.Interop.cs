@@ -31,7 +31,6 @@ namespace Seagull.Interop
         {
             this.Dispose(true);
             GC.SuppressFinalize(this);
-            return;
         }
 
         /// <summary>

@@ -95,9 +95,7 @@ namespace Seagull.Interop
 
         private static string ErrorNumberString(int win32SupportError)
         {
-            string result;
-            result = "Error number: " + win32SupportError.ToString();
-            return result;
+            return "Error number: " + win32SupportError.ToString();
         }
 
         /// <summary>
