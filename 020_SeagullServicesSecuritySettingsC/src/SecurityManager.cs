@@ -11,7 +11,7 @@ using System.Collections.ObjectModel;
 namespace Seagull.Services.SecuritySettings.Client
 {
     // Adds In extra context functionality.
-    internal class ParentWindowTrackingNotifier2 : Seagull.Framework.ParentWindowTrackingNotifier
+    internal class SecurityManagerWindowTrackingNotifier : Seagull.Framework.ParentWindowTrackingNotifier
     {
         /// <summary>
         /// Routes the framework's parent window notifications to the manager so service prompts can

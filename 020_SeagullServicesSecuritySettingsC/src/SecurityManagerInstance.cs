@@ -53,7 +53,7 @@ namespace Seagull.Services.SecuritySettings.Client
         private SecurityManager()
         {
             // Every framework form reports its window, so prompts can be parented to it.
-            FrameworkForm.SetParentWindowTrackerCtor(() => new ParentWindowTrackingNotifier2());
+            FrameworkForm.SetParentWindowTrackerCtor(() => new SecurityManagerWindowTrackingNotifier());
         }
 
         private ISecuritySettings Security
