@@ -521,18 +521,18 @@ namespace TellaVio.Devices
             // table's indexes start at 1, so a lower result is raised to 1.
             int min_index = _cap_rsp.RegulatoryCapabilities.UHFBandCapabilities.TransmitPowerLevelTableEntry[0].TransmitPowerValue;
             bool ascending = (_cap_rsp.RegulatoryCapabilities.UHFBandCapabilities.TransmitPowerLevelTableEntry[table_size - 1].TransmitPowerValue > min_index);
-            int temp = Math.Max(1, (int)(((table_size - 1) * _iTransmitPower) / 100.0));
+            int power_index = Math.Max(1, (int)(((table_size - 1) * _iTransmitPower) / 100.0));
 
             if (ascending)
             {
-                return (ushort)temp;
+                return (ushort)power_index;
             }
             else
             {
 
                 // When the table runs from high to low, the index counts back from the end as
-                // table_size + 1 - temp, so with 101 entries and temp 50 the value sent is 52.
-                return (ushort)(table_size + 1 - temp);
+                // table_size + 1 - power_index, so with 101 entries and power_index 50 the value sent is 52.
+                return (ushort)(table_size + 1 - power_index);
             }
         }
 
