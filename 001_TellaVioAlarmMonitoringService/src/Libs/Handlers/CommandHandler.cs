@@ -367,15 +367,15 @@ namespace TellaVio.AlarmMonitoringService.Libs.Handlers
       // Matching needs both readers in cache.Readers; a missing one gives null and an exception on
       // the comparison below.
       var reader = cache.Readers.SingleOrDefault(p => gc.GatewayID == p.ID);
-      foreach (var temp in gcList)
+      foreach (var candidate in gcList)
       {
         //(accounting for null LocationID's...which, shouldn't be)
         //also, we don't want to match commands with to gateawys with different reader models as commands might not be 
         //the same.
-        var tempReader = cache.Readers.SingleOrDefault(p => temp.GatewayID == p.ID);
-        if (tempReader.LocationID == reader.LocationID && tempReader.ReaderModel == reader.ReaderModel)
+        var candidateReader = cache.Readers.SingleOrDefault(p => candidate.GatewayID == p.ID);
+        if (candidateReader.LocationID == reader.LocationID && candidateReader.ReaderModel == reader.ReaderModel)
         {
-          matches.Add(temp);
+          matches.Add(candidate);
         }
       }
 
