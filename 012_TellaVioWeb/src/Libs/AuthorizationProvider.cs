@@ -208,7 +208,9 @@ namespace TellaVio.Web.Libs
                 return;
             }
 
-            var application = new { RedirectUri = context.RedirectUri };
+            // A client app registers no redirect address, so the one asked for is kept for a known client.
+            var client = await this.clientAppRepository.GetByClientID(context.Request.ClientId);
+            var application = client == null ? null : new { RedirectUri = context.RedirectUri };
             if (application == null)
             {
                 context.Reject(
