@@ -39,17 +39,25 @@ public class AuthTests
 
         Assert.Equal(HttpStatusCode.Unauthorized, (await host.Send(HttpMethod.Get, "api/Asset/Test", null)).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, (await host.Send(HttpMethod.Get, "api/Asset/Test", "forged")).StatusCode);
+        // the server calls no address that a caller without a token gives it
+        Assert.Equal(HttpStatusCode.Unauthorized, (await host.Send(HttpMethod.Get, "api/ApplicationSetting/ChirpstackTest?baseUrl=http://127.0.0.1:1/", null)).StatusCode);
     }
 
     [Fact]
     public async Task TheCodeFlowOfAClientThatSendsNoCodeChallengeIssuesATokenToTheSignedInUser()
     {
         using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(WebHost.Url) };
-        await browser.PostAsync("account/login", new FormUrlEncodedContent(new Dictionary<string, string>
+        Task<HttpResponseMessage> SignIn(string returnUrl) => browser.PostAsync("account/login", new FormUrlEncodedContent(new Dictionary<string, string>
         {
-            ["Username"] = host.Username, ["Password"] = host.Password, ["ReturnUrl"] = "/home", ["submit.Login"] = "Login"
+            ["Username"] = host.Username, ["Password"] = host.Password, ["ReturnUrl"] = returnUrl, ["submit.Login"] = "Login"
         }));
+        // an outside return address is not followed after sign-in
+        Assert.Null((await SignIn("https://outside.example/")).Headers.Location);
+        Assert.Equal("/home", (await SignIn("/home")).Headers.Location.OriginalString);
         const string callback = WebHost.Url + "/signin-oidc";
+        // a client id that no client app has gets no code
+        var unknown = await browser.GetAsync($"connect/authorize?client_id=unknown&response_type=code&scope=openid&redirect_uri={Uri.EscapeDataString(callback)}");
+        Assert.Equal(HttpStatusCode.BadRequest, unknown.StatusCode);
         var authorize = await browser.GetAsync($"connect/authorize?client_id=tellavio.web&response_type=code&scope=openid&redirect_uri={Uri.EscapeDataString(callback)}");
         var code = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(authorize.Headers.Location.Query)["code"].ToString();
         var token = await browser.PostAsync("connect/token", new FormUrlEncodedContent(new Dictionary<string, string>

@@ -160,7 +160,7 @@ public class AccountController : Controller
     {
         var properties = new AuthenticationProperties
         {
-            RedirectUri = returnUrl
+            RedirectUri = Url.IsLocalUrl(returnUrl) ? returnUrl : null
         };
 
         var cmpId = "";
