@@ -50,7 +50,7 @@ namespace TellaVio.Client
 
         public async Task<Sysuser> ValidateUsernamePassword(string username, string password)
         {
-            return await DoGet<Sysuser>(ServiceName, "Validate", new QueryParam("username", username), new QueryParam("password", password));
+            return await DoPost<Sysuser>(ServiceName, "Validate", new { Username = username, Password = password });
         }
     }
 }

@@ -201,7 +201,7 @@ namespace TellaVio.Client.Tests
             await New<EmployeeClient>().GetByEmail("a@b.c");
 
             Assert.Equal(new[] {
-                "GET /api/User/Validate?username=ann&password=p%26s%20w",
+                "POST /api/User/Validate {\"Username\":\"ann\",\"Password\":\"p&s w\"}",
                 "POST /api/Scanner/Register?deviceId=dev1",
                 "GET /api/Employee/Email?email=a%40b.c" }, server.Take());
         }

@@ -107,7 +107,7 @@ namespace TellaVio.RADS.Tests
             {
                 web.Reply = url =>
                     url.StartsWith("/api/Readers/Service") ? "[{\"Name\":\"Door\",\"ReaderModel\":\"Impinj R420\"},{\"Name\":\"Tag gateway\",\"ReaderModel\":\"InfinID VG100\"}]"
-                    : url.StartsWith("/api/User/Validate?username=jdoe&password=pw") ? "{\"Username\":\"jdoe\"}"
+                    : url == "/api/User/Validate" ? "{\"Username\":\"jdoe\"}"
                     : url == "/api/User/Card/300" ? "{\"Username\":\"cardholder\",\"CardID\":\"300\"}" : "";
                 var shown = new List<string>();
                 Hub.Default.Subscribe<DisplayMessage>(m => shown.Add(m.Message));

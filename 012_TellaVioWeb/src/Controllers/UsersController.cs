@@ -46,11 +46,11 @@ public class UserController : Controller
         myRepo = repo;
     }
 
-    [HttpGet("Validate")]
+    [HttpPost("Validate")]
     [Authorize(AuthenticationSchemes = "Token")]
-    public async Task<Sysuser> ValidateUsernamePassword([FromQuery] string username, [FromQuery] string password)
+    public async Task<Sysuser> ValidateUsernamePassword([FromBody] Sysuser login)
     {
-        var user = await myRepo.ValidateUsernamePassword(username, password);
+        var user = await myRepo.ValidateUsernamePassword(login.Username, login.Password);
         var companyId = this.GetCompanyID();
         return companyId == null || user?.CompanyID == companyId ? WithoutSecrets(user) : null;
     }
