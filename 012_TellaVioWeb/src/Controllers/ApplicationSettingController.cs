@@ -71,6 +71,7 @@ namespace TellaVio.Web.Controllers
 
         [HttpGet]
         [Route("ChirpstackTest")]
+        [Authorize (AuthenticationSchemes = "Token")]
         public async Task<bool> TestChirpstack([FromQuery] string baseUrl, [FromQuery] string username, [FromQuery] string password, [FromServices] ILogger<ChirpstackClient> chirpstackClientLogger)
         {
             try
