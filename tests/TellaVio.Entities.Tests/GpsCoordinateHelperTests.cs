@@ -15,7 +15,7 @@ public class GpsCoordinateHelperTests
     [InlineData(0.0, 0.0, 10, 20)]        // first reference point
     [InlineData(0.001, 0.0, 110, 20)]     // second reference point
     [InlineData(0.0005, 0.0, 60, 20)]     // half way between them
-    [InlineData(0.0, 0.001, 10, 120)]     // north of the first point: perpendicular, not mirrored
+    [InlineData(0.0, 0.001, 10, -80)]     // north of the first point: up the image, whose y grows downward
     public void GetPointProjectsLongitudeLatitudeOntoTheMap(double lon, double lat, double x, double y)
     {
         var p = Helper.getPoint(lon, lat);
@@ -27,7 +27,7 @@ public class GpsCoordinateHelperTests
     [Fact]
     public void GetPointFollowsARotatedMap()
     {
-        // The map's x axis points north: east on the globe becomes +y on the map.
+        // The map's x axis points north: east on the globe is down the image (+y).
         var helper = new GpsCoordinateHelper(
             new ReferencePoint(0.0, 0.0, 0, 0),
             new ReferencePoint(0.0, 0.001, 100, 0));
@@ -35,6 +35,6 @@ public class GpsCoordinateHelperTests
         var p = helper.getPoint(0.001, 0.0);
 
         Assert.Equal(0, p.X, 0.5);
-        Assert.Equal(-100, p.Y, 0.5);
+        Assert.Equal(100, p.Y, 0.5);
     }
 }

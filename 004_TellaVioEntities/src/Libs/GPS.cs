@@ -115,9 +115,9 @@ namespace TellaVio.Entities.Libs
             //generate the basis vector dot products
             double d1 = v_globe.X * dx + v_globe.Y * dy;
             // d2 is the component perpendicular to the first-to-second direction, rotated 90
-            // degrees counter-clockwise. The map uses the same rotation, so the two sides cannot
-            // end up mirrored.
-            double d2 = -1 * v_globe.Y * dx + v_globe.X * dy;
+            // degrees clockwise: image rows grow downward while latitude grows northward, so this
+            // side is the one the map's counter-clockwise rotation below lands on.
+            double d2 = v_globe.Y * dx - v_globe.X * dy;
 
             //scale the dot products by the pixels per meter
             d1 *= pixels_per_meter;
