@@ -69,7 +69,7 @@ namespace TellaVio.Handheld.Tests
             var locations = Server<TellaVio.Repository.Interfaces.ILocationRepository>();
             var assets = Server<TellaVio.Repository.Interfaces.IAssetRepository>();
             if (await locations.GetByName(1, "Handheld test room") == null)
-                await locations.Insert(1, new Entities.Location { Name = "Handheld test room", RfidTag = LocationTag }, "test");
+                await locations.Insert(1, new Entities.Location { Name = "Handheld test room", Site = "Handheld site", RfidTag = LocationTag }, "test");
             Location = await locations.GetByName(1, "Handheld test room");
             var asset = await assets.GetByName(1, "Handheld test asset");
             if (asset == null)

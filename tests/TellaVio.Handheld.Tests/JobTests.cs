@@ -292,9 +292,14 @@ namespace TellaVio.Handheld.Tests
         [Fact]
         public async Task ARoomIsScannedForItsAssets()
         {
+            System.Collections.Generic.List<string> sites = null;
             var (room, notices) = await host.Ui(async () =>
             {
-                var location = await host.App<ScanRoomLocationViewModel>().ProcessRfidScan(HandheldHost.LocationTag);
+                var pick = host.App<ScanRoomLocationViewModel>();
+                await pick.Load();
+                await pick.Load();
+                sites = pick.Sites;
+                var location = await pick.ProcessRfidScan(HandheldHost.LocationTag);
                 var scan = host.App<ScanRoomAssetsViewModel>();
                 await scan.Load();
                 await scan.StartRoomScan(location);
@@ -303,6 +308,7 @@ namespace TellaVio.Handheld.Tests
                 return scan;
             });
             NoErrors(notices);
+            Assert.Equal(new[] { "Choose Site", "Handheld site" }, sites);
             Assert.Equal(host.Location.ID, room.CurrentLocation.ID);
             Assert.Equal(2, room.TotalTags);
             Assert.Contains(room.Assets, a => a.Asset.RfidTag == "300833B2DDD9014000000099");

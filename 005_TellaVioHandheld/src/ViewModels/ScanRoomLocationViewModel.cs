@@ -130,7 +130,7 @@ namespace TellaVio.Handheld.ViewModels
                 // The placeholder goes at the head of the list so it is the default choice, and
                 // SelectedSite is reset to match it.
                 var s = new List<string> { EMPTYSITE };
-                s.AddRange(sites);
+                s.AddRange(await locationRepository.GetSites());
                 Sites = s;
                 SelectedSite = EMPTYSITE;
             }
