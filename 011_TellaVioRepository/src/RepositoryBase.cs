@@ -362,7 +362,7 @@ namespace TellaVio.Repository
         /// <summary>
         /// Builds "select [WHERE ...]". The search OR-group comes first, then the custom clause,
         /// then the tenant filter, all joined with AND. customWhereClaus is inserted as raw SQL.
-        /// The custom clause is wrapped in parentheses only when a search is also present.
+        /// The custom clause is wrapped in parentheses, so an OR in it cannot escape the tenant filter.
         /// </summary>
         string GetCustomWhereSql(long? companyId, string selectClause, string search, string customWhereClaus, DynamicParameters dbArgs)
         {
@@ -392,8 +392,8 @@ namespace TellaVio.Repository
             }
             else if (!String.IsNullOrWhiteSpace(customWhereClaus))
             {
-                sb.Append(" WHERE ")
-                .Append(customWhereClaus).Append(" ");
+                sb.Append(" WHERE (")
+                .Append(customWhereClaus).Append(") ");
                 if (companyId.HasValue && HasCompanyID)
                 {
                     sb.Append(" AND companyid="+companyId.Value.ToString());
@@ -517,8 +517,8 @@ namespace TellaVio.Repository
             }
             else if (!String.IsNullOrWhiteSpace(customWhereClaus))
             {
-                sb.Append(" WHERE ")
-                .Append(customWhereClaus).Append(" ");
+                sb.Append(" WHERE (")
+                .Append(customWhereClaus).Append(") ");
                 if (companyId.HasValue && HasCompanyID)
                 {
                     sb.Append(" AND companyid=" + companyId.Value.ToString());
