@@ -66,14 +66,21 @@ public class ServiceRouteTests
             Name = "rdaa" + host.Suffix, LogAlarm = true, AdminPopupAlert = false, AutoAck = false, Checkin = false, Checkout = false, SmtpEmail = false, ChangeLocation = false,
             OnlyIfCheckedIn = false, Gpo1 = false, Gpo1State = false, Gpo1Seconds = 0, Gpo2 = false, Gpo2State = false, Gpo2Seconds = 0
         }, "test");
+        var ackActionId = await host.Get<IAlertingActionRepository>().Insert(1, new AlertingAction
+        {
+            Name = "rdack" + host.Suffix, LogAlarm = true, AdminPopupAlert = false, AutoAck = true, Checkin = false, Checkout = false, SmtpEmail = false, ChangeLocation = false,
+            OnlyIfCheckedIn = false, Gpo1 = false, Gpo1State = false, Gpo1Seconds = 0, Gpo2 = false, Gpo2State = false, Gpo2Seconds = 0
+        }, "test");
         var name = "rd" + host.Suffix;
         var readerId = await host.Get<IReaderRepository>().Insert(1, new Reader
         {
-            Name = name, ReaderModel = "Zebra", UseWithService = "svc" + host.Suffix, LocationID = locationId, ReaderDisconnectedAlertingActionID = actionId
+            Name = name, ReaderModel = "Zebra", UseWithService = "svc" + host.Suffix, LocationID = locationId, ReaderDisconnectedAlertingActionID = actionId,
+            SensorThresholdAlertingActionID = ackActionId
         }, "test");
         var tag = "E2R" + host.Suffix;
         var assets = host.Get<IAssetRepository>();
         var assetId = await assets.Insert(1, new Asset { Name = "rdasset" + host.Suffix, RfidTag = tag }, "test");
+        var vtagAssetId = await assets.Insert(1, new Asset { Name = "rdvtag" + host.Suffix, ValleVikID = "VA" + host.Suffix }, "test");
         var readers = new ReaderClient(await AmsOptions(), authToken);
         try
         {
@@ -91,10 +98,19 @@ public class ServiceRouteTests
             // A lost reader runs its "disconnected" alerting action.
             await readers.ReaderDisconnected(readerId);
             Assert.Contains(await host.Get<IAlarmRepository>().GetAll(1, "Reader Disconnected"), a => a.ReaderName == name);
+
+            // A threshold alarm whose action acks it by itself is logged once; the ack holds back the next one.
+            var threshold = new[] { new AlarmIndication { TagID = "VA" + host.Suffix, ReaderID = readerId, ThresholdType = "Humidity", Message = "high" } };
+            await readers.AddAlarmIndications(threshold);
+            Assert.True(await WebHost.Eventually(async () => (await host.Get<IAlarmRepository>().GetAll(1, "rdvtag" + host.Suffix)).Count == 1));
+            // the worker takes them in turn, so once the unknown tag after it is logged, the second one is done
+            await readers.AddAlarmIndications(threshold.Append(new AlarmIndication { TagID = "VN" + host.Suffix, ThresholdType = "Humidity" }).ToArray());
+            Assert.True(await WebHost.Eventually(async () => (await host.Get<IEventRepository>().GetAll(1, "VN" + host.Suffix)).Count == 1));
+            Assert.Single(await host.Get<IAlarmRepository>().GetAll(1, "rdvtag" + host.Suffix));
         }
         finally
         {
-            await assets.Delete(1, new[] { assetId }, "test");
+            await assets.Delete(1, new[] { assetId, vtagAssetId }, "test");
         }
     }
 

@@ -236,11 +236,12 @@ namespace TellaVio.Web.Libs.Workers
             }
 
             // The threshold type is stored as the ack message, and AlarmAckRejects matches against
-            // it for later indications.
+            // it, in the cache, for later indications.
             if (alertingAction.AutoAck.HasValue && alertingAction.AutoAck.Value == true)
             {
                 // AutoAck
-                await alarmAckRepository.Insert("Sensor Threshold Exceeded", alarmIndication.ThresholdType, alarmIndication.TagID, alarmIndication.CompanyID);
+                var alarmAckId = await alarmAckRepository.Insert("Sensor Threshold Exceeded", alarmIndication.ThresholdType, alarmIndication.TagID, alarmIndication.CompanyID);
+                await dataCache.AddAlarmAck(await alarmAckRepository.Get(alarmIndication.CompanyID, alarmAckId));
             }
 
             if (alertingAction.Checkin.HasValue && alertingAction.Checkin.Value == true)
