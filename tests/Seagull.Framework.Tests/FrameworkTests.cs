@@ -197,6 +197,16 @@ namespace Seagull.Framework.Tests
         }
 
         [Fact]
+        public void CoerceToValidVariableValue_WrapsANestedArrayAsItIsNow()
+        {
+            var inner = new object[] { 1 };
+            VariableValueUtility.CoerceToValidVariableValue(new object[] { inner });
+            inner[0] = 2;
+            var outer = (SparseObjectArray)VariableValueUtility.CoerceToValidVariableValue(new object[] { inner });
+            Assert.Equal(2, ((SparseObjectArray)outer[0])[0]);
+        }
+
+        [Fact]
         public void StringValueComparer_ComparesNumbersAsNumbers()
         {
             Assert.True(StringValueComparer.Compare("9", "10", ComparisonType.Less));

@@ -38,6 +38,8 @@ namespace Seagull.Framework.JavaScriptEngine
                 else
                     this[i.ToString()] = array[i];
             }
+            // Only arrays still being converted stand in the map, so a later conversion wraps an array as it is then.
+            _selfRefMap.Remove(array);
             
             Length = array.Length;
         }
