@@ -148,6 +148,14 @@ namespace Seagull.Services.SecuritySettings.Tests
         }
 
         [Fact]
+        public void WcfClientChannel_WithoutABinding_UsesTheConfiguredEndpoint()
+        {
+            // App.config's endpoint, as it stands and at an address given in code
+            Assert.True(Seagull.Framework.Services.Client.WcfClientChannel.GetChannel<ISecuritySettings>().CanCommunicateWithService());
+            Assert.True(Seagull.Framework.Services.Client.WcfClientChannel.GetChannel<ISecuritySettings>(new EndpointAddress("net.tcp://127.0.0.1:5151/SecuritySettings")).CanCommunicateWithService());
+        }
+
+        [Fact]
         public void Client_RefreshDynamicPermissions_PassesForce()
         {
             using (SecuritySettingsClient client = SecuritySettingsClient.CreateClient("127.0.0.1", 5151))

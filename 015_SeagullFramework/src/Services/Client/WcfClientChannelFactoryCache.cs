@@ -57,10 +57,11 @@ namespace Seagull.Framework.Services.Client
             }
             else
             {
-                key += ":" + impersonationLevel;
+                // No name or binding: the configuration's endpoint for the contract, at the given address if any.
+                key += ":" + remoteAddress + ":" + impersonationLevel;
                 exists = _channelFactoryDictionary.ContainsKey(key);
                 factory = _channelFactoryDictionary.GetOrAdd(key,
-                    member => WcfClientChannelFactory<TContract>.Create());
+                    member => WcfClientChannelFactory<TContract>.Create("*", remoteAddress));
             }
 
             if (!exists)
