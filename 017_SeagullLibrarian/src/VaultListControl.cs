@@ -183,7 +183,7 @@ namespace Seagull.Librarian
                 switch (_viewType)
                 {                    
                     case FileDialog.ViewType.Detail:
-                        fileView.ViewStyle = ViewStyles.SmallIcons;
+                        fileView.ViewStyle = ViewStyles.Details;
                         vaultListView.ViewStyle = VaultView.VaultViewStyle.Detail;
                         break;
                     case FileDialog.ViewType.Icons:
@@ -192,7 +192,7 @@ namespace Seagull.Librarian
                         vaultListView.TileSize = new Size(240, 48);
                         break;
                     case FileDialog.ViewType.List:
-                        fileView.ViewStyle = ViewStyles.Details;
+                        fileView.ViewStyle = ViewStyles.List;
                         vaultListView.ViewStyle = VaultView.VaultViewStyle.List;
                         break;
                     case FileDialog.ViewType.Thumbnail:

@@ -162,10 +162,16 @@ namespace Seagull.Librarian.Tests
         [Fact]
         public void Open_NameTypedInTheOpenedFolderIsPicked()
         {
-            FileDialog dialog = new FileDialog { InitialDirectory = _f.Folder };
+            FileDialog dialog = new FileDialog { InitialDirectory = _f.Folder, FileView = FileDialog.ViewType.Detail };
+            LogicNP.FileViewControl.ViewStyles style = LogicNP.FileViewControl.ViewStyles.LargeIcons;
             DialogResult result = WithDialog(() => dialog.Open(),
-                When(DialogAtFolder, () => FileDialogForm.Instance.GetFileName("b.txt")));
+                When(DialogAtFolder, () =>
+                {
+                    style = FileDialogForm.Instance.VaultListView.FileListView.ViewStyle;
+                    FileDialogForm.Instance.GetFileName("b.txt");
+                }));
 
+            Assert.Equal(LogicNP.FileViewControl.ViewStyles.Details, style);
             Assert.Equal(DialogResult.OK, result);
             Assert.Equal(Path.Combine(_f.Folder, "b.txt"), dialog.FileName);
         }
