@@ -82,12 +82,13 @@ namespace TellaVio.Handheld.Droid
                 SQLitePCL.Batteries_V2.Init();
 
                 // Fetched after LoadApplication, since App.Container is used here. If anything
-                // above throws, this stays null and OnStart/OnStop will fail on it.
+                // above throws, this stays null and OnStart/OnStop pass it by.
                 gatewayMonitor = App.Container.Get<GatewayMonitor>();
 
             }
             catch (Exception ex)
             {
+                LogUnhandledException(ex);
             }
         }
 
@@ -132,7 +133,7 @@ namespace TellaVio.Handheld.Droid
         protected override void OnStop()
 		{
             base.OnStop();
-            gatewayMonitor.Stop();
+            gatewayMonitor?.Stop();
 		}
 
 		protected override async void OnStart()
@@ -141,7 +142,8 @@ namespace TellaVio.Handheld.Droid
             
             // OnStart/OnStop pair the monitor with visibility: it stops whenever the activity is
             // no longer visible.
-            await gatewayMonitor.Start(true);
+            if (gatewayMonitor != null)
+                await gatewayMonitor.Start(true);
         }
 
 		public void OnMapItem(MapItemMessage message)
