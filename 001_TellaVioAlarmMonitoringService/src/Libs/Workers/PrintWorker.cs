@@ -67,7 +67,7 @@ namespace TellaVio.AlarmMonitoringService.Libs.Workers
 				logger.LogDebug($"PrintWorker.Ready to Work...");
 				// The timer is paused before any work so a slow pass cannot overlap the next tick;
 				// the finally block re-arms it once, so each pass runs alone.
-				timer.Change(Timeout.Infinite, Timeout.Infinite);
+				timer?.Change(Timeout.Infinite, Timeout.Infinite);
 				logger.LogDebug($"PrintWorker.Escaped lock...");
 				// Returning here still reaches the finally block, so the timer is re-armed and the
 				// check repeats on the next pass.
@@ -239,7 +239,7 @@ namespace TellaVio.AlarmMonitoringService.Libs.Workers
 			{      // call the timer one more time.
 				// The due time comes from configuration and the period is Infinite, so the next
 				// pass starts that long after this one ends, whatever the period set in Start.
-				timer.Change(configSettings.PrintTaskTimerTicks, Timeout.Infinite);
+				timer?.Change(configSettings.PrintTaskTimerTicks, Timeout.Infinite);
 			}
 
 		} // end of DoWork method.
@@ -474,8 +474,8 @@ namespace TellaVio.AlarmMonitoringService.Libs.Workers
 		{
 			if (this.timer != null)
 			{
-				// Disposing the timer does not wait for a pass that is already running, and that
-				// pass then calls Change on the field set to null here.
+				// Disposing the timer does not wait for a pass that is already running; that pass
+				// then finds the field set to null here and does not re-arm it.
 				this.timer.Dispose();
 				this.timer = null;
 			}
