@@ -33,7 +33,8 @@ namespace Seagull.Librarian {
 
     bool CreateAutoComplete(System.Runtime.InteropServices.HandleRef edit, int options) {
       try {
-        _iac2AutoCompleteObject = Activator.CreateInstance(Type.GetTypeFromCLSID(CLSID_AutoComplete)) as IAutoComplete2;		
+        // Off Windows no shell COM object is asked for: Mono on x86-64 aborts when it looks for ole32.
+        _iac2AutoCompleteObject = Environment.OSVersion.Platform == PlatformID.Win32NT ? Activator.CreateInstance(Type.GetTypeFromCLSID(CLSID_AutoComplete)) as IAutoComplete2 : null;		
         _iac2AutoCompleteObject.Init(edit, _iacSourceObjectMgr, null, null);
         // Up and down arrows always open the drop-down, in addition to the caller's options.
         _iac2AutoCompleteObject.SetOptions(options+(int)AUTOCOMPLETEOPTIONS.ACO_UPDOWNKEYDROPSLIST);
@@ -115,7 +116,7 @@ namespace Seagull.Librarian {
 
     public IACList2 AddAutoCompleteSourceACList(System.Guid guidACList, AUTOCOMPLETELISTOPTIONS nSetOptions) {
       try {
-        IACList2 acl2ListObject = Activator.CreateInstance(Type.GetTypeFromCLSID(guidACList)) as IACList2;
+        IACList2 acl2ListObject = Environment.OSVersion.Platform == PlatformID.Win32NT ? Activator.CreateInstance(Type.GetTypeFromCLSID(guidACList)) as IACList2 : null;
         // Only the shell namespace list (ACListISF) takes the list options here.
         if (guidACList == CLSID_ACListISF) {
           acl2ListObject.SetOptions((uint)nSetOptions);
@@ -151,7 +152,7 @@ namespace Seagull.Librarian {
 
     private void InternalInit() {
       // Where the shell's COM objects cannot be made (no Windows shell), the manager stays null.
-      try { _iacSourceObjectMgr = Activator.CreateInstance(Type.GetTypeFromCLSID(CLSID_ACLMulti)) as IObjMgr; }
+      try { _iacSourceObjectMgr = Environment.OSVersion.Platform == PlatformID.Win32NT ? Activator.CreateInstance(Type.GetTypeFromCLSID(CLSID_ACLMulti)) as IObjMgr : null; }
       catch (Exception) { _iacSourceObjectMgr = null; }
       _iac2AutoCompleteObject = null;
     }
