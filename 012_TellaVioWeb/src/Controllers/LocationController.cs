@@ -78,4 +78,11 @@ public class LocationsController : BasesController<Location>
     {
         return await myRepo.GetByInventory(this.GetCompanyID().Value, daysSinceInventory, site, search);
     }
+
+    [HttpGet("Sites")]
+    [Authorize(AuthenticationSchemes = "Token")]
+    public async Task<List<string>> GetSites()
+    {
+        return await myRepo.GetSites(this.GetCompanyID());
+    }
 }
