@@ -4,6 +4,7 @@ using TellaVio.Entities;
 using TellaVio.Entities.Libs.Printing;
 using TellaVio.Repository.Interfaces;
 using TellaVio.Web.Libs;
+using TellaVio.Web.Libs.Caching;
 using Xunit;
 
 namespace TellaVio.Web.Tests;
@@ -95,9 +96,12 @@ public class MqttTests
             };
             await client.SubscribeAsync("torlezo/print/" + user);
 
+            // With the custom field names not yet cached, every field is still in the message.
+            await host.Get<IDataCache>().ResetCustomFields();
             await host.Get<PrintJobHelper>().ProcessPrintJob(printJob);
             var group = JsonConvert.DeserializeObject<PrintJobGroup>(await received.Task.WaitAsync(TimeSpan.FromSeconds(15)));
             Assert.Equal("passet" + host.Suffix, group.PrintFields["lblname"]);
+            Assert.Equal(7 + 24, group.PrintFields.Count);
             Assert.Equal(printJob.ID, group.PrintJob.ID);
 
             group.PrintJob.Completed = true;

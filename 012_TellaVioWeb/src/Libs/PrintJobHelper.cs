@@ -107,38 +107,38 @@ namespace TellaVio.Web.Libs
                         // Each custom field is keyed by its configured custom name when one
                         // exists, else by the local name. For example, a custom name "Serial No."
                         // gives the key "lblSerialNo".
-                        this.AddPrintField(printFields, "asset.text1", "text1", asset.Text1);
-                        this.AddPrintField(printFields, "asset.text2", "text2", asset.Text2);
-                        this.AddPrintField(printFields, "asset.text3", "text3", asset.Text3);
-                        this.AddPrintField(printFields, "asset.text4", "text4", asset.Text4);
-                        this.AddPrintField(printFields, "asset.text5", "text5", asset.Text5);
-                        this.AddPrintField(printFields, "asset.text6", "text6", asset.Text6);
-                        this.AddPrintField(printFields, "asset.text7", "text7", asset.Text7);
-                        this.AddPrintField(printFields, "asset.text8", "text8", asset.Text8);
-                        this.AddPrintField(printFields, "asset.text9", "text9", asset.Text9);
-                        this.AddPrintField(printFields, "asset.text10", "text10", asset.Text10);
-                        this.AddPrintField(printFields, "asset.text11", "text11", asset.Text11);
-                        this.AddPrintField(printFields, "asset.text12", "text12", asset.Text12);
-                        this.AddPrintField(printFields, "asset.text13", "text13", asset.Text13);
-                        this.AddPrintField(printFields, "asset.text14", "text14", asset.Text14);
+                        await this.AddPrintField(printFields, "asset.text1", "text1", asset.Text1);
+                        await this.AddPrintField(printFields, "asset.text2", "text2", asset.Text2);
+                        await this.AddPrintField(printFields, "asset.text3", "text3", asset.Text3);
+                        await this.AddPrintField(printFields, "asset.text4", "text4", asset.Text4);
+                        await this.AddPrintField(printFields, "asset.text5", "text5", asset.Text5);
+                        await this.AddPrintField(printFields, "asset.text6", "text6", asset.Text6);
+                        await this.AddPrintField(printFields, "asset.text7", "text7", asset.Text7);
+                        await this.AddPrintField(printFields, "asset.text8", "text8", asset.Text8);
+                        await this.AddPrintField(printFields, "asset.text9", "text9", asset.Text9);
+                        await this.AddPrintField(printFields, "asset.text10", "text10", asset.Text10);
+                        await this.AddPrintField(printFields, "asset.text11", "text11", asset.Text11);
+                        await this.AddPrintField(printFields, "asset.text12", "text12", asset.Text12);
+                        await this.AddPrintField(printFields, "asset.text13", "text13", asset.Text13);
+                        await this.AddPrintField(printFields, "asset.text14", "text14", asset.Text14);
 
                         // Dates use the application's configured date format. A null date still
                         // adds its key, with a null value.
                         var appSetting = await this.dataCache.GetApplicationSetting();
                         var dateFormat = appSetting.DateFormat;
 
-                        this.AddPrintField(printFields, "asset.date1", "date1", asset.Date1 == null ? null : asset.Date1.Value.ToString(dateFormat));
-                        this.AddPrintField(printFields, "asset.date2", "date2", asset.Date2 == null ? null : asset.Date2.Value.ToString(dateFormat));
-                        this.AddPrintField(printFields, "asset.date3", "date3", asset.Date3 == null ? null : asset.Date3.Value.ToString(dateFormat));
-                        this.AddPrintField(printFields, "asset.date4", "date4", asset.Date4 == null ? null : asset.Date4.Value.ToString(dateFormat));
-                        this.AddPrintField(printFields, "asset.date5", "date5", asset.Date5 == null ? null : asset.Date5.Value.ToString(dateFormat));
+                        await this.AddPrintField(printFields, "asset.date1", "date1", asset.Date1 == null ? null : asset.Date1.Value.ToString(dateFormat));
+                        await this.AddPrintField(printFields, "asset.date2", "date2", asset.Date2 == null ? null : asset.Date2.Value.ToString(dateFormat));
+                        await this.AddPrintField(printFields, "asset.date3", "date3", asset.Date3 == null ? null : asset.Date3.Value.ToString(dateFormat));
+                        await this.AddPrintField(printFields, "asset.date4", "date4", asset.Date4 == null ? null : asset.Date4.Value.ToString(dateFormat));
+                        await this.AddPrintField(printFields, "asset.date5", "date5", asset.Date5 == null ? null : asset.Date5.Value.ToString(dateFormat));
 
 
-                        this.AddPrintField(printFields, "asset.listvalue1", "listvalue1", asset.ListValue1);
-                        this.AddPrintField(printFields, "asset.listvalue2", "listvalue2", asset.ListValue2);
-                        this.AddPrintField(printFields, "asset.listvalue3", "listvalue3", asset.ListValue3);
-                        this.AddPrintField(printFields, "asset.listvalue4", "listvalue4", asset.ListValue4);
-                        this.AddPrintField(printFields, "asset.listvalue5", "listvalue5", asset.ListValue5);
+                        await this.AddPrintField(printFields, "asset.listvalue1", "listvalue1", asset.ListValue1);
+                        await this.AddPrintField(printFields, "asset.listvalue2", "listvalue2", asset.ListValue2);
+                        await this.AddPrintField(printFields, "asset.listvalue3", "listvalue3", asset.ListValue3);
+                        await this.AddPrintField(printFields, "asset.listvalue4", "listvalue4", asset.ListValue4);
+                        await this.AddPrintField(printFields, "asset.listvalue5", "listvalue5", asset.ListValue5);
 
                         // Publishing hands the field set off. Nothing here waits for printing or
                         // marks the job completed on success.
@@ -230,7 +230,7 @@ namespace TellaVio.Web.Libs
         /// <summary>
         /// Adds the field only when its key is absent, so the first value for a key wins.
         /// </summary>
-        private async void AddPrintField(Dictionary<string, string> printFields, string cfName, string localValue, string fieldValue)
+        private async Task AddPrintField(Dictionary<string, string> printFields, string cfName, string localValue, string fieldValue)
         {
             var customfieldnames = await dataCache.GetCustomFields();
             // cfName "asset.text1" with no matching custom field resolves to "text1", giving the
