@@ -96,6 +96,12 @@ namespace TellaVio.Handheld.Droid
         {
             base.OnDestroy();
             App.Scanner.Dispose();
+            // The hub is static; a new activity subscribes again in its OnCreate.
+            PubSub.Hub.Default.Unsubscribe<FindTagMessage>();
+            PubSub.Hub.Default.Unsubscribe<MapItemMessage>();
+            PubSub.Hub.Default.Unsubscribe<NotifyMessage>();
+            PubSub.Hub.Default.Unsubscribe<RequestPermissionMessage>();
+            PubSub.Hub.Default.Unsubscribe<ConnectionModeChangeMessage>();
         }
 
 
