@@ -190,9 +190,9 @@ namespace TellaVio.Devices
             _alien_reader.ConnectionTime = 500;
 
             string ip_address = _reader_record.IpAddress;
-            // Port must hold a number here, yet StartAutoMode compares the same field with "COM
-            // Port" and "Network"; a non-numeric value makes Convert throw and fails the connect.
-            int port = Convert.ToInt32(_reader_record.Port);
+            // Port holds a number, or the attachment ("Network") that StartAutoMode compares it
+            // with; then the reader's command port, 23, is used.
+            int port = int.TryParse(_reader_record.Port, out int recordPort) ? recordPort : 23;
 
             _alien_reader.InitOnNetwork(ip_address, port);
             string connect_result = _alien_reader.Connect();

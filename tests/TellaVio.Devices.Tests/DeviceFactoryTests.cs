@@ -2,6 +2,7 @@ using System;
 using TellaVio.Devices;
 using TellaVio.Devices.Libs;
 using TellaVio.Entities;
+using TellaVio.Entities.Libs;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -54,6 +55,20 @@ namespace TellaVio.Devices.Tests
             Assert.True(done.Wait(15000));
             Assert.False(ok);
             Assert.Contains(reason, why);
+        }
+
+        /// <summary>An Alien on the network has "Network" in Port, the value StartAutoMode matches.</summary>
+        [Fact]
+        public void Connect_AlienOnTheNetworkPort_TriesTheReader()
+        {
+            var reader = DeviceFactory.CreateReader(new Reader { ID = 3, Name = "net-alien", ReaderModel = "Alien", IpAddress = "127.0.0.1", Port = DeviceAttachmentPort.Network });
+            var done = new System.Threading.ManualResetEventSlim();
+            string why = null;
+            reader.Connected += (d, success, r) => { why = r; done.Set(); };
+            reader.Connect();
+
+            Assert.True(done.Wait(15000));
+            Assert.Equal("Timeout", why);
         }
     }
 }
