@@ -97,6 +97,12 @@ namespace TellaVio.Repository
 
             sql.Append("SELECT * FROM queuedcommand  WHERE ");
 
+            if (companyId.HasValue)
+            {
+                sql.Append("companyid=@companyId AND ");
+                parameters.Add("companyId", companyId.Value);
+            }
+
             if(typeSet)
             {
                 sql.Append("commandtype=@commandtype AND ");

@@ -148,6 +148,7 @@ namespace TellaVio.Repository.Tests
 
             await commands.UpdateLastAttempt(companyId, id, true, "sent");
             var active = Assert.Single(await commands.GetActive(companyId, "Activate"), c => c.ID == id);
+            Assert.DoesNotContain(await commands.GetActive(companyId + 100000, "Activate"), c => c.ID == id);
             Assert.Equal("In Progress", active.Status);
             Assert.Equal(1, active.RetryCount);
 
