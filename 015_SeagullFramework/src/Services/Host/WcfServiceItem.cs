@@ -32,7 +32,7 @@ namespace Seagull.Framework.Services.Host
         public string ServiceDescription { get; set; }
 
         /// <summary>
-        /// Gets or sets the type of the service host to use.  Default is <see cref="DefaultServiceHostWrapper"/>.
+        /// Gets or sets the type of the service host to use.  Default is <see cref="WcfServiceHost"/>.
         /// </summary>
         /// <remarks>
         /// The service host must inherit from type <see cref="System.ServiceModel.ServiceHost"/>.

@@ -101,7 +101,7 @@ namespace Seagull.Framework.Services.Host
             // A GUID makes each AppDomain name unique even when the same service is started twice.
             var appDomainName = String.Format("{0}.{1}", serviceType.AssemblyQualifiedName, Guid.NewGuid().ToString());
             var genericType = typeof(WcfServiceHostDomain<>);
-            var instanceType = genericType.MakeGenericType(serviceItem.ServiceHost);
+            var instanceType = genericType.MakeGenericType(serviceItem.ServiceHost ?? typeof(WcfServiceHost));
             // May return null if the created type is not an IWcfServiceHostDomain, which makes
             // Open() throw in Start and gets reported there.
             var serviceHostDomain = Activator.CreateInstance(instanceType, appDomainName, serviceType, 
