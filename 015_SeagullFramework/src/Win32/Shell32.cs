@@ -18,7 +18,7 @@ namespace Seagull.Framework.Win32
         public static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, out SHFILEINFO psfi, uint cbFileInfo, uint uFlags);
 
         [DllImport("shell32.dll", EntryPoint = "FindExecutable", SetLastError = true, CharSet = CharSet.Unicode)]
-        public static extern long FindExecutable32(string lpFile, string lpDirectory, StringBuilder lpResult);
+        public static extern IntPtr FindExecutable32(string lpFile, string lpDirectory, StringBuilder lpResult);
 
         #endregion
 
