@@ -44,9 +44,15 @@ namespace TellaVio.AlarmMonitoringService.Tests
             { "Shutdown", "1|SHUTDOWN" },
         };
 
-        public AmsFixture()
+        public AmsFixture() : this(false)
+        {
+        }
+
+        /// <param name="printerOffline">A file in the place of the engine's output folder makes every label fail to print.</param>
+        protected AmsFixture(bool printerOffline)
         {
             Directory.CreateDirectory(Dir);
+            if (printerOffline) File.WriteAllText(Path.Combine(Dir, "printed"), "");
             long id = 100;
             foreach (var kind in Kinds)
             {
@@ -108,7 +114,7 @@ namespace TellaVio.AlarmMonitoringService.Tests
                 case "GET /api/Template/1": return new Template { ID = 1, PrintMethod = Entities.Libs.PrintMethod.Bartender, FileName = Path.Combine(Dir, "label.btw") };
                 case "GET /api/Template/2": return new Template { ID = 2, PrintMethod = "File", FileName = Path.Combine(Dir, "csv") };
                 case "GET /api/Asset/7": return new Asset { ID = 7, Name = "Pump 7", ListValue1 = "Red", ListValue2 = "Blue" };
-                case "GET /api/Location/8": return new Location { ID = 8, Name = "Room 8", Site = "North" };
+                case "GET /api/Location/8": return new Location { ID = 8, Name = "Room 8", Site = "North", Description = "Ward, east" };
                 case "GET /api/FixedValleVik/ValleVikID/000042": return new FixedValleVik { ID = 5, ValleVikID = Tag };
                 case "PUT /api/QueuedCommand/LastAttempt/201":
                     if (r.Query["incrementRetry"] == "true") Commands[201].RetryCount++;
@@ -233,11 +239,38 @@ namespace TellaVio.AlarmMonitoringService.Tests
             var csv = File.ReadAllLines(Directory.GetFiles(Path.Combine(ams.Dir, "csv")).Single());
             Assert.StartsWith("lblName,lblSite,", csv[0]);
             Assert.StartsWith("Room 8,North,", csv[1]);
+            Assert.Contains(",\"Ward, east\",", csv[1]);
         }
     }
 
     public class GatewayLossFixture : AmsFixture
     {
+    }
+
+    public class PrinterOfflineFixture : AmsFixture
+    {
+        public PrinterOfflineFixture() : base(true)
+        {
+        }
+    }
+
+    public class PrinterOfflineTests : IClassFixture<PrinterOfflineFixture>
+    {
+        private readonly AmsFixture ams;
+
+        public PrinterOfflineTests(PrinterOfflineFixture ams)
+        {
+            this.ams = ams;
+        }
+
+        [Fact]
+        public void ALabelThatFailsToPrint_IsNotReportedAsPrinted()
+        {
+            ams.Wait(() => ams.Web.Find("PUT", "/api/PrintJob").Count >= 2, "both print jobs completed");
+            var jobs = ams.Web.Find("PUT", "/api/PrintJob").Select(u => JsonConvert.DeserializeObject<PrintJob>(u.Body)).ToList();
+            Assert.StartsWith("Got error in printing", jobs.Single(j => j.ID == 1).Message);
+            Assert.Equal("Print Successful", jobs.Single(j => j.ID == 2).Message);
+        }
     }
 
     public class GatewayLossTests : IClassFixture<GatewayLossFixture>

@@ -287,20 +287,18 @@ namespace TellaVio.AlarmMonitoringService.Libs.Workers
 			List<string> printKeys = new List<string>(printFields.Keys);
 			// The first key and value are written without a leading comma so the loop can add one
 			// before each later item.
-			returnString.Append(printKeys[0].Replace("\"", "\"\""));
+			returnString.Append(CsvField(printKeys[0]));
 			//Build first line
 			for (int k = 1; k < printKeys.Count; k++)
 			{
-				// Quotes are doubled, but fields are never wrapped in quotes, so a comma inside a
-				// value still splits the column.
-				returnString.Append(",").Append(printKeys[k].Replace("\"", "\"\""));
+				returnString.Append(",").Append(CsvField(printKeys[k]));
 			}
 
 			returnString.Append(Environment.NewLine);
 
 			//Build data line
 			string value = (string)printFields[printKeys[0]];
-			returnString.Append(value.Replace("\"", "\"\""));
+			returnString.Append(CsvField(value));
 			for (int k = 1; k < printKeys.Count; k++)
 			{
 				try
@@ -320,18 +318,27 @@ namespace TellaVio.AlarmMonitoringService.Libs.Workers
 				if (value == null)
 					value = "";
 
-				returnString.Append(",").Append(value.Replace("\"", "\"\""));
+				returnString.Append(",").Append(CsvField(value));
 			}
 
 			try
 			{
-				// A failed write is only logged, so the job is still marked as printed.
 				File.WriteAllText(filepath, returnString.ToString());
 			}
 			catch (Exception e)
 			{
+				// Rethrown, so the job is marked with the error and not as printed.
 				logger.LogError("Got error in writing print data to file {0}", e.Message);
+				throw;
 			}
+		}
+
+		/// <summary>
+		/// A field with a comma, quote or line break is wrapped in quotes, its quotes doubled.
+		/// </summary>
+		private static string CsvField(string field)
+		{
+			return field.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0 ? field : "\"" + field.Replace("\"", "\"\"") + "\"";
 		}
 
 
@@ -393,12 +400,12 @@ namespace TellaVio.AlarmMonitoringService.Libs.Workers
 									logger.LogDebug("printFields does not contain key " + lblSubString.Name + ".");
 								}
 							}
-							// A non-success result is only logged and not thrown, so the caller
-							// cannot tell it from a good print.
+							// A non-success result is thrown, so the job is marked with the error.
 							Result res = btFormat.Print();
 							if (res != Result.Success)
 							{
 								logger.LogError("Tried printing but got Bartender error " + res.ToString());
+								throw new Exception("Print result " + res.ToString());
 							}
 						}
 						catch (Exception e)
