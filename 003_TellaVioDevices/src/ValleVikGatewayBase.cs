@@ -1234,9 +1234,9 @@ namespace TellaVio.Devices
                 // 7200 s gives 7200 / 3600 + 1 = 3, read back as 10800 s. Durations under 3600 s
                 // become 1.
                 case "Battery Lower (V)":       return swap_bytes(string.Format("{0:X4}", (duration_secs / PIC_REPORTING_INTERVAL_SECS) + 1));
-                // duration_secs is divided by a value in milliseconds, and calc_threshold_duration
-                // reads the count back as count * 80 / 1000 seconds.
-                case "Acceleration Upper (g)":  return swap_bytes(string.Format("{0:X4}", (duration_secs / ADXL345_SENSOR_INTERVAL_MS) + 1));
+                // 2 s gives 2000 / 80 + 1 = 26, read back by calc_threshold_duration as 26 * 80 / 1000
+                // = 2.08 s.
+                case "Acceleration Upper (g)":  return swap_bytes(string.Format("{0:X4}", (duration_secs * (int)MS_PER_SECOND / ADXL345_SENSOR_INTERVAL_MS) + 1));
             }
 
             throw new Exception("Threshold not supported for this gateway model");
@@ -1465,8 +1465,8 @@ namespace TellaVio.Devices
         {
             switch(threshold_type)
             {
-                case 0:     return "Temperature Lower (°C)";
-                case 1:     return "Temperature Upper (°C)";
+                case 0:     return "Temperature Upper (°C)";
+                case 1:     return "Temperature Lower (°C)";
                 case 2:     return "Light Level Upper (Lx)";
                 case 3:     return "Acceleration Upper (g)";
                 case 4:     return "Battery Lower (V)";

@@ -75,16 +75,24 @@ namespace TellaVio.Devices.Tests
                 Assert.Equal((h, true, true, "OK"), Next(h));
                 h = gw.get_threshold("000001", "Temperature Upper (°C)");
                 Assert.Equal((h, true, true, "Result|25.5°C|80.0"), Next(h));
+                // An acceleration duration of 2 s is sent as 2000 / 80 + 1 = 26 counts, little endian.
+                var received = new BlockingCollection<string>();
+                Action<string> log = received.Add;
+                _peer.Log += log;
+                h = gw.set_threshold("000001", "Acceleration Upper (g)", 1.5, 2);
+                Assert.Equal((h, true, true, "OK"), Next(h));
+                _peer.Log -= log;
+                Assert.EndsWith(" 1A00", Assert.Single(received, l => l.StartsWith("<- TSET 000001 AU")));
 
                 // An alarm line becomes an alarm event; "Get Alarms" replies run until "Complete".
                 _peer.Send("A 00000101000001" + "0C" + "0000" + "00" + "1606" + "0500" + "16000000" + "000000");
                 Assert.True(alarms.TryTake(out var alarm, 10000));
-                Assert.Equal("000001 12 Temperature Lower (°C) threshold exceeded. Threshold value was 25.5°C for 80.0 seconds. Actual value was 22°C", alarm);
+                Assert.Equal("000001 12 Temperature Upper (°C) threshold exceeded. Threshold value was 25.5°C for 80.0 seconds. Actual value was 22°C", alarm);
                 h = gw.get_alarms("000001");
                 var first = Next(h);
                 Assert.False(first.final);
                 Assert.StartsWith("Result|", first.text);
-                Assert.EndsWith("|Temperature Lower (°C)|Level=25.5°C|Duration=80.0|Actual=22°C", first.text);
+                Assert.EndsWith("|Temperature Upper (°C)|Level=25.5°C|Duration=80.0|Actual=22°C", first.text);
                 Assert.Equal((h, true, true, "Complete"), Next(h));
 
                 // A tag that does not answer: the gateway's "Timeout" reply is a failure.
