@@ -27,7 +27,7 @@ namespace Seagull.Librarian.Core {
         [System.Xml.Serialization.XmlAttributeAttribute()]
         public DataServiceMaintenanceTasksTaskFrequencyType Frequency {
             get {
-                return GetValueWithLock(frequencyField);
+                return GetValueWithLock(ref frequencyField);
             }
             set {
                 SetValueWithLock(ref frequencyField, value);
@@ -37,7 +37,7 @@ namespace Seagull.Librarian.Core {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public bool FrequencySpecified {
             get {
-                return GetValueWithLock(frequencyFieldSpecified);
+                return GetValueWithLock(ref frequencyFieldSpecified);
             }
             set {
                 SetValueWithLock(ref frequencyFieldSpecified, value);
@@ -47,7 +47,7 @@ namespace Seagull.Librarian.Core {
         [System.Xml.Serialization.XmlAttributeAttribute()]
         public System.DayOfWeek DayOfWeek {
             get {
-                return GetValueWithLock(dayOfWeekField);
+                return GetValueWithLock(ref dayOfWeekField);
             }
             set {
                 SetValueWithLock(ref dayOfWeekField, value);
@@ -57,7 +57,7 @@ namespace Seagull.Librarian.Core {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public bool DayOfWeekSpecified {
             get {
-                return GetValueWithLock(dayOfWeekFieldSpecified);
+                return GetValueWithLock(ref dayOfWeekFieldSpecified);
             }
             set {
                 SetValueWithLock(ref dayOfWeekFieldSpecified, value);
@@ -67,7 +67,7 @@ namespace Seagull.Librarian.Core {
         [System.Xml.Serialization.XmlAttributeAttribute(DataType="dateTime")]
         public System.DateTime Time {
             get {
-                return GetValueWithLock(timeField);
+                return GetValueWithLock(ref timeField);
             }
             set {
                 SetValueWithLock(ref timeField, value);
@@ -77,7 +77,7 @@ namespace Seagull.Librarian.Core {
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public bool TimeSpecified {
             get {
-                return GetValueWithLock(timeFieldSpecified);
+                return GetValueWithLock(ref timeFieldSpecified);
             }
             set {
                 SetValueWithLock(ref timeFieldSpecified, value);
@@ -156,7 +156,7 @@ namespace Seagull.Librarian.Core {
         [System.Xml.Serialization.XmlAttributeAttribute()]
         public DataServiceMaintenanceTasksTaskActionCategory Category {
             get {
-                return GetValueWithLock(categoryField);
+                return GetValueWithLock(ref categoryField);
             }
             set {
                 SetValueWithLock(ref categoryField, value);

@@ -26,7 +26,7 @@ namespace Seagull.Librarian.Core
     /// <typeparam name="T">The type of the member</typeparam>
     /// <param name="var">A reference to the value of the member</param>
     /// <returns>The value of the member.</returns>
-    protected T GetValueWithLock<T>(T var)
+    protected T GetValueWithLock<T>(ref T var)
     {
       m_lock.AcquireReaderLock(Timeout.Infinite);
       T attemptValue = var;
