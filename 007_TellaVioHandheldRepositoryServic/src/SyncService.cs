@@ -577,15 +577,13 @@ namespace TellaVio.HandheldRepository.Services
                 
                 masterAsset.AssetType = localAsset.AssetType;
 
-                // The same conditional copy is done for ValleVikID, but the line after the block then
-                // assigns the local ValleVikID regardless of the result.
+                // The same conditional copy is done for ValleVikID.
                 if (localAsset.ValleVikID != masterAsset.ValleVikID && 
-                    await syncDownModel.GetAssetByValleVikID(localAsset.ValleVikID) != null)
+                    await syncDownModel.GetAssetByValleVikID(localAsset.ValleVikID) == null)
                 {
                     masterAsset.ValleVikID = localAsset.ValleVikID;
                 }
 
-                masterAsset.ValleVikID = localAsset.ValleVikID;
                 masterAsset.Description = localAsset.Description;
                 masterAsset.RfidTag = localAsset.RfidTag;
 

@@ -65,7 +65,7 @@ namespace TellaVio.Handheld.Tests
         public Task<List<Sysuser>> GetUsers() => Task.FromResult(new List<Sysuser> { new Sysuser { ID = 1, Username = "ann" } });
         public Task<Asset> GetAsset(long id) => Task.FromResult(Assets.FirstOrDefault(a => a.ID == id));
         public Task<Asset> GetAssetByName(string name) => Task.FromResult<Asset>(null);
-        public Task<Asset> GetAssetByValleVikID(string valleVikID) => Task.FromResult<Asset>(null);
+        public Task<Asset> GetAssetByValleVikID(string valleVikID) => Task.FromResult(Assets.FirstOrDefault(a => a.ValleVikID == valleVikID));
         public Task<Asset> GetAssetByRfidTag(string rfidTag) => Task.FromResult<Asset>(null);
         public Task<List<Asset>> GetPagedAssets(int page, int pageSize) => Task.FromResult(Assets.Skip((page - 1) * pageSize).Take(pageSize).ToList());
     }
@@ -187,6 +187,19 @@ namespace TellaVio.Handheld.Tests
             Assert.Contains("InsertLocation Lab 2", serverWrites.Calls);
             var sent = Assert.Single(serverWrites.UpdatedAssets);
             Assert.Equal(("Scope 2", (long?)900), (sent.Name, sent.LocationID));
+        }
+
+        [Fact]
+        public async Task SyncUpKeepsTheServersTagIdWhenAnotherAssetHasTheLocalOne()
+        {
+            await SyncDown();
+            var pump = await assets.Get(100);
+            pump.ValleVikID = "00AB12";
+            await assets.Update(pump, "ann");
+
+            Assert.Empty(await sync.SyncUp(new Progress()));
+
+            Assert.Null(Assert.Single(serverWrites.UpdatedAssets).ValleVikID);
         }
 
         [Fact]
